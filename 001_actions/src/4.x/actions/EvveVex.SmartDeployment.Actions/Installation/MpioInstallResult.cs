@@ -1,0 +1,8 @@
+using EvveVex.SmartDeployment.Common.Entity;
+
+namespace EvveVex.SmartDeployment.Actions.Installation
+{
+    public class MpioInstallResult: RemoteActionResult
+    {
+    }
+}

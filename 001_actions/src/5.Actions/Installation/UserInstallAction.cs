@@ -1,0 +1,12 @@
+using EvveVex.SmartDeployment.Actions.Properties;
+using EvveVex.SmartDeployment.Common.Entity;
+using EvveVex.Executive;
+using EvveVex.SmartDeployment.Common;
+using EvveVex.SmartDeployment.Common.Logging;
+
+namespace EvveVex.SmartDeployment.Actions.Installation
+{
+    public class UserInstallResult : ExecutiveActionResult
+    {
+    }
+}

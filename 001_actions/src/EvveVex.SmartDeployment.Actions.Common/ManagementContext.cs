@@ -1,0 +1,7 @@
+namespace EvveVex.SmartDeployment.Actions
+{
+    public class ManagementContext
+    {
+        public ManagementContext() { }
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvveVex.SmartDeployment.Actions
+{
+	public class ClusterNode : ClusterElement
+	{
+		public ClusterNode( string name )
+			: base( name )
+		{
+		}
+	}
+}

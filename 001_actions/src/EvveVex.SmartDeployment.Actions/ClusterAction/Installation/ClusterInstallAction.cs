@@ -1,0 +1,4 @@
+namespace EvveVex.SmartDeployment.Actions.Installation
+{
+    public class ClusterInstallResult : Common.Entity.PowerShellActionResult { }
+}

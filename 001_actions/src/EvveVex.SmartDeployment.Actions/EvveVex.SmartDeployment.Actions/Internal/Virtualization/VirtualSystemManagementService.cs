@@ -1,0 +1,81 @@
+namespace EvveVex.SmartDeployment.Actions.Internal.Virtualization
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Management;
+    using System.Threading;
+
+    /// <summary>
+    /// Describes a virtual system management service system.
+    /// </summary>
+    public class VirtualSystemManagementService : NamedElement
+    {
+        /// <summary>
+        /// Class name.
+        /// </summary>
+        private const string ClassTag = "msvm_virtualsystemmanagementservice";
+        /// <summary>
+        /// System name property.
+        /// </summary>
+        private const string SystemNameTag = "systemname";
+        /// <summary>
+        /// Define system function.
+        /// </summary>
+        private const string DefineSystemTag = "definesystem";
+        
+        
+        /// <summary>
+        /// Initializes a new instance of the <see cref="VirtualSystemManagementService"/> class.
+        /// </summary>
+        public VirtualSystemManagementService()
+            : base()
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="VirtualSystemManagementService"/> class.
+        /// </summary>
+        /// <param name="entity"> Entity. </param>
+        public VirtualSystemManagementService(ManagementBaseObject entity)
+            : base(entity)
+        {
+        }
+
+        /// <summary>
+        /// Gets the system name.
+        /// </summary>
+        public string SystemName => GetProperty<string>(SystemNameTag);
+
+        /// <summary>
+        /// Gets the WMI class name.
+        /// </summary>
+        public override string Class => ClassTag;
+
+        /// <summary>
+        /// Defines a new system.
+        /// </summary>
+        /// <returns>
+        /// The resulting system.
+        /// </returns>
+        /// <param name="systemSettingData"> System setting data. </param>
+        public virtual ComputerSystem DefineSystem(string systemSettingData)
+        {
+            var inParameterList = new Dictionary<string, object>
+            {
+                {"SystemSettings", systemSettingData}
+            };
+
+            IDictionary<string, object> outParameterList = InvokeFunction(DefineSystemTag, inParameterList);
+            if ((uint)outParameterList[ReturnValueTag] == 4096)
+            {
+                // Wait for job to complete.
+                Thread.Sleep(TimeSpan.FromSeconds(300));
+            }
+
+            var vmPath = new ManagementPath((string)outParameterList["ResultingSystem"]);
+            return GetInstanceList<ComputerSystem>(vmPath.Server)
+                .First(vm => vm.Path.Equals(vmPath.Path, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace EvveVex.SmartDeployment.Actions.Installation
+{
+    public class DiskNullPortAssignLoopInstallResult : DiskAssignLoopInstallResult
+    {
+    }
+}

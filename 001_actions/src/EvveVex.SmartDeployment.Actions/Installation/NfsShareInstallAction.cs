@@ -1,0 +1,5 @@
+namespace EvveVex.SmartDeployment.Actions.Installation {
+	public class NfsShareInstallResult : ShareInstallResult { }
+
+	public abstract class __NfsShareInstallAction : ShareInstallAction<NfsShareInstallResult> { }
+}

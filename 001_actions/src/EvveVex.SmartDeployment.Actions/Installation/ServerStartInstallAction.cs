@@ -1,0 +1,40 @@
+using System;
+using System.Linq;
+using EvveVex.Executive;
+using EvveVex.SmartDeployment.Common.Entity;
+using EvveVex.SmartDeployment.Common.Executive;
+using EvveVex.SmartDeployment.Common.Logging;
+
+namespace EvveVex.SmartDeployment.Actions.Installation {
+	public class ServerStartInstallResult : ExecutiveActionResult { }
+
+	public class ServerStartInstallAction : ExecutiveAction<ServerStartInstallResult> {
+
+		public string ServerName { get; set; }
+
+		public override ServerStartInstallResult Execute() {
+			ServerStartInstallResult result = base.Execute() ?? new ServerStartInstallResult();
+			try {
+				var proxy = ServiceProxy.Connect(ComputerName, Credential);
+
+				var hosts = proxy.StorageProxy.GetServers();
+				if(!String.IsNullOrWhiteSpace(ServerName)) {
+					hosts = new ServerHostData[] {
+						hosts.First(s => s.HostName.Equals(this.ServerName, StringComparison.OrdinalIgnoreCase))
+					};
+				}
+				foreach(var host in hosts) {
+					if(host.State != ServerState.ONLINE) {
+						proxy.StorageProxy.SetServerOnline(host.Id);
+					}
+				}
+			}
+			catch(Exception e) {
+				DeploymentLog.Write(e);
+				throw;
+			}
+			result.State = ResultState.Completed;
+			return result;
+		}
+	}
+}

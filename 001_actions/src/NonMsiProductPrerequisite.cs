@@ -1,0 +1,37 @@
+using EvveVex.Integrations.Common.Management;
+using EvveVex.SmartDeployment.Common.Entity;
+using EvveVex.SmartDeployment.Common.Logging;
+using EvveVex.SmartDeployment.Common.Management;
+using System;
+
+namespace EvveVex.SmartDeployment.Actions.Validation
+{
+ public class NonMsiProductPrerequisite : ManagementPrerequisite<ProductResult>
+ {
+  public String ProductCode { get; set; }
+
+  public override ProductResult Execute()
+  {
+   var result = base.Execute() ?? new ProductResult();
+
+   try
+   {
+    var product = ManagementProxy.Connect(ComputerName, Credential).FindUninstallNonMsiProduct(ProductCode);
+
+    if (product != null)
+    {
+     result.DetectedVersion = product.GetVersion();
+     result.InstallLocation = product.InstallLocation;
+     result.State = ResultState.Successful;
+    }
+   }
+   catch (Exception e)
+   {
+    DeploymentLog.Write(e);
+    throw;
+   }
+
+   return result;
+  }
+ }
+}

@@ -1,0 +1,18 @@
+using EvveVex.SmartDeployment.Common.Entity;
+
+namespace EvveVex.SmartDeployment.Actions.TIN
+{
+    public class TinHypervPrepareHostFileAction : RemotePowerShellAction<RemotePowerShellActionResult>
+    {
+        public override RemotePowerShellActionResult Execute()
+        {
+            RemotePowerShellActionResult result = base.Execute();
+            if (result.RawResult)
+            {
+                result.State = ResultState.Success;
+            }
+
+            return result;
+        }
+    }
+}

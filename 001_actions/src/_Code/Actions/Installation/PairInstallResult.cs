@@ -1,0 +1,9 @@
+using System.Management;
+using EvveVex.SmartDeployment.Common.Entity;
+
+namespace EvveVex.SmartDeployment.Actions.Installation
+{
+	public class PairInstallResult : ExecutiveActionResult
+	{
+	}
+}

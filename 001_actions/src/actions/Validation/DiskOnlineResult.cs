@@ -1,0 +1,6 @@
+namespace EvveVex.SmartDeployment.Actions.Validation
+{
+	public class DiskOnlineResult : EvveVex.SmartDeployment.Common.Entity.ExecutivePrerequisiteResult
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace EvveVex.SmartDeployment.Actions.Internal
+{
+    internal class DiskDriveToDiskPartition
+    {
+    }
+}

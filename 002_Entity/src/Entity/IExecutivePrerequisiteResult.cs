@@ -1,0 +1,9 @@
+namespace EvveVex.SmartDeployment.Common.Entity
+{
+    /// <summary>
+    /// Representation of an executive prerequisite result.
+    /// </summary>
+    public interface IExecutivePrerequisiteResult : IRemotePrerequisiteResult
+    {
+    }
+}

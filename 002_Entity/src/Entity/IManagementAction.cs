@@ -1,0 +1,10 @@
+namespace EvveVex.SmartDeployment.Common.Entity
+{
+    public interface IManagementAction : IManagementAction<IManagementActionResult>
+    {
+    }
+
+    public interface IManagementAction<out TResultType> : IRemoteAction<TResultType> where TResultType : IManagementActionResult
+    {
+    }
+}

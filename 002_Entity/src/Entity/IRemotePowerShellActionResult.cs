@@ -1,0 +1,9 @@
+namespace EvveVex.SmartDeployment.Common.Entity
+{
+    /// <summary>
+    /// Representation of a remote power shell action result.
+    /// </summary>
+    public interface IRemotePowerShellActionResult : IPowerShellActionResult, IRemoteActionResult
+    {
+    }
+}

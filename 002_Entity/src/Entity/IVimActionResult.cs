@@ -1,0 +1,9 @@
+namespace EvveVex.SmartDeployment.Common.Entity
+{
+    /// <summary>
+    /// Representation of a VIM action result.
+    /// </summary>
+    public interface IVimActionResult : IRemoteActionResult
+    {
+    }
+}

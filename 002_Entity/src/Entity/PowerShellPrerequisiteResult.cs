@@ -1,0 +1,12 @@
+namespace EvveVex.SmartDeployment.Common.Entity
+{
+    /// <summary>
+    /// Representation of a power shell prerequisite result.
+    /// </summary>
+    public class PowerShellPrerequisiteResult : PowerShellActionResult, IPowerShellPrerequisiteResult
+    {
+        public PowerShellPrerequisiteResult()
+        {
+        }
+    }
+}

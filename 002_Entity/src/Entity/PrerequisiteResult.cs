@@ -1,0 +1,12 @@
+namespace EvveVex.SmartDeployment.Common.Entity
+{
+    /// <summary>
+    /// Representation of a prerequisite result.
+    /// </summary>
+    public class PrerequisiteResult : ActionResult, IPrerequisiteResult
+    {
+        public PrerequisiteResult()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace EvveVex.SmartDeployment.Common.Entity
+{
+    /// <summary>
+    /// Representation of a remote action result.
+    /// </summary>
+    public class RemoteActionResult : ActionResult, IRemoteActionResult
+    {
+        public RemoteActionResult()
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace EvveVex.SmartDeployment.Common
+{
+    public class ActionParameterException : DeploymentException
+    {
+        public ActionParameterException()
+        {
+        }
+
+        public ActionParameterException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace EvveVex.SmartDeployment.Common
+{
+    public class IdNotFoundException : DeploymentException
+    {
+        public IdNotFoundException()
+        {
+        }
+
+        public IdNotFoundException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvveVex.SmartDeployment.Common.Vim
+{
+    public class VimAuthorizationRole
+    {
+        public const int AdministratorSystemRoleId = -1;
+    }
+}

@@ -1,0 +1,4 @@
+namespace EvveVex.SmartDeployment.Engine.Common {
+  public abstract class StorableObject : StorableItem {
+  }
+}

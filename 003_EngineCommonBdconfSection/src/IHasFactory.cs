@@ -1,0 +1,7 @@
+namespace EvveVex.SmartDeployment.Engine.Common
+{
+	public interface IHasFactory<T>
+	{
+		Factory<T> GetFactory();
+	}
+}

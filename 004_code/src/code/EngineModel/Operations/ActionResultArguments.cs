@@ -1,0 +1,7 @@
+namespace EvveVex.SmartDeployment.Engine.Model
+{
+	public class ActionResultArguments
+	{
+		public ActionResultRequest Request;
+	}
+}

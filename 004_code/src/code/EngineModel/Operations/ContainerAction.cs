@@ -1,0 +1,9 @@
+using System;
+
+namespace EvveVex.SmartDeployment.Engine.Model
+{
+	[Serializable]
+	public class ContainerAction : Action
+	{
+	}
+}

@@ -1,0 +1,10 @@
+namespace ProxmoxDeploymentWizard.Common
+{
+    public enum StepStatus : int
+    {
+        Pending,
+        Running,
+        Passed,
+        Failed
+    }
+}

@@ -1,0 +1,4 @@
+namespace ProxmoxDeploymentWizard.Model
+{
+    public delegate void DeploymentStateChangedEventHandler(DeploymentStateEnum state);
+}

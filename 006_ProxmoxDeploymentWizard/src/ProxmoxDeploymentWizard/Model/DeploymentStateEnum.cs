@@ -1,0 +1,9 @@
+namespace ProxmoxDeploymentWizard.Model
+{
+    public enum DeploymentStateEnum : int
+    {
+        FirstTry,
+        InProgress,
+        Finished,
+    }
+}

@@ -1,0 +1,6 @@
+using EvveVex.SmartDeployment.Engine.Model;
+
+namespace ProxmoxDeploymentWizard.Model
+{
+    public delegate bool NslookupFailureHandler(OperationAction action);
+}

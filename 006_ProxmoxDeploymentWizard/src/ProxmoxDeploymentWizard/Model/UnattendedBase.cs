@@ -1,0 +1,8 @@
+using System.Security;
+
+namespace ProxmoxDeploymentWizard.Model
+{
+    public abstract class UnattendedBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ProxmoxDeploymentWizard.Model
+{
+    public enum WinType : int
+    {
+        DesktopExperience,
+        Core,
+        All
+    }
+}

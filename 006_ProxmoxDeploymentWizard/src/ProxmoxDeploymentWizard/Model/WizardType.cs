@@ -1,0 +1,10 @@
+namespace ProxmoxDeploymentWizard.Model
+{
+    public enum WizardType : int
+    {
+        UnattendedDeploy,
+        UnattendedDownload,
+        DefaultUI,
+        None,
+    }
+}

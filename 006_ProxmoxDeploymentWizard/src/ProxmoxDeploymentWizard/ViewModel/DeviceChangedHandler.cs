@@ -1,0 +1,5 @@
+using System;
+namespace ProxmoxDeploymentWizard.ViewModel
+{
+    public delegate void DeviceChangedHandler(StorageDeviceItem deviceItem, EventArgs e);
+}

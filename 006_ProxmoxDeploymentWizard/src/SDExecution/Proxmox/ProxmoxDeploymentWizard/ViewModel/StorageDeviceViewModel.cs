@@ -1,0 +1,9 @@
+namespace ProxmoxDeploymentWizard.ViewModel
+{
+    public class StorageDeviceViewModel
+    {
+        public HostViewModel Host { get; set; }
+
+        public string Name { get; set; }
+    }
+}
