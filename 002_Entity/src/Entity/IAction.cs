@@ -6,6 +6,10 @@ using System;
 
 namespace EvveVex.SmartDeployment.Common.Entity
 {
+    public interface IAction : IAction<IActionResult>
+    {
+    }
+
     /// <summary>
     /// Interface for an action.
     /// </summary>

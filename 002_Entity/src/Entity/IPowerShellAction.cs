@@ -5,6 +5,10 @@
 
 namespace EvveVex.SmartDeployment.Common.Entity
 {
+    public interface IPowerShellAction : IPowerShellAction<IPowerShellActionResult>
+    {
+    }
+
     /// <summary>
     /// Representation of a power shell action.
     /// </summary>

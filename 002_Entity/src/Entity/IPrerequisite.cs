@@ -6,6 +6,10 @@ using System;
 
 namespace EvveVex.SmartDeployment.Common.Entity
 {
+    public interface IPrerequisite : IPrerequisite<IPrerequisiteResult>
+    {
+    }
+
     /// <summary>
     /// Interface for a prerequisite.
     /// </summary>

@@ -6,6 +6,10 @@ using System.Net;
 
 namespace EvveVex.SmartDeployment.Common.Entity
 {
+    public interface IRemoteAction : IRemoteAction<IRemoteActionResult>
+    {
+    }
+
     /// <summary>
     /// Interface for a remote action.
     /// </summary>

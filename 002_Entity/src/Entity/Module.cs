@@ -6,6 +6,13 @@ namespace EvveVex.SmartDeployment.Common.Entity
     public enum Module
     {
         ServerManager,
-        FailoverClusters
+        FailoverClusters,
+
+        // Other names the actions use for the failover clustering module; the module imported is FailoverClusters.
+        Failover = FailoverClusters,
+        Failovercluster = FailoverClusters,
+        FailoverClustering = FailoverClusters,
+        FailoverClusterCmdlets = FailoverClusters,
+        Microsoft_FailoverClusters_PowerShell = FailoverClusters
     }
 }

@@ -8,6 +8,21 @@ namespace EvveVex.SmartDeployment.Common.Entity
         Failed,
         Passed,
         PartiallyPassed = 2,
-        Unknown = int.MaxValue
+        Unknown = int.MaxValue,
+
+        // Other names the actions use for the same outcomes.
+        Success = Passed,
+        Succeeded = Passed,
+        Completed = Passed,
+        Successful = Passed,
+        Ok = Passed,
+        Validated = Passed,
+        Complete = Passed,
+        Succeed = Passed,
+        PerformedSuccessful = Passed,
+        Error = Failed,
+        Failure = Failed,
+        Blocker = Failed,
+        Warning = PartiallyPassed
     }
 }

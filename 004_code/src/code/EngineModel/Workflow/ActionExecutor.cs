@@ -65,10 +65,10 @@ namespace EvveVex.SmartDeployment.Engine.Model
 
 			if (_action.PostCheckMethod != null && RunWithRetry(_action.PostCheckMethod, OperationActionMethodType.PostCheck, out ex) == OperationActionResult.Failed)
 			{
-				var hint = Resources.PostcheckFailed;
+				var hint = string.Format(Resources.PostcheckFailed, OperationActionResult.Failed);
 				if (ex != null)
 				{
-					hint = string.Format(Resources.PostcheckFailedError, hint, GetExceptionText(ex));
+					hint = string.Format(Resources.PostcheckFailedError, OperationActionResult.Failed, ex.GetType(), GetExceptionText(ex));
 				}
 				_action.Details = hint;
 				return OperationActionResult.Failed;

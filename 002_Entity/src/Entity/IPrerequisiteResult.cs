@@ -1,0 +1,9 @@
+namespace EvveVex.SmartDeployment.Common.Entity
+{
+    /// <summary>
+    /// Representation of a prerequisite result.
+    /// </summary>
+    public interface IPrerequisiteResult : IActionResult
+    {
+    }
+}
