@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
@@ -47,6 +49,16 @@ namespace SmartDeployment.Tests.Entity
 
             Assert.Equal(5, result.Sum);
             Assert.Equal(ResultState.Passed, result.State);
+        }
+
+        [Fact]
+        public void FailoverModuleIsImportedUnderItsRealName()
+        {
+            var action = new SumAction { Location = ScriptFolder("", SumScript), ModuleList = new List<Module> { Module.FailoverClusterCmdlets } };
+
+            // There is no failover clustering module here: the runspace fails to open, naming the module it imports.
+            var exception = Assert.ThrowsAny<Exception>(() => action.Execute());
+            Assert.Contains("'FailoverClusters'", exception.Message);
         }
 
         [Fact]
