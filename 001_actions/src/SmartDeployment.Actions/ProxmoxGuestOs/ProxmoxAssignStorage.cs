@@ -65,7 +65,7 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
                     deviceCount++;
                 }
 
-                var response = client.Vms.UpdateVmConfig(ComputerName, VirtualMachineId, null, null, null, null, storagedevices: storageDevices, scsihw: ScsiHardware);
+                var response = client.Vms.UpdateVmConfig(ComputerName, VirtualMachineId, null, null, null, null, scsiN: storageDevices, scsihw: ScsiHardware);
                 response.Wait();
 
                 if (!response.Result.IsSuccess)

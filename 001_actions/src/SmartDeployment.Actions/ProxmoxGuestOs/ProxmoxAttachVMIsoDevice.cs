@@ -79,7 +79,7 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
                 var vmIsoStorage = string.Concat("file=", StorageDevice, ":iso/", IsoName, ",media=cdrom");
                 Dictionary<int, string> isoProperty = new Dictionary<int, string> { { Index, vmIsoStorage } };
 
-                var response = client.Vms.UpdateVmConfig(ComputerName, VirtualMachineId, null, null, null, null, isos: isoProperty);
+                var response = client.Vms.UpdateVmConfig(ComputerName, VirtualMachineId, null, null, null, null, ideN: isoProperty);
                 response.Wait();
 
                 if (!response.Result.IsSuccess)

@@ -54,7 +54,7 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
             try
             {
                 var client = ProxmoxClusterClient.GetClient();
-                var response = client.Vms.UpdateVmConfig(ComputerName, VirtualMachineId, null, null, null, null, networks: NetworkMapping);
+                var response = client.Vms.UpdateVmConfig(ComputerName, VirtualMachineId, null, null, null, null, netN: NetworkMapping);
                 response.Wait();
 
                 if (!response.Result.IsSuccess)

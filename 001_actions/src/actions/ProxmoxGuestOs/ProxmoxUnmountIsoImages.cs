@@ -69,7 +69,7 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
                     { 1, "none,media=cdrom" },
                 };
 
-                var response = client.Vms.UpdateVmConfig(ComputerName, VirtualMachineId, ide: unmount);
+                var response = client.Vms.UpdateVmConfig(ComputerName, VirtualMachineId, ideN: unmount);
                 
                 response.Wait();
 
