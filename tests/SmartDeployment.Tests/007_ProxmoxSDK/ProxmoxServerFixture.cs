@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using Microsoft.AspNetCore.Builder;
+using ProxmoxVE.Server;
+using Xunit;
+
+namespace SmartDeployment.Tests.ProxmoxSDK
+{
+    /// <summary>
+    /// Runs the Proxmox VE API stand-in (stubs/ProxmoxVE.Server) on https://127.0.0.1:8006 over the cluster in
+    /// proxmox-cluster.json. Port 8006 is fixed, so every test that talks to it joins the one collection below.
+    /// </summary>
+    public class ProxmoxServerFixture : IDisposable
+    {
+        public const string User = "root@pam";
+        public const string Password = "test-password";
+        public const string Node = "localhost";
+
+        private readonly WebApplication _server;
+
+        public ProxmoxServerFixture()
+        {
+            _server = ProxmoxServer.Start(Cluster.Load(Path.Combine(AppContext.BaseDirectory, "007_ProxmoxSDK", "proxmox-cluster.json")));
+        }
+
+        public void Dispose()
+        {
+            _server.StopAsync().GetAwaiter().GetResult();
+        }
+    }
+
+    [CollectionDefinition(Name)]
+    public class ProxmoxServerCollection : ICollectionFixture<ProxmoxServerFixture>
+    {
+        public const string Name = "Proxmox VE API stand-in";
+    }
+}
