@@ -1,4 +1,3 @@
-using System;
 using System.Net;
 
 namespace ProxmoxVE
@@ -20,18 +19,5 @@ namespace ProxmoxVE
         public bool IsSuccess { get; }
         public ApiResponseContent ResponseContent { get; }
         public string ReasonPhrase { get; }
-    }
-
-    /// <summary>
-    /// Thrown when a reply cannot be used as the call expects.
-    /// </summary>
-    public class ProxmoxResponseException : Exception
-    {
-        public ProxmoxResponseException(ApiResponse response, string message) : base(message)
-        {
-            this.Response = response;
-        }
-
-        public ApiResponse Response { get; }
     }
 }
