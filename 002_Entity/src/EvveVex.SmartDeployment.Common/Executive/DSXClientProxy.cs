@@ -6,16 +6,9 @@ using System.Net;
 using System.Threading;
 using EvveVex.Executive;
 using EvveVex.Executive.ClientProxies;
-using EvveVex.Executive.ClientProxies.MultipathFailover;
-using EvveVex.Executive.ClientProxies.NativeMpio;
-using EvveVex.Executive.PublicContracts;
-using EvveVex.Integrations.Common.VMware;
-using IAsyncPerformanceRecordingServiceDeprecated =
-    EvveVex.Executive.IAsyncPerformanceRecordingServiceDeprecated;
 using iScsiSessionData = EvveVex.Executive.iScsiSessionData;
-using ITransportServices = EvveVex.Executive.ITransportServices;
 using IVersionService = EvveVex.Executive.IVersionService;
-using VeeamUtilities = EvveVex.Executive.ClientProxies.VeeamUtilities;
+using Scsi = EvveVex.Executive.Scsi;
 
 namespace EvveVex.SmartDeployment.Common.Executive
 {
