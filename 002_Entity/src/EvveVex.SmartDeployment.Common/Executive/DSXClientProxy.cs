@@ -218,7 +218,7 @@ namespace EvveVex.SmartDeployment.Common.Executive
                 sourceLogicalDiskId, null, null));
         }
 
-        public UserData CreateUser(string name, string description, string emailAddress)
+        public UserData CreateUser(string name, string description = null, string emailAddress = null)
         {
             return Service.EndCreateUser(Service.BeginCreateUser(name, description, emailAddress, null, null));
         }
@@ -359,12 +359,12 @@ namespace EvveVex.SmartDeployment.Common.Executive
             return Service.EndGetPartnerships(Service.BeginGetPartnerships(null, null));
         }
 
-        public PerformanceData[] GetPerformance(string[] objectIds)
+        public PerformanceData[] GetPerformance(params string[] objectIds)
         {
             return Service.EndGetPerformance(Service.BeginGetPerformance(objectIds, null, null));
         }
 
-        public CollectionPointData[] GetPerformanceByType(PerformanceType[] types)
+        public CollectionPointData[] GetPerformanceByType(params PerformanceType[] types)
         {
             return Service.EndGetPerformanceByType(Service.BeginGetPerformanceByType(types, null, null));
         }
