@@ -491,7 +491,7 @@ namespace EvveVex.Executive
             string[] physicalDiskIds, int[] physicalDiskTiers, int maxTierNumber)
         {
             PoolDisks(OnlineServer(serverId), poolAlias, physicalDiskIds);
-            if (physicalDiskTiers == null || physicalDiskTiers.Length != physicalDiskIds.Length || physicalDiskTiers.Any(t => t < 1 || t > maxTierNumber))
+            if (physicalDiskTiers == null || physicalDiskTiers.Length != physicalDiskIds.Length || physicalDiskTiers.Any(t => t > maxTierNumber))
             {
                 throw InvalidParameter("physicalDiskTiers");
             }

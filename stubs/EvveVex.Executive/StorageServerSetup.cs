@@ -58,7 +58,7 @@ namespace EvveVex.Executive
         public string[] IpAddresses { get; set; } = new string[0];
         public string ProductName { get; set; }
         public string ProductType { get; set; }
-        public string InstallPath { get; set; }
+        public string InstallPath { get; set; } = @"C:\Program Files\EvveVex\SANsymphony";
         public ulong CacheSize { get; set; }
         public ServerState State { get; set; } = ServerState.Online;
         public DiskSetup[] Disks { get; set; } = new DiskSetup[0];
