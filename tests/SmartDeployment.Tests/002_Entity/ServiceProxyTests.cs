@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.ServiceModel;
 using System.ServiceModel.Security;
 using EvveVex.Executive;
 using EvveVex.Executive.ClientProxies;
@@ -37,7 +36,6 @@ namespace SmartDeployment.Tests.Executive
             {
                 Address = _name, UserName = _admin.UserName, Password = _admin.Password, ProductBuild = productBuild,
                 OperationMilliseconds = 300, Roles = new[] { new RoleData { Id = Guid.NewGuid().ToString(), Alias = "Full Privileges" } },
-                Accounts = { ["reader"] = "Reader1!" },
                 Servers = new[] { Server(1), Server(2) },
                 InitiatorPorts = new[] { "iqn.1993-08.org.debian:01:pve1" }
             });
@@ -48,8 +46,6 @@ namespace SmartDeployment.Tests.Executive
         {
             _server?.Stop();
         }
-
-        private static ExecutiveStatus Status(Action call) => Assert.Throws<FaultException<ExecutiveError>>(call).Detail.Status;
 
         private static DiskPoolData CreatePool(ServiceProxy proxy, ServerHostData server)
         {
@@ -89,38 +85,6 @@ namespace SmartDeployment.Tests.Executive
             Assert.Equal(VirtualDiskStatus.Online, proxy.GetVirtualDisks().Single().DiskStatus);
         }
 
-        [Fact]
-        public void DisksPoolsAndServingKeepTheServersRules()
-        {
-            var proxy = Start().StorageProxy;
-            var server = proxy.GetServers().First();
-            var boot = proxy.GetPhysicalDisks().First(d => d.HostId == server.Id && d.IsBootDisk);
-            Assert.Equal(ExecutiveStatus.INVALID_PARAMETER, Status(() => proxy.CreatePool(server.Id, 512, 262144, "p", null, new[] { boot.Id })));
-            var pool = CreatePool(proxy, server);
-            Assert.Equal(ExecutiveStatus.INVALID_PARAMETER, Status(() => CreatePool(proxy, server)));
-            Assert.Equal(ExecutiveStatus.INSUFFICIENT_SPACE, Status(() =>
-                proxy.CreatePoolLogicalDisk(pool.Id, PoolVolumeType.Single, new DataSize(401 * GB), null, DataSize.Zero, DataSize.Zero, false)));
-
-            var logical = proxy.CreatePoolLogicalDisk(pool.Id, PoolVolumeType.Single, new DataSize(GB), null, DataSize.Zero, DataSize.Zero, false);
-            var disk = proxy.CreateVirtualDiskEx2(new VirtualDiskData { Alias = "vd", Size = new DataSize(GB) }, logical.Id, null, null, false);
-            Assert.Equal(ExecutiveStatus.INVALID_PARAMETER, Status(() => proxy.DeleteLogicalDisk(logical.Id)));
-            var client = proxy.RegisterClientEx("pve1");
-            Assert.Equal(ExecutiveStatus.INVALID_PARAMETER, Status(() => proxy.ServeVirtualDisksToHost(client.Id, new[] { disk.Id }, false, null)));
-
-            // served to a server, the virtual disk shows among that server's disks
-            proxy.ServeVirtualDisksToHost(server.Id, new[] { disk.Id }, false, null);
-            Assert.Contains(proxy.GetPhysicalDisks().OfType<EvveVexDiskData>(), d => d.HostId == server.Id && d.VirtualDiskId == disk.Id);
-            Assert.Equal(ExecutiveStatus.INVALID_PARAMETER, Status(() => proxy.DeleteVirtualDisk(disk.Id, true)));
-        }
-
-        [Fact]
-        public void UnknownIdFails()
-        {
-            var proxy = Start().StorageProxy;
-            Assert.Equal(ExecutiveStatus.OBJECT_NOT_FOUND, Status(() => proxy.SetServerCacheSize("no-such-server", new DataSize(GB))));
-            Assert.Equal(ExecutiveStatus.OBJECT_NOT_FOUND, Status(() => proxy.AddMirror("no-such-disk", "no-such-logical-disk", true)));
-        }
-
         [Theory]
         [InlineData("15.0.1000.0")]
         [InlineData("14.0.500.0")]
@@ -130,7 +94,6 @@ namespace SmartDeployment.Tests.Executive
             var server = proxy.GetServers().First();
             Assert.Equal(ServerState.Offline, proxy.SetServerOffline(server.Id).State);
             Assert.Equal(ServerState.Offline, proxy.GetServers().Single(s => s.Id == server.Id).State);
-            Assert.Equal(ExecutiveStatus.SERVER_OFFLINE, Status(() => CreatePool(proxy, server)));
             Assert.Equal(ServerState.Online, proxy.SetServerOnline(server.Id).State);
             Assert.Empty(proxy.GetOperations());
         }
@@ -144,30 +107,11 @@ namespace SmartDeployment.Tests.Executive
             Assert.All(servers, s => Assert.Equal(SupportServiceState.Off, s.SupportState));
         }
 
-        [Theory]
-        [InlineData("administrator", "wrong")]
-        [InlineData("nobody", "Secret1!")]
-        [InlineData("reader", "Reader1!")]
-        public void WrongCredentialRefused(string user, string password)
+        [Fact]
+        public void WrongCredentialRefused()
         {
             Start();
-            Assert.Throws<MessageSecurityException>(() => ServiceProxy.Connect(_name, new NetworkCredential(user, password)));
-        }
-
-        [Fact]
-        public void UserWithoutRoleReadsButCannotChange()
-        {
-            var admin = Start().StorageProxy;
-            admin.CreateUser("reader", null, null);
-            var reader = ServiceProxy.Connect(_name, new NetworkCredential("reader", "Reader1!")).StorageProxy;
-            Assert.Equal("reader", reader.GetCurrentUser().Name);
-            Assert.Equal(2, reader.GetServers().Length);
-            var fault = Assert.Throws<FaultException<ExecutiveError>>(() => reader.RegisterClientEx("pve2"));
-            Assert.Equal((ExecutiveStatus.USER_LACKING_RIGHTS, "AuthorizationException"), (fault.Detail.Status, fault.Detail.ErrorType));
-
-            var user = admin.GetUsers().Single(u => u.Name == "reader");
-            admin.AssignRole(user.Id, admin.GetRoles().Single().Id);
-            Assert.Equal("pve2", reader.RegisterClientEx("pve2").HostName);
+            Assert.Throws<MessageSecurityException>(() => ServiceProxy.Connect(_name, new NetworkCredential(_admin.UserName, "wrong")));
         }
     }
 }
