@@ -1,0 +1,123 @@
+// Stand-in for EvveVex.Integrations.Common.Management.ManagementService (maker's shared library):
+// a connection to one WMI namespace of a server, over the real System.Management.
+using System;
+using System.Management;
+using System.Security;
+
+namespace EvveVex.Integrations.Common.Management
+{
+    /// <summary>
+    /// A connection to one WMI namespace of a (local or remote) server.
+    /// </summary>
+    public class ManagementService : IDisposable
+    {
+        private ManagementScope _scope;
+
+        /// <summary>
+        /// Prepares a connection to <c>\\server\namespacePath</c>; it is opened on first use.
+        /// </summary>
+        /// <param name="server">Server name or address; null or empty for the local machine.</param>
+        /// <param name="user">User name; null for the current account.</param>
+        /// <param name="password">Password of <paramref name="user"/>.</param>
+        /// <param name="namespacePath">WMI namespace, e.g. root\cimv2.</param>
+        public ManagementService(string server, string user, SecureString password, string namespacePath)
+        {
+            if (string.IsNullOrEmpty(namespacePath))
+                throw new ArgumentNullException("namespacePath");
+
+            Server = string.IsNullOrEmpty(server) ? "." : server;
+            NamespacePath = namespacePath;
+            Options = new ConnectionOptions
+            {
+                Impersonation = ImpersonationLevel.Impersonate,
+                Authentication = AuthenticationLevel.PacketPrivacy,
+                EnablePrivileges = true
+            };
+            // WMI refuses credentials for a local connection
+            if (!string.IsNullOrEmpty(user) && !IsLocal(Server))
+            {
+                Options.Username = user;
+                Options.SecurePassword = password;
+            }
+        }
+
+        /// <summary>
+        /// Gets the server the service talks to ("." for the local machine).
+        /// </summary>
+        public string Server { get; private set; }
+
+        /// <summary>
+        /// Gets the WMI namespace.
+        /// </summary>
+        public string NamespacePath { get; private set; }
+
+        /// <summary>
+        /// Gets the connection options.
+        /// </summary>
+        protected ConnectionOptions Options { get; private set; }
+
+        /// <summary>
+        /// Gets the connected scope, connecting on first use.
+        /// </summary>
+        public ManagementScope Scope
+        {
+            get
+            {
+                if (_scope == null)
+                {
+                    var scope = new ManagementScope(string.Format(@"\\{0}\{1}", Server, NamespacePath), Options);
+                    scope.Connect();
+                    _scope = scope;
+                }
+                return _scope;
+            }
+        }
+
+        /// <summary>
+        /// Escapes a value for a WQL string literal (backslashes and quotes).
+        /// </summary>
+        public static string EscapeParam(string value)
+        {
+            if (value == null)
+                return null;
+            return value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("'", "\\'");
+        }
+
+        /// <summary>
+        /// Runs a WQL query in the scope.
+        /// </summary>
+        protected ManagementObjectCollection Query(string wql)
+        {
+            using (var searcher = new ManagementObjectSearcher(Scope, new ObjectQuery(wql)))
+            {
+                return searcher.Get();
+            }
+        }
+
+        /// <summary>
+        /// Gets a WMI class of the scope, to call its static methods.
+        /// </summary>
+        protected ManagementClass GetClass(string className)
+        {
+            return new ManagementClass(Scope, new ManagementPath(className), null);
+        }
+
+        private static bool IsLocal(string server)
+        {
+            return server == "." || string.Equals(server, "localhost", StringComparison.OrdinalIgnoreCase)
+                || string.Equals(server, Environment.MachineName, StringComparison.OrdinalIgnoreCase);
+        }
+
+        #region IDisposable Members
+
+        /// <summary>
+        /// Drops the connection.
+        /// </summary>
+        public void Dispose()
+        {
+            _scope = null;
+        }
+
+        #endregion
+    }
+}
