@@ -1,0 +1,31 @@
+using System;
+using System.Net;
+using EvveVex.SmartDeployment.Common.Management;
+using Xunit;
+
+namespace SmartDeployment.Tests.Management
+{
+    /// <summary>
+    /// The WMI proxy as far as it runs without a Windows host.
+    /// </summary>
+    public class ManagementProxyTests
+    {
+        [Fact]
+        public void RegisterService_IsWhatConnectReturnsAndCannotBeRegisteredTwice()
+        {
+            var credential = new NetworkCredential("admin", "pwd");
+            var token = ManagementProxy.RegisterService("host-r", credential, null);
+            try
+            {
+                // a registered server is served from the cache (no WMI connection is made)
+                Assert.Null(ManagementProxy.Connect("host-r", new NetworkCredential("admin", "pwd")));
+                Assert.Throws<InvalidOperationException>(() => ManagementProxy.RegisterService("host-r", credential, null));
+            }
+            finally
+            {
+                ManagementProxy.UnregisterService(token);
+            }
+        }
+
+    }
+}
