@@ -26,6 +26,5 @@ namespace SmartDeployment.Tests.Management
                 ManagementProxy.UnregisterService(token);
             }
         }
-
     }
 }
