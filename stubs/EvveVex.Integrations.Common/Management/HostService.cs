@@ -5,6 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Security;
+using System.ServiceProcess;
+using System.Threading;
+using EvveVex.Integrations.Common.Management.root.CIMV2;
 
 namespace EvveVex.Integrations.Common.Management
 {
@@ -27,6 +30,40 @@ namespace EvveVex.Integrations.Common.Management
         /// Finds an installed product by the name of its Uninstall key (e.g. an InstallShield product code), or null.
         /// </summary>
         UninstallProduct FindUninstallNonMsiProduct(string productCode);
+
+        /// <summary>Gets the host's fully qualified DNS name.</summary>
+        string FullyQualifiedName { get; }
+
+        /// <summary>Gets the operating system version.</summary>
+        Version Version { get; }
+
+        /// <summary>Gets the service pack version (major.minor).</summary>
+        Version ServicePackVersion { get; }
+
+        /// <summary>Gets the operating system SKU.</summary>
+        long OperatingSystemSku { get; }
+
+        /// <summary>Gets whether the operating system is a server edition.</summary>
+        bool IsServer { get; }
+
+        /// <summary>Gets whether the operating system is 64-bit.</summary>
+        bool Is64Bit { get; }
+
+        /// <summary>Gets the system drive, e.g. C:.</summary>
+        string SystemDrive { get; }
+
+        /// <summary>Gets the Windows folder.</summary>
+        string WindowsDirectory { get; }
+
+        /// <summary>Gets the host's local date and time (CIM datetime).</summary>
+        string LocalDateTime { get; }
+
+        /// <summary>Returns a Windows service by name.</summary>
+        /// <exception cref="InvalidOperationException">The service does not exist.</exception>
+        Win32_Service GetWinService(string name);
+
+        /// <summary>Changes the start mode of a Windows service.</summary>
+        void ChangeWinServiceStartMode(string name, ServiceStartMode startMode);
     }
 
     /// <summary>
@@ -54,6 +91,187 @@ namespace EvveVex.Integrations.Common.Management
             : base(server, user, password, @"root\cimv2")
         {
         }
+
+        #region :: Host facts ::
+
+        /// <inheritdoc />
+        public string FullyQualifiedName
+        {
+            get
+            {
+                var system = Single("SELECT DNSHostName, Domain, PartOfDomain FROM Win32_ComputerSystem");
+                var host = Convert.ToString(system["DNSHostName"]);
+                return Convert.ToBoolean(system["PartOfDomain"]) ? host + "." + system["Domain"] : host;
+            }
+        }
+
+        /// <inheritdoc />
+        public Version Version
+        {
+            get { return new Version(Convert.ToString(OperatingSystem("Version"))); }
+        }
+
+        /// <inheritdoc />
+        public Version ServicePackVersion
+        {
+            get
+            {
+                var os = Single("SELECT ServicePackMajorVersion, ServicePackMinorVersion FROM Win32_OperatingSystem");
+                return new Version(Convert.ToInt32(os["ServicePackMajorVersion"]), Convert.ToInt32(os["ServicePackMinorVersion"]));
+            }
+        }
+
+        /// <inheritdoc />
+        public long OperatingSystemSku
+        {
+            get { return Convert.ToInt64(OperatingSystem("OperatingSystemSKU")); }
+        }
+
+        /// <inheritdoc />
+        public bool IsServer
+        {
+            // ProductType 1 is a workstation, 2 a domain controller, 3 a server
+            get { return Convert.ToUInt32(OperatingSystem("ProductType")) != 1; }
+        }
+
+        /// <inheritdoc />
+        public bool Is64Bit
+        {
+            get { return Convert.ToString(OperatingSystem("OSArchitecture")).Contains("64"); }
+        }
+
+        /// <inheritdoc />
+        public string SystemDrive
+        {
+            get { return Convert.ToString(OperatingSystem("SystemDrive")); }
+        }
+
+        /// <inheritdoc />
+        public string WindowsDirectory
+        {
+            get { return Convert.ToString(OperatingSystem("WindowsDirectory")); }
+        }
+
+        /// <inheritdoc />
+        public string LocalDateTime
+        {
+            get { return Convert.ToString(OperatingSystem("LocalDateTime")); }
+        }
+
+        private object OperatingSystem(string property)
+        {
+            return Single("SELECT " + property + " FROM Win32_OperatingSystem")[property];
+        }
+
+        /// <summary>
+        /// Returns the one object a query gives.
+        /// </summary>
+        protected ManagementBaseObject Single(string wql)
+        {
+            var result = Query(wql).Cast<ManagementBaseObject>().FirstOrDefault();
+            if (result == null)
+                throw new InvalidOperationException(string.Format("'{0}' returned nothing on {1}.", wql, Server));
+            return result;
+        }
+
+        #endregion
+
+        #region :: Windows services ::
+
+        /// <inheritdoc />
+        public Win32_Service GetWinService(string name)
+        {
+            var service = GetWinServices(string.Format("Name='{0}'", EscapeParam(name))).FirstOrDefault();
+            if (service == null)
+                throw new InvalidOperationException(string.Format("Service '{0}' cannot be found on {1}.", name, Server));
+            return service;
+        }
+
+        /// <summary>
+        /// Returns the Windows services matching a WQL condition (all when it is empty).
+        /// </summary>
+        public IEnumerable<Win32_Service> GetWinServices(string condition)
+        {
+            var wql = "SELECT * FROM Win32_Service" + (string.IsNullOrEmpty(condition) ? string.Empty : " WHERE " + condition);
+            return Query(wql).Cast<ManagementBaseObject>().Select(o => new Win32_Service(o)).ToList();
+        }
+
+        /// <summary>
+        /// Returns the services the given service depends on.
+        /// </summary>
+        public IEnumerable<Win32_Service> GetWinServiceDependencies(string name)
+        {
+            var wql = string.Format("ASSOCIATORS OF {{Win32_Service.Name='{0}'}} WHERE AssocClass=Win32_DependentService Role=Dependent", EscapeParam(name));
+            return Query(wql).Cast<ManagementBaseObject>().Select(o => new Win32_Service(o)).ToList();
+        }
+
+        /// <summary>
+        /// Starts a Windows service.
+        /// </summary>
+        public void StartWinService(string name)
+        {
+            InvokeService(name, "StartService", null);
+        }
+
+        /// <summary>
+        /// Stops a Windows service.
+        /// </summary>
+        public void StopWinService(string name)
+        {
+            InvokeService(name, "StopService", null);
+        }
+
+        /// <inheritdoc />
+        public void ChangeWinServiceStartMode(string name, ServiceStartMode startMode)
+        {
+            var mode = startMode == ServiceStartMode.Automatic ? "Automatic" : startMode.ToString();
+            InvokeService(name, "ChangeStartMode", p => p["StartMode"] = mode);
+        }
+
+        /// <summary>
+        /// Changes the settings of a Windows service; only the given settings change.
+        /// </summary>
+        /// <param name="name">Service name.</param>
+        /// <param name="dependencies">Names of the services it depends on.</param>
+        public void ChangeWinService(string name, string[] dependencies = null)
+        {
+            InvokeService(name, "Change", p =>
+            {
+                if (dependencies != null)
+                    p["ServiceDependencies"] = dependencies;
+            });
+        }
+
+        /// <summary>
+        /// Waits until a Windows service reaches a state.
+        /// </summary>
+        /// <returns>True when the state was reached within the timeout.</returns>
+        public bool WaitForWinServiceState(string name, ServiceControllerStatus state, TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            while (true)
+            {
+                if (GetWinService(name).State == state)
+                    return true;
+                if (DateTime.UtcNow >= end)
+                    return false;
+                Thread.Sleep(TimeSpan.FromSeconds(1));
+            }
+        }
+
+        private void InvokeService(string name, string method, Action<ManagementBaseObject> setParameters)
+        {
+            var service = (ManagementObject)GetWinService(name).ManagementObject;
+            var inParams = service.GetMethodParameters(method);
+            if (setParameters != null)
+                setParameters(inParams);
+            var outParams = service.InvokeMethod(method, inParams, null);
+            var code = outParams == null ? 0u : Convert.ToUInt32(outParams["ReturnValue"]);
+            if (code != 0)
+                throw new InvalidOperationException(string.Format("Win32_Service.{0} of '{1}' failed with return value {2}.", method, name, code));
+        }
+
+        #endregion
 
         #region :: Uninstall products ::
 

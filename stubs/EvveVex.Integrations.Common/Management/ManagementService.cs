@@ -74,6 +74,16 @@ namespace EvveVex.Integrations.Common.Management
         }
 
         /// <summary>
+        /// Returns a connected scope of another WMI namespace of the same server, with the same account.
+        /// </summary>
+        protected ManagementScope GetScope(string namespacePath)
+        {
+            var scope = new ManagementScope(string.Format(@"\\{0}\{1}", Server, namespacePath), Options);
+            scope.Connect();
+            return scope;
+        }
+
+        /// <summary>
         /// Escapes a value for a WQL string literal (backslashes and quotes).
         /// </summary>
         public static string EscapeParam(string value)
