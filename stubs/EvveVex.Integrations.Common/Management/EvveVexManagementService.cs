@@ -13,7 +13,7 @@ namespace EvveVex.Integrations.Common.Management
     /// <summary>
     /// Management of a Windows host.
     /// </summary>
-    public interface IEvveVexManagementService : IHostService, IIscsiInitiatorService
+    public interface IEvveVexManagementService : IHostService, IManagementService, IIscsiInitiatorService
     {
         /// <summary>Returns the Windows services matching a WQL condition.</summary>
         IEnumerable<Win32_Service> GetWinServices(string condition);

@@ -1,16 +1,21 @@
 // Stand-in for EvveVex.Integrations.Common.Management.ManagementService (maker's shared library):
 // a connection to one WMI namespace of a server, over the real System.Management.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Management;
 using System.Security;
+using EvveVex.Integrations.Common.Management.root.CIMV2;
 
 namespace EvveVex.Integrations.Common.Management
 {
     /// <summary>
     /// A connection to one WMI namespace of a (local or remote) server.
     /// </summary>
-    public class ManagementService : IDisposable
+    public class ManagementService : IManagementService
     {
+        private const string TypedClassesNamespace = "EvveVex.Integrations.Common.Management.";
+        private readonly Dictionary<string, ManagementScope> _scopes = new Dictionary<string, ManagementScope>(StringComparer.OrdinalIgnoreCase);
         private ManagementScope _scope;
 
         /// <summary>
@@ -78,10 +83,74 @@ namespace EvveVex.Integrations.Common.Management
         /// </summary>
         protected ManagementScope GetScope(string namespacePath)
         {
-            var scope = new ManagementScope(string.Format(@"\\{0}\{1}", Server, namespacePath), Options);
-            scope.Connect();
+            if (string.Equals(namespacePath, NamespacePath, StringComparison.OrdinalIgnoreCase))
+                return Scope;
+
+            ManagementScope scope;
+            if (!_scopes.TryGetValue(namespacePath, out scope))
+            {
+                scope = new ManagementScope(string.Format(@"\\{0}\{1}", Server, namespacePath), Options);
+                scope.Connect();
+                _scopes[namespacePath] = scope;
+            }
             return scope;
         }
+
+        #region :: Typed WMI classes ::
+
+        /// <inheritdoc />
+        public IEnumerable<T> GetInstances<T>() where T : WmiObject
+        {
+            return GetInstances<T>(null);
+        }
+
+        /// <inheritdoc />
+        public IEnumerable<T> GetInstances<T>(string condition) where T : WmiObject
+        {
+            var wql = "SELECT * FROM " + typeof(T).Name + (string.IsNullOrEmpty(condition) ? string.Empty : " WHERE " + condition);
+            return Wrap<T>(wql);
+        }
+
+        /// <inheritdoc />
+        public IEnumerable<T> GetAssociators<T>(string path) where T : WmiObject
+        {
+            return Wrap<T>(string.Format("ASSOCIATORS OF {{{0}}} WHERE ResultClass = {1}", path, typeof(T).Name));
+        }
+
+        /// <inheritdoc />
+        public T CreateInstance<T>() where T : WmiObject
+        {
+            using (var wmiClass = new ManagementClass(GetScope(WmiNamespaceOf(typeof(T))), new ManagementPath(typeof(T).Name), null))
+            {
+                return Wrap<T>(wmiClass.CreateInstance());
+            }
+        }
+
+        /// <summary>
+        /// The WMI namespace of a typed class: its C# namespace below EvveVex.Integrations.Common.Management
+        /// (e.g. root.virtualization.v2 is root\virtualization\v2).
+        /// </summary>
+        public static string WmiNamespaceOf(Type type)
+        {
+            if (type.Namespace == null || !type.Namespace.StartsWith(TypedClassesNamespace + "root.", StringComparison.Ordinal))
+                throw new ArgumentException(string.Format("{0} is not a typed WMI class.", type.FullName), "type");
+            return type.Namespace.Substring(TypedClassesNamespace.Length).Replace('.', '\\');
+        }
+
+        private IEnumerable<T> Wrap<T>(string wql) where T : WmiObject
+        {
+            using (var searcher = new ManagementObjectSearcher(GetScope(WmiNamespaceOf(typeof(T))), new ObjectQuery(wql)))
+            {
+                return searcher.Get().Cast<ManagementBaseObject>().Select(Wrap<T>).ToList();
+            }
+        }
+
+        private static T Wrap<T>(ManagementBaseObject wmiObject) where T : WmiObject
+        {
+            return (T)Activator.CreateInstance(typeof(T), wmiObject);
+        }
+
+        #endregion
 
         /// <summary>
         /// Escapes a value for a WQL string literal (backslashes and quotes).
@@ -126,6 +195,7 @@ namespace EvveVex.Integrations.Common.Management
         public void Dispose()
         {
             _scope = null;
+            _scopes.Clear();
         }
 
         #endregion

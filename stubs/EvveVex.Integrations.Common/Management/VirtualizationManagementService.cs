@@ -1,6 +1,7 @@
 // Stand-in for EvveVex.Integrations.Common.Management.VirtualizationManagementService (maker's shared library):
 // Hyper-V management over WMI (root\virtualization\v2) with the real System.Management.
 using System;
+using EvveVex.Integrations.Common.Management.root.CIMV2;
 using System.Security;
 
 namespace EvveVex.Integrations.Common.Management
@@ -8,7 +9,7 @@ namespace EvveVex.Integrations.Common.Management
     /// <summary>
     /// Management of a Hyper-V host.
     /// </summary>
-    public interface IVirtualizationManagementService : IDisposable
+    public interface IVirtualizationManagementService : IManagementService
     {
     }
 
