@@ -145,7 +145,10 @@ namespace EvveVex.Integrations.Common.Management
             }
         }
 
-        private static T Wrap<T>(ManagementBaseObject wmiObject) where T : WmiObject
+        /// <summary>
+        /// Wraps a WMI object in a typed class.
+        /// </summary>
+        protected static T Wrap<T>(ManagementBaseObject wmiObject) where T : WmiObject
         {
             return (T)Activator.CreateInstance(typeof(T), wmiObject);
         }

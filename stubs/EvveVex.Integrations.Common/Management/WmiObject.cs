@@ -46,6 +46,22 @@ namespace EvveVex.Integrations.Common.Management
         }
 
         /// <summary>
+        /// Writes a property of the (local copy of the) object; it takes effect when the object is passed to a method.
+        /// </summary>
+        protected void Set(string name, object value)
+        {
+            ManagementObject[name] = value;
+        }
+
+        /// <summary>
+        /// Returns the object as embedded instance text, the form WMI methods take for object parameters.
+        /// </summary>
+        public string GetEmbeddedText()
+        {
+            return ManagementObject.GetText(TextFormat.WmiDtd20);
+        }
+
+        /// <summary>
         /// Invokes a method of the object and throws when its ReturnValue is not 0.
         /// </summary>
         protected ManagementBaseObject Invoke(string method, ManagementBaseObject inParams)
