@@ -4,9 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management;
+using System.Net;
 using System.Security;
 using System.ServiceProcess;
 using EvveVex.Integrations.Common.Management.root.CIMV2;
+using EvveVex.Integrations.Common.Management.root.Microsoft.Windows.Storage;
 
 namespace EvveVex.Integrations.Common.Management
 {
@@ -32,6 +34,57 @@ namespace EvveVex.Integrations.Common.Management
 
         /// <summary>Waits until a Windows service reaches a state.</summary>
         bool WaitForWinServiceState(string name, ServiceControllerStatus state, TimeSpan timeout);
+
+        /// <summary>Updates the host's storage cache (as Update-HostStorageCache).</summary>
+        void RefreshDisks();
+
+        /// <summary>Rescans the host's storage for new disks.</summary>
+        void RescanDisks();
+
+        /// <summary>Refreshes the data of one disk.</summary>
+        void RefreshDisk(uint diskIndex);
+
+        /// <summary>Returns the host's disks.</summary>
+        IEnumerable<MSFT_Disk> GetDisks();
+
+        /// <summary>Returns the partitions of a disk.</summary>
+        IEnumerable<MSFT_Partition> GetPartitions(uint diskIndex);
+
+        /// <summary>Tells whether a disk has partitions.</summary>
+        bool IsDiskPartitioned(uint diskIndex);
+
+        /// <summary>Brings a disk online.</summary>
+        void BringDiskOnline(uint diskIndex);
+
+        /// <summary>Sets or clears the read-only attribute of a disk.</summary>
+        void SetDiskReadOnlyAttribute(uint diskIndex, bool readOnly);
+
+        /// <summary>Initializes a raw disk with a partition style.</summary>
+        void InitializeDisk(uint diskIndex, DiskPartitionStyle partitionStyle);
+
+        /// <summary>Changes the partition style of a disk; RAW clears the disk.</summary>
+        void SetDiskPartitionStyle(uint diskIndex, DiskPartitionStyle partitionStyle);
+
+        /// <summary>Creates a partition of the given size (or of all the free space) on a disk.</summary>
+        MSFT_Partition CreatePartition(uint diskIndex, ulong? size = null, bool useMaximumSize = false, bool autoAssignDriveLetter = false);
+
+        /// <summary>Formats a volume.</summary>
+        void FormatVolume(string volumePath, string fileSystem, string label);
+
+        /// <summary>Returns the IP configuration of a network interface.</summary>
+        NetIpConfiguration GetNetIpConfiguration(uint interfaceIndex, NetPolicyStore store = NetPolicyStore.ActiveStore);
+
+        /// <summary>Returns the connection name of a network adapter (by Win32_NetworkAdapter device id).</summary>
+        string GetNetworkAdapterName(string deviceId);
+
+        /// <summary>Renames the connection of a network adapter.</summary>
+        void RenameNetworkAdapter(string deviceId, string name);
+
+        /// <summary>Enables or disables protocol bindings (component ids, e.g. ms_tcpip6) of a network adapter.</summary>
+        void SetNetworkAdapterBindings(string deviceId, string[] bindings, bool enable);
+
+        /// <summary>Starts a process on the host.</summary>
+        void CreateProcess(string commandLine);
     }
 
     /// <summary>
@@ -51,6 +104,10 @@ namespace EvveVex.Integrations.Common.Management
     /// </summary>
     public class EvveVexManagementService : HostService, IEvveVexManagementService
     {
+        private const string StorageNamespace = @"root\Microsoft\Windows\Storage";
+        private const string StandardCimv2Namespace = @"root\standardcimv2";
+        private const ushort IPv4Family = 2;
+
         /// <summary>
         /// Connects to a host with the given account.
         /// </summary>
@@ -86,6 +143,218 @@ namespace EvveVex.Integrations.Common.Management
             if (code != 0)
                 throw new InvalidOperationException(string.Format("SetIScsiInitiatorNodeName failed with return value {0}.", code));
         }
+
+        #region :: Disks ::
+
+        /// <inheritdoc />
+        public void RefreshDisks()
+        {
+            using (var setting = new ManagementClass(GetScope(StorageNamespace), new ManagementPath("MSFT_StorageSetting"), null))
+            {
+                CheckReturnValue(setting.InvokeMethod("UpdateHostStorageCache", null, null), "UpdateHostStorageCache");
+            }
+        }
+
+        /// <inheritdoc />
+        public void RescanDisks()
+        {
+            foreach (var subSystem in GetInstances<MSFT_StorageSubSystem>())
+                subSystem.Rescan();
+        }
+
+        /// <inheritdoc />
+        public void RefreshDisk(uint diskIndex)
+        {
+            GetDisk(diskIndex).Invoke("Refresh");
+        }
+
+        /// <inheritdoc />
+        public IEnumerable<MSFT_Disk> GetDisks()
+        {
+            return GetInstances<MSFT_Disk>();
+        }
+
+        /// <inheritdoc />
+        public IEnumerable<MSFT_Partition> GetPartitions(uint diskIndex)
+        {
+            return GetInstances<MSFT_Partition>("DiskNumber = " + diskIndex);
+        }
+
+        /// <inheritdoc />
+        public bool IsDiskPartitioned(uint diskIndex)
+        {
+            return GetPartitions(diskIndex).Any();
+        }
+
+        /// <inheritdoc />
+        public void BringDiskOnline(uint diskIndex)
+        {
+            GetDisk(diskIndex).Invoke("Online");
+        }
+
+        /// <inheritdoc />
+        public void SetDiskReadOnlyAttribute(uint diskIndex, bool readOnly)
+        {
+            GetDisk(diskIndex).Invoke("SetAttributes", ("IsReadOnly", readOnly));
+        }
+
+        /// <inheritdoc />
+        public void InitializeDisk(uint diskIndex, DiskPartitionStyle partitionStyle)
+        {
+            GetDisk(diskIndex).Invoke("Initialize", ("PartitionStyle", (ushort)partitionStyle));
+        }
+
+        /// <inheritdoc />
+        public void SetDiskPartitionStyle(uint diskIndex, DiskPartitionStyle partitionStyle)
+        {
+            var disk = GetDisk(diskIndex);
+            if (partitionStyle == DiskPartitionStyle.RAW)
+                disk.Invoke("Clear", ("RemoveData", true), ("RemoveOEM", true));
+            else if (disk.PartitionStyle == DiskPartitionStyle.RAW)
+                disk.Invoke("Initialize", ("PartitionStyle", (ushort)partitionStyle));
+            else if (disk.PartitionStyle != partitionStyle)
+                disk.Invoke("ConvertStyle", ("PartitionStyle", (ushort)partitionStyle));
+        }
+
+        /// <inheritdoc />
+        public MSFT_Partition CreatePartition(uint diskIndex, ulong? size = null, bool useMaximumSize = false, bool autoAssignDriveLetter = false)
+        {
+            var parameters = new List<(string, object)> { ("UseMaximumSize", useMaximumSize), ("AssignDriveLetter", autoAssignDriveLetter) };
+            if (size.HasValue)
+                parameters.Add(("Size", size.Value));
+
+            var outParams = GetDisk(diskIndex).Invoke("CreatePartition", parameters.ToArray());
+            var created = (ManagementBaseObject)outParams["CreatedPartition"];
+            return GetInstances<MSFT_Partition>(string.Format("DiskNumber = {0} AND PartitionNumber = {1}", diskIndex, created["PartitionNumber"])).First();
+        }
+
+        /// <inheritdoc />
+        public void FormatVolume(string volumePath, string fileSystem, string label)
+        {
+            var volume = GetInstances<MSFT_Volume>(string.Format("Path = '{0}'", EscapeParam(volumePath))).FirstOrDefault();
+            if (volume == null)
+                throw new InvalidOperationException(string.Format("Volume '{0}' cannot be found on {1}.", volumePath, Server));
+            volume.Format(fileSystem ?? "NTFS", label);
+        }
+
+        #endregion
+
+        #region :: Network ::
+
+        /// <inheritdoc />
+        public NetIpConfiguration GetNetIpConfiguration(uint interfaceIndex, NetPolicyStore store = NetPolicyStore.ActiveStore)
+        {
+            var scope = GetScope(StandardCimv2Namespace);
+            var filter = string.Format("InterfaceIndex = {0}", interfaceIndex);
+
+            var addresses = Select(scope, string.Format("SELECT IPAddress, PrefixLength, AddressFamily FROM MSFT_NetIPAddress WHERE {0} AND Store = {1}", filter, (byte)store))
+                .Select(a => new NetIpAddress
+                {
+                    IpAddress = ParseAddress(Convert.ToString(a["IPAddress"])),
+                    PrefixLength = Convert.ToByte(a["PrefixLength"]),
+                    IsIpv4 = Convert.ToUInt16(a["AddressFamily"]) == IPv4Family
+                }).ToList();
+
+            var ipv4 = Select(scope, string.Format("SELECT Dhcp FROM MSFT_NetIPInterface WHERE {0} AND AddressFamily = {1} AND Store = {2}", filter, IPv4Family, (byte)store)).FirstOrDefault();
+
+            var gateways = Select(scope, string.Format("SELECT NextHop FROM MSFT_NetRoute WHERE {0} AND (DestinationPrefix = '0.0.0.0/0' OR DestinationPrefix = '::/0')", filter))
+                .Select(r => ParseAddress(Convert.ToString(r["NextHop"])))
+                .Where(a => a != null && !a.Equals(IPAddress.Any) && !a.Equals(IPAddress.IPv6Any)).ToArray();
+
+            var dns = Select(scope, string.Format("SELECT ServerAddresses FROM MSFT_DNSClientServerAddress WHERE {0}", filter))
+                .SelectMany(d => d["ServerAddresses"] as string[] ?? new string[0])
+                .Select(ParseAddress).Where(a => a != null).ToArray();
+
+            return new NetIpConfiguration
+            {
+                InterfaceIndex = interfaceIndex,
+                Ipv4Interface = ipv4 == null ? null : new NetIpInterface { Dhcp = Convert.ToUInt32(ipv4["Dhcp"]) == 1 },
+                IpAddresses = addresses,
+                DefaultGateways = gateways,
+                DnsServers = dns
+            };
+        }
+
+        /// <inheritdoc />
+        public string GetNetworkAdapterName(string deviceId)
+        {
+            return GetNetworkAdapter(deviceId).NetConnectionId;
+        }
+
+        /// <inheritdoc />
+        public void RenameNetworkAdapter(string deviceId, string name)
+        {
+            var adapter = (ManagementObject)GetNetworkAdapter(deviceId).ManagementObject;
+            adapter["NetConnectionID"] = name;
+            adapter.Put();
+        }
+
+        /// <inheritdoc />
+        public void SetNetworkAdapterBindings(string deviceId, string[] bindings, bool enable)
+        {
+            var adapterName = GetNetworkAdapterName(deviceId);
+            var scope = GetScope(StandardCimv2Namespace);
+            foreach (var binding in bindings ?? new string[0])
+            {
+                var wql = string.Format("SELECT * FROM MSFT_NetAdapterBindingSettingData WHERE Name = '{0}' AND ComponentID = '{1}'", EscapeParam(adapterName), EscapeParam(binding));
+                foreach (ManagementObject setting in Select(scope, wql))
+                    CheckReturnValue(setting.InvokeMethod(enable ? "Enable" : "Disable", null, null), enable ? "Enable" : "Disable");
+            }
+        }
+
+        /// <inheritdoc />
+        public void CreateProcess(string commandLine)
+        {
+            using (var process = GetClass("Win32_Process"))
+            {
+                var inParams = process.GetMethodParameters("Create");
+                inParams["CommandLine"] = commandLine;
+                CheckReturnValue(process.InvokeMethod("Create", inParams, null), "Win32_Process.Create");
+            }
+        }
+
+        private Win32_NetworkAdapter GetNetworkAdapter(string deviceId)
+        {
+            var adapter = GetInstances<Win32_NetworkAdapter>(string.Format("DeviceID = '{0}'", EscapeParam(deviceId))).FirstOrDefault();
+            if (adapter == null)
+                throw new InvalidOperationException(string.Format("Network adapter '{0}' cannot be found on {1}.", deviceId, Server));
+            return adapter;
+        }
+
+        private static List<ManagementBaseObject> Select(ManagementScope scope, string wql)
+        {
+            using (var searcher = new ManagementObjectSearcher(scope, new ObjectQuery(wql)))
+            {
+                return searcher.Get().Cast<ManagementBaseObject>().ToList();
+            }
+        }
+
+        private static IPAddress ParseAddress(string text)
+        {
+            IPAddress address;
+            return IPAddress.TryParse((text ?? string.Empty).Split('%')[0], out address) ? address : null;
+        }
+
+        #endregion
+
+        #region :: Disk helpers ::
+
+        private MSFT_Disk GetDisk(uint diskIndex)
+        {
+            var disk = GetInstances<MSFT_Disk>("Number = " + diskIndex).FirstOrDefault();
+            if (disk == null)
+                throw new InvalidOperationException(string.Format("Disk {0} cannot be found on {1}.", diskIndex, Server));
+            return disk;
+        }
+
+        private static void CheckReturnValue(ManagementBaseObject outParams, string method)
+        {
+            var code = outParams == null ? 0u : Convert.ToUInt32(outParams["ReturnValue"]);
+            if (code != 0)
+                throw new InvalidOperationException(string.Format("{0} failed with return value {1}.", method, code));
+        }
+
+        #endregion
 
         private ManagementObject GetIscsiInitiator()
         {

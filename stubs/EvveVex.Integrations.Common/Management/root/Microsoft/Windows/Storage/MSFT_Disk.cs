@@ -35,6 +35,42 @@ namespace EvveVex.Integrations.Common.Management.root.Microsoft.Windows.Storage
             get { return Get<ulong>("Size"); }
         }
 
+        /// <summary>Partition style of the disk (Unknown for a raw disk).</summary>
+        public DiskPartitionStyle PartitionStyle
+        {
+            get { return (DiskPartitionStyle)Get<ushort>("PartitionStyle"); }
+        }
+
+        /// <summary>The style a raw disk is initialized with: GPT.</summary>
+        public DiskPartitionStyle PreferredPartitionStyle
+        {
+            get { return DiskPartitionStyle.GPT; }
+        }
+
+        /// <summary>GUID of a GPT disk.</summary>
+        public string Guid
+        {
+            get { return Get<string>("Guid"); }
+        }
+
+        /// <summary>Signature of an MBR disk.</summary>
+        public uint Signature
+        {
+            get { return Get<uint>("Signature"); }
+        }
+
+        /// <summary>Size in bytes of the largest free extent.</summary>
+        public ulong LargestFreeExtent
+        {
+            get { return Get<ulong>("LargestFreeExtent"); }
+        }
+
+        /// <summary>True when the disk is read-only.</summary>
+        public bool IsReadOnly
+        {
+            get { return Get<bool>("IsReadOnly"); }
+        }
+
         /// <summary>True when the disk is offline.</summary>
         public bool IsOffline
         {
@@ -52,7 +88,19 @@ namespace EvveVex.Integrations.Common.Management.root.Microsoft.Windows.Storage
         /// </summary>
         public void Offline()
         {
-            Invoke("Offline", null);
+            Invoke("Offline");
+        }
+
+        /// <summary>
+        /// Invokes a method of the disk with the given parameters.
+        /// </summary>
+        /// <returns>The output parameters.</returns>
+        public ManagementBaseObject Invoke(string method, params (string Name, object Value)[] parameters)
+        {
+            var inParams = parameters.Length == 0 ? null : GetParameters(method);
+            foreach (var parameter in parameters)
+                inParams[parameter.Name] = parameter.Value;
+            return Invoke(method, inParams);
         }
     }
 }
