@@ -85,6 +85,21 @@ namespace EvveVex.Integrations.Common.Management
 
         /// <summary>Starts a process on the host.</summary>
         void CreateProcess(string commandLine);
+
+        /// <summary>Returns the host's local user accounts.</summary>
+        IEnumerable<Win32_UserAccount> GetUserAccounts();
+
+        /// <summary>Returns the user accounts in the host's local Administrators group.</summary>
+        IEnumerable<Win32_UserAccount> GetLocalAdministrators();
+
+        /// <summary>Connects the host's iSCSI initiator to a target (by IQN), persistently.</summary>
+        void QuikIscsiConnect(string nodeAddress);
+
+        /// <summary>Gets whether UEFI secure boot is on.</summary>
+        bool SecureBootEnabled { get; }
+
+        /// <summary>Tells whether the power plan at a Win32_PowerPlan path is the active one.</summary>
+        bool IsPowerPlanActive(string powerPlanPath);
     }
 
     /// <summary>
@@ -333,6 +348,63 @@ namespace EvveVex.Integrations.Common.Management
         {
             IPAddress address;
             return IPAddress.TryParse((text ?? string.Empty).Split('%')[0], out address) ? address : null;
+        }
+
+        #endregion
+
+        #region :: Accounts, iSCSI, boot, power ::
+
+        /// <inheritdoc />
+        public IEnumerable<Win32_UserAccount> GetUserAccounts()
+        {
+            return GetInstances<Win32_UserAccount>("LocalAccount = TRUE");
+        }
+
+        /// <inheritdoc />
+        public IEnumerable<Win32_UserAccount> GetLocalAdministrators()
+        {
+            // the local Administrators group has the well-known SID S-1-5-32-544 in every language
+            var group = Query("SELECT * FROM Win32_Group WHERE LocalAccount = TRUE AND SID = 'S-1-5-32-544'").Cast<ManagementObject>().First();
+            var wql = string.Format("ASSOCIATORS OF {{{0}}} WHERE AssocClass = Win32_GroupUser Role = GroupComponent ResultClass = Win32_UserAccount", group.Path.Path);
+            return Query(wql).Cast<ManagementBaseObject>().Select(o => new Win32_UserAccount(o)).ToList();
+        }
+
+        /// <inheritdoc />
+        public void QuikIscsiConnect(string nodeAddress)
+        {
+            using (var target = new ManagementClass(GetScope(StorageNamespace), new ManagementPath("MSFT_iSCSITarget"), null))
+            {
+                var inParams = target.GetMethodParameters("Connect");
+                inParams["NodeAddress"] = nodeAddress;
+                inParams["IsPersistent"] = true;
+                CheckReturnValue(target.InvokeMethod("Connect", inParams, null), "MSFT_iSCSITarget.Connect");
+            }
+        }
+
+        /// <inheritdoc />
+        public bool SecureBootEnabled
+        {
+            get
+            {
+                using (var registry = GetClass("StdRegProv"))
+                {
+                    var inParams = registry.GetMethodParameters("GetDWORDValue");
+                    inParams["hDefKey"] = 0x80000002u; // HKEY_LOCAL_MACHINE
+                    inParams["sSubKeyName"] = @"SYSTEM\CurrentControlSet\Control\SecureBoot\State";
+                    inParams["sValueName"] = "UEFISecureBootEnabled";
+                    var outParams = registry.InvokeMethod("GetDWORDValue", inParams, null);
+                    // no such value on BIOS machines: secure boot is off
+                    return Convert.ToUInt32(outParams["ReturnValue"]) == 0 && Convert.ToUInt32(outParams["uValue"]) == 1;
+                }
+            }
+        }
+
+        /// <inheritdoc />
+        public bool IsPowerPlanActive(string powerPlanPath)
+        {
+            var plan = new ManagementObject(GetScope(@"root\cimv2\power"), new ManagementPath(powerPlanPath), null);
+            plan.Get();
+            return Convert.ToBoolean(plan["IsActive"]);
         }
 
         #endregion
