@@ -24,6 +24,11 @@ namespace EvveVex.SmartDeployment.Common.Management
             ProxyCache.Remove(token);
         }
 
+        public static IEvveVexManagementService Connect(string server)
+        {
+            return Connect(server, null);
+        }
+
         public static IEvveVexManagementService Connect(string server, NetworkCredential credential)
         {
             IEvveVexManagementService proxy;
