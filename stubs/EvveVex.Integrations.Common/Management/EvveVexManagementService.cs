@@ -103,6 +103,18 @@ namespace EvveVex.Integrations.Common.Management
     }
 
     /// <summary>
+    /// Installation of MSI packages on a host.
+    /// </summary>
+    public interface IProductService
+    {
+        /// <summary>Installs an MSI package that is on the host (Win32_Product.Install).</summary>
+        /// <param name="packagePath">Path of the package on the host.</param>
+        /// <param name="options">Command line options (PROPERTY=value …).</param>
+        /// <param name="allUsers">True to install for every user.</param>
+        void InstallMsiPackage(string packagePath, string options, bool allUsers);
+    }
+
+    /// <summary>
     /// The iSCSI initiator of a host.
     /// </summary>
     public interface IIscsiInitiatorService
@@ -117,7 +129,7 @@ namespace EvveVex.Integrations.Common.Management
     /// <summary>
     /// Management of a Windows host over WMI.
     /// </summary>
-    public class EvveVexManagementService : HostService, IEvveVexManagementService
+    public class EvveVexManagementService : HostService, IEvveVexManagementService, IProductService
     {
         private const string StorageNamespace = @"root\Microsoft\Windows\Storage";
         private const string StandardCimv2Namespace = @"root\standardcimv2";
@@ -378,6 +390,19 @@ namespace EvveVex.Integrations.Common.Management
                 inParams["NodeAddress"] = nodeAddress;
                 inParams["IsPersistent"] = true;
                 CheckReturnValue(target.InvokeMethod("Connect", inParams, null), "MSFT_iSCSITarget.Connect");
+            }
+        }
+
+        /// <inheritdoc />
+        public void InstallMsiPackage(string packagePath, string options, bool allUsers)
+        {
+            using (var product = GetClass("Win32_Product"))
+            {
+                var inParams = product.GetMethodParameters("Install");
+                inParams["PackageLocation"] = packagePath;
+                inParams["Options"] = options ?? string.Empty;
+                inParams["AllUsers"] = allUsers;
+                CheckReturnValue(product.InvokeMethod("Install", inParams, null), "Win32_Product.Install");
             }
         }
 
