@@ -402,7 +402,10 @@ namespace EvveVex.Integrations.Common.Management
                 inParams["PackageLocation"] = packagePath;
                 inParams["Options"] = options ?? string.Empty;
                 inParams["AllUsers"] = allUsers;
-                CheckReturnValue(product.InvokeMethod("Install", inParams, null), "Win32_Product.Install");
+                var outParams = product.InvokeMethod("Install", inParams, null);
+                // 3010: installed, a restart is needed to complete
+                if (Convert.ToUInt32(outParams["ReturnValue"]) != 3010)
+                    CheckReturnValue(outParams, "Win32_Product.Install");
             }
         }
 
