@@ -100,6 +100,12 @@ namespace EvveVex.Integrations.Common.Management
 
         /// <summary>Tells whether the power plan at a Win32_PowerPlan path is the active one.</summary>
         bool IsPowerPlanActive(string powerPlanPath);
+
+        /// <summary>Returns the security descriptor of a file or folder on the host.</summary>
+        Win32_SecurityDescriptor GetSecurityDescriptor(string path);
+
+        /// <summary>Sets the security descriptor of a file or folder on the host.</summary>
+        void SetSecurityDescriptor(string path, Win32_SecurityDescriptor descriptor);
     }
 
     /// <summary>
@@ -391,6 +397,28 @@ namespace EvveVex.Integrations.Common.Management
                 inParams["IsPersistent"] = true;
                 CheckReturnValue(target.InvokeMethod("Connect", inParams, null), "MSFT_iSCSITarget.Connect");
             }
+        }
+
+        /// <inheritdoc />
+        public Win32_SecurityDescriptor GetSecurityDescriptor(string path)
+        {
+            var outParams = FileSecuritySetting(path).InvokeMethod("GetSecurityDescriptor", null, null);
+            CheckReturnValue(outParams, "GetSecurityDescriptor");
+            return new Win32_SecurityDescriptor((ManagementBaseObject)outParams["Descriptor"]);
+        }
+
+        /// <inheritdoc />
+        public void SetSecurityDescriptor(string path, Win32_SecurityDescriptor descriptor)
+        {
+            var setting = FileSecuritySetting(path);
+            var inParams = setting.GetMethodParameters("SetSecurityDescriptor");
+            inParams["Descriptor"] = descriptor.ManagementObject;
+            CheckReturnValue(setting.InvokeMethod("SetSecurityDescriptor", inParams, null), "SetSecurityDescriptor");
+        }
+
+        private ManagementObject FileSecuritySetting(string path)
+        {
+            return new ManagementObject(Scope, new ManagementPath(string.Format("Win32_LogicalFileSecuritySetting.Path='{0}'", EscapeParam(path))), null);
         }
 
         /// <inheritdoc />
