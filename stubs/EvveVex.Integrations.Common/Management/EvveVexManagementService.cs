@@ -106,6 +106,18 @@ namespace EvveVex.Integrations.Common.Management
 
         /// <summary>Sets the security descriptor of a file or folder on the host.</summary>
         void SetSecurityDescriptor(string path, Win32_SecurityDescriptor descriptor);
+
+        /// <summary>Returns a product of the maker installed on the host, or null.</summary>
+        T GetProduct<T>() where T : EvveVexProduct, new();
+
+        /// <summary>Gets whether the storage server is installed (serverInstalled of the Executive key).</summary>
+        bool ServerInstalled { get; }
+
+        /// <summary>Sets the storage server's Rank value.</summary>
+        uint Rank { set; }
+
+        /// <summary>Sets the storage server's ShutdownDirty value.</summary>
+        int ShutdownDirty { set; }
     }
 
     /// <summary>
@@ -140,6 +152,9 @@ namespace EvveVex.Integrations.Common.Management
         private const string StorageNamespace = @"root\Microsoft\Windows\Storage";
         private const string StandardCimv2Namespace = @"root\standardcimv2";
         private const ushort IPv4Family = 2;
+        private const uint HKeyLocalMachine = 0x80000002;
+        private const string ProductsKey = @"SOFTWARE\Evvevex";
+        private const string ExecutiveKey = @"SOFTWARE\Evvevex\Executive";
 
         /// <summary>
         /// Connects to a host with the given account.
@@ -416,6 +431,91 @@ namespace EvveVex.Integrations.Common.Management
             CheckReturnValue(setting.InvokeMethod("SetSecurityDescriptor", inParams, null), "SetSecurityDescriptor");
         }
 
+        /// <inheritdoc />
+        public T GetProduct<T>() where T : EvveVexProduct, new()
+        {
+            var product = new T();
+            var key = ProductsKey + "\\" + product.RegistryKeyName;
+            if (ReadRegistry("EnumValues", key, null) == null)
+                return null;
+
+            // the storage server key names the installed product's key
+            var productKey = ReadString(key, "BaseProductKey") ?? key;
+            product.InstallPath = ReadString(productKey, "InstallPath");
+            product.ProductName = ReadString(productKey, "ProductName");
+            product.ProductType = ReadString(productKey, "ProductType");
+            product.ProductVersion = ParseVersion(ReadString(productKey, "ProductVersion"));
+            product.ProductBuild = ParseVersion(ReadString(productKey, "ProductBuild"));
+            var smp = product as StorageManagementProvider;
+            if (smp != null)
+                smp.ConfigPath = ReadString(productKey, "ConfigPath");
+            return product;
+        }
+
+        /// <inheritdoc />
+        public bool ServerInstalled
+        {
+            get
+            {
+                var result = ReadRegistry("GetDWORDValue", ExecutiveKey, "serverInstalled");
+                return result != null && Convert.ToUInt32(result["uValue"]) == 1;
+            }
+        }
+
+        /// <inheritdoc />
+        public uint Rank
+        {
+            set { WriteDword(ExecutiveKey, "Rank", value); }
+        }
+
+        /// <inheritdoc />
+        public int ShutdownDirty
+        {
+            set { WriteDword(ExecutiveKey, "ShutdownDirty", unchecked((uint)value)); }
+        }
+
+        private string ReadString(string key, string value)
+        {
+            var result = ReadRegistry("GetStringValue", key, value);
+            return result == null ? null : result["sValue"] as string;
+        }
+
+        /// <summary>
+        /// Calls a StdRegProv read method on HKLM; null when it reports an error (no such key or value).
+        /// </summary>
+        private ManagementBaseObject ReadRegistry(string method, string key, string value)
+        {
+            using (var registry = GetClass("StdRegProv"))
+            {
+                var inParams = registry.GetMethodParameters(method);
+                inParams["hDefKey"] = HKeyLocalMachine;
+                inParams["sSubKeyName"] = key;
+                if (value != null)
+                    inParams["sValueName"] = value;
+                var outParams = registry.InvokeMethod(method, inParams, null);
+                return Convert.ToUInt32(outParams["ReturnValue"]) == 0 ? outParams : null;
+            }
+        }
+
+        private void WriteDword(string key, string value, uint data)
+        {
+            using (var registry = GetClass("StdRegProv"))
+            {
+                var inParams = registry.GetMethodParameters("SetDWORDValue");
+                inParams["hDefKey"] = HKeyLocalMachine;
+                inParams["sSubKeyName"] = key;
+                inParams["sValueName"] = value;
+                inParams["uValue"] = data;
+                CheckReturnValue(registry.InvokeMethod("SetDWORDValue", inParams, null), "SetDWORDValue");
+            }
+        }
+
+        private static Version ParseVersion(string text)
+        {
+            Version version;
+            return Version.TryParse(text, out version) ? version : null;
+        }
+
         private ManagementObject FileSecuritySetting(string path)
         {
             return new ManagementObject(Scope, new ManagementPath(string.Format("Win32_LogicalFileSecuritySetting.Path='{0}'", EscapeParam(path))), null);
@@ -445,7 +545,7 @@ namespace EvveVex.Integrations.Common.Management
                 using (var registry = GetClass("StdRegProv"))
                 {
                     var inParams = registry.GetMethodParameters("GetDWORDValue");
-                    inParams["hDefKey"] = 0x80000002u; // HKEY_LOCAL_MACHINE
+                    inParams["hDefKey"] = HKeyLocalMachine;
                     inParams["sSubKeyName"] = @"SYSTEM\CurrentControlSet\Control\SecureBoot\State";
                     inParams["sValueName"] = "UEFISecureBootEnabled";
                     var outParams = registry.InvokeMethod("GetDWORDValue", inParams, null);
