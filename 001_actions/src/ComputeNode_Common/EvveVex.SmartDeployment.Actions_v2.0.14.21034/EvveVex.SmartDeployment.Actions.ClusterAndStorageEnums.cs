@@ -4,7 +4,6 @@ using EvveVex.SmartDeployment.Actions.Installation;
 using EvveVex.SmartDeployment.Actions.Internal;
 using EvveVex.SmartDeployment.Actions.Properties;
 using EvveVex.SmartDeployment.Actions.Validation;
-using Microsoft.FailoverClusters.ObjectModel;
 using System;
 using System.ComponentModel;
 

@@ -5,7 +5,6 @@ using EvveVex.SmartDeployment.Common.Logging;
 using System;
 using System.IO;
 using System.Linq;
-using Environment = EvveVex.SmartDeployment.Common.Environment;
 
 namespace EvveVex.SmartDeployment.Actions.Installation
 {
@@ -76,7 +75,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             var result = base.Execute() ?? new DistributeFileResult();
             try
             {
-                Action action = () =>
+                System.Action action = () =>
                 {
                     var uri = new Uri(this.Path).ToAdminShare(this.ComputerName);
 

@@ -3,7 +3,6 @@ using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Logging;
 using System;
-using Environment = EvveVex.SmartDeployment.Common.Environment;
 
 namespace EvveVex.SmartDeployment.Actions.Installation
 {

@@ -330,23 +330,21 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
             {
                 if (inputStream != null)
                 {
-                    Marshal.ReleaseComObject(inputStream);
+                    ((IDisposable)inputStream).Dispose();
                 }
 
                 if (outputStream != null)
                 {
-                    Marshal.ReleaseComObject(outputStream);
+                    ((IDisposable)outputStream).Dispose();
                 }
 
                 if (fileStream != null)
                 {
-                    Marshal.ReleaseComObject(fileStream);
+                    ((IDisposable)fileStream).Dispose();
                 }
 
                 Marshal.FreeHGlobal(pSectors);
                 Marshal.FreeHGlobal(pWritten);
-
-                Marshal.ReleaseComObject(image);
             }
         }
 
@@ -371,11 +369,16 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
 
         private const int StatFlagNoName = 1;
 
-        [DllImport("shlwapi.dll", ExactSpelling = true, EntryPoint = "SHCreateStreamOnFileEx", CharSet = CharSet.Unicode, PreserveSig = false)]
-        private static extern void SHCreateStreamOnFileEx(string pszFile, uint grfMode, uint dwAttributes, bool fCreate, IStream pstmTemplate, out IStream ppstm);
+        // The IMAPI2FS stand-in works on managed streams, so the shell streams are managed ones too.
+        private static void SHCreateStreamOnFileEx(string pszFile, uint grfMode, uint dwAttributes, bool fCreate, IStream pstmTemplate, out IStream ppstm)
+        {
+            ppstm = new IMAPI2FS.ManagedStream(new FileStream(pszFile, (grfMode & StgmCreate) != 0 ? FileMode.Create : FileMode.Open, FileAccess.Write));
+        }
 
-        [DllImport("shlwapi.dll", ExactSpelling = true, EntryPoint = "SHCreateMemStream", CharSet = CharSet.Unicode)]
-        private static extern IStream SHCreateMemStream(byte[] pInit, uint cbInit);
+        private static IStream SHCreateMemStream(byte[] pInit, uint cbInit)
+        {
+            return new IMAPI2FS.ManagedStream(new MemoryStream(pInit, 0, (int)cbInit));
+        }
 
         #endregion
     }

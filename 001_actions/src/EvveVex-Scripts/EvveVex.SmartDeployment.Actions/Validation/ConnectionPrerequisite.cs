@@ -109,7 +109,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
 
             SystemInfoInstallResult sysInfo = sysInfoAction.Execute();
 
-            Action connect = () =>
+            System.Action connect = () =>
             {
                 string unc = $@"\\{ComputerName}\{sysInfo.SystemDrive[0]}$\{Guid.NewGuid()}";
 

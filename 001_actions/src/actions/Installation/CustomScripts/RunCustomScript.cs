@@ -1,8 +1,6 @@
 using EvveVex.SmartDeployment.Common;
-using EvveVex.SmartDeployment.Common.Contract;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Logging;
-using EvveVex.SmartDeployment.Common.WMI;
 using System;
 
 
