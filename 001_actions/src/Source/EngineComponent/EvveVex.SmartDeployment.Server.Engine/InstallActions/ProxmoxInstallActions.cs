@@ -1,4 +1,5 @@
 using EvveVex.SmartDeployment.Actions.ProxmoxGuestOs_Common;
+using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Logging;
 using EvveVex.SmartDeployment.Engine.Common;
