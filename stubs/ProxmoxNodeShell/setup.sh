@@ -25,7 +25,7 @@ fi
 
 # The login user: password login, bash, and root rights for dpkg only (a node's packages are installed as root).
 id "$user" >/dev/null 2>&1 || useradd -m -s /bin/bash "$user"
-usermod -s /bin/bash "$user"
+[ "$(getent passwd "$user" | cut -d: -f7)" = /bin/bash ] || usermod -s /bin/bash "$user"
 echo "$user:$password" | chpasswd
 echo "$user ALL=(root) NOPASSWD: /usr/bin/dpkg" > /etc/sudoers.d/pve-node-standin
 chmod 0440 /etc/sudoers.d/pve-node-standin

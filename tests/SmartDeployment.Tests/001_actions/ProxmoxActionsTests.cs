@@ -7,10 +7,13 @@ using System.Security;
 using System.Text;
 using System.Xml.Linq;
 using DiscUtils.Iso9660;
+using EvveVex.Executive;
+using EvveVex.SmartDeployment.Actions.Installation;
 using EvveVex.SmartDeployment.Actions.ProxmoxGuestOs;
 using EvveVex.SmartDeployment.Actions.ProxmoxGuestOs_Common;
 using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
+using EvveVex.SmartDeployment.Common.Executive;
 using SmartDeployment.Tests.ProxmoxSDK;
 using Xunit;
 
@@ -268,6 +271,39 @@ namespace SmartDeployment.Tests.ProxmoxActions
 
             Assert.Equal(ResultState.Passed, result.State);
             Assert.StartsWith("Log file not found", result.ExitStatus);
+        }
+
+        [Theory]
+        [InlineData(true, "tier1")]
+        [InlineData(false, "dummy")]
+        public void Adds_the_storage_class_of_the_storage_server_to_the_node(bool autoCreatePool, string storageId)
+        {
+            Login();
+            // The storage server answers on the address of its first VM; its pool has a virtual disk template.
+            var server = ProxmoxStorageServerTests.StartStorageServer("127.0.0.1", withDisks: true);
+            try
+            {
+                var proxy = ServiceProxy.Connect("127.0.0.1", ProxmoxStorageServerTests.Admin).StorageProxy;
+                var host = proxy.GetServers().First();
+                var disks = proxy.GetPhysicalDisks().Where(d => d.HostId == host.Id).Select(d => d.Id).ToArray();
+                var pool = proxy.CreatePool(host.Id, 512, 262144, proxy.GetNextPoolAlias(host.Id), null, disks);
+                proxy.CreateVirtualDiskTemplate(new VirtualDiskTemplateData { Alias = "tier1", FirstDiskPoolId = pool.Id });
+
+                var result = new AddSSYStorageClass
+                {
+                    ComputerName = ProxmoxNodeShellTests.Host, NodeUsername = ProxmoxNodeShellTests.User, NodePassword = ProxmoxNodeShellTests.Password,
+                    Credential = ProxmoxStorageServerTests.Admin, isAutoCreatePool = autoCreatePool, VMips = "127.0.0.1,127.0.0.9", VMUserName = "administrator",
+                    VMPassword = "Secret1!", Nodes = Node, TargetPorts = new List<Dictionary<string, string>> { new Dictionary<string, string> { { "IpAddress", "127.0.0.1" }, { "Name", "Server iSCSI Port 1" } } }
+                }.Execute();
+
+                Assert.Equal(ResultState.Passed, result.State);
+                string config = File.ReadAllText("/var/lib/pve-node-standin/storage.cfg");
+                Assert.Contains($"ssy: {storageId}\n\tportal 127.0.0.1,127.0.0.9\n\tusername administrator\n\tvdtemplate {storageId}\n\tnodes {Node}\n\tdefault 1\n", config);
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
     }
 }

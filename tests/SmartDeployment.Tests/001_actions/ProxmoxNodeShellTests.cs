@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using EvveVex.SmartDeployment.Actions.Installation;
 using EvveVex.SmartDeployment.Actions.ProxmoxGuestOs;
 using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
@@ -81,6 +82,36 @@ namespace SmartDeployment.Tests.ProxmoxActions
             finally
             {
                 Directory.Delete(local, true);
+            }
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Uploads_the_plugin_installer_to_tmp_and_installs_it(bool sound)
+        {
+            string local = LocalFolder();
+            string deb = Path.Combine(local, "ssy-plugin.deb");
+            // The plugin installer that stubs/ProxmoxNodeShell/setup.sh builds; a broken one fails to install.
+            if (sound)
+                File.Copy("/opt/pve-node-standin/ssy-plugin.deb", deb);
+            else
+                File.WriteAllText(deb, "not a package");
+            try
+            {
+                var upload = new ProxmoxUploadToTmpAction { ComputerName = Host, SourcePath = deb, SshUser = User, SshPassword = Password }.Execute();
+                var install = new InstallProxmoxPlugin { ComputerName = Host, Credential = new NetworkCredential(User, Password) }.Execute();
+
+                Assert.Equal("/tmp/ssy-plugin.deb", upload.UPId);
+                Assert.Equal(sound ? ResultState.Passed : ResultState.Failed, install.State);
+                // The installer is removed once installed.
+                Assert.Equal(!sound, File.Exists(upload.UPId));
+                Assert.True(File.Exists("/usr/bin/ssy-plugin"));
+            }
+            finally
+            {
+                Directory.Delete(local, true);
+                File.Delete("/tmp/ssy-plugin.deb");
             }
         }
     }

@@ -16,13 +16,14 @@ namespace SmartDeployment.Tests.ProxmoxActions
     {
         internal static readonly NetworkCredential Admin = new NetworkCredential("administrator", "Secret1!");
 
-        internal static StorageServer StartStorageServer(string address)
+        internal static StorageServer StartStorageServer(string address, bool withDisks = false)
         {
+            var disks = withDisks ? new[] { new DiskSetup { Serial = "D1", Size = 200UL << 30 } } : new DiskSetup[0];
             return StorageServer.Start(new StorageServerSetup
             {
                 Address = address, UserName = Admin.UserName, Password = Admin.Password, OperationMilliseconds = 100,
                 Roles = new[] { new RoleData { Id = Guid.NewGuid().ToString(), Alias = "Full Privileges" } },
-                Servers = new[] { new ServerSetup { HostName = address + "-ssy1" }, new ServerSetup { HostName = address + "-ssy2" } }
+                Servers = new[] { new ServerSetup { HostName = address + "-ssy1", Disks = disks }, new ServerSetup { HostName = address + "-ssy2" } }
             });
         }
 
