@@ -19,6 +19,12 @@ for p in openssh-server openssh-client sudo open-iscsi multipath-tools jq; do
     dpkg -s "$p" >/dev/null 2>&1 || missing+=("$p")
 done
 if [ ${#missing[@]} -gt 0 ]; then
+    # Packages start no services here (the system sshd would take port 22): ours is started below.
+    if [ ! -e /usr/sbin/policy-rc.d ]; then
+        printf '#!/bin/sh\nexit 101\n' > /usr/sbin/policy-rc.d
+        chmod 0755 /usr/sbin/policy-rc.d
+        trap 'rm -f /usr/sbin/policy-rc.d' EXIT
+    fi
     apt-get update -qq
     apt-get install -y -qq --no-install-recommends "${missing[@]}" >/dev/null
 fi
@@ -76,7 +82,8 @@ UsePAM yes
 AllowUsers $user
 CONFIG
 pidfile=/run/pve-node-standin-sshd.pid
-if [ -f "$pidfile" ] && kill -0 "$(cat "$pidfile")" 2>/dev/null; then
+running() { [ -f "$pidfile" ] && [ "$(cat "/proc/$(cat "$pidfile")/comm" 2>/dev/null)" = sshd ]; }
+if running; then
     kill -HUP "$(cat "$pidfile")"        # already running: re-read the configuration
 else
     /usr/sbin/sshd -f "$base/sshd_config"
@@ -85,5 +92,5 @@ for _ in $(seq 1 50); do
     (exec 3<>/dev/tcp/127.0.0.1/22) 2>/dev/null && break
     sleep 0.1
 done
-(exec 3<>/dev/tcp/127.0.0.1/22) 2>/dev/null || { echo "sshd does not answer on 127.0.0.1:22" >&2; exit 1; }
+running && (exec 3<>/dev/tcp/127.0.0.1/22) 2>/dev/null || { echo "our sshd does not answer on 127.0.0.1:22 (is another sshd using the port?)" >&2; exit 1; }
 echo "Proxmox node shell stand-in: ssh $user@127.0.0.1 (sshd pid $(cat "$pidfile"))"
