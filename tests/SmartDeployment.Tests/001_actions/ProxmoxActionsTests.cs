@@ -246,7 +246,8 @@ namespace SmartDeployment.Tests.ProxmoxActions
             Assert.Equal(("/dev/disk/by-id/ata-DATA1,serial=SSYDATA1", "file=local:iso/autounattend-ssy1.iso,media=cdrom"), ((string)config["scsi0"], (string)config["ide1"]));
 
             var start = new ProxmoxStartVirtualMachine { ComputerName = Node, VirtualMachineId = vmid }.Execute();
-            Assert.Equal((ResultState.Passed, "OK"), (Follow(start.UPId).State, Follow(start.UPId).ExitStatus));
+            var started = Follow(start.UPId);
+            Assert.Equal((ResultState.Passed, "OK"), (started.State, started.ExitStatus));
             var macs = new ProxmoxQueryMacAddress { ComputerName = Node, VirtualMachineId = vmid }.Execute().MacAddressDict;
             Assert.Equal(new[] { "net0", "net1" }, macs.Keys.OrderBy(k => k));
             Assert.All(macs.Values, mac => Assert.Matches("^BC-24-11(-[0-9A-F]{2}){3}$", mac));
