@@ -38,7 +38,7 @@ chmod 0440 /etc/sudoers.d/pve-node-standin
 
 # Stand-in commands, first in the user's PATH (set through ~/.ssh/environment, which sshd reads).
 install -d "$base/bin" "$state" "$state/priv"
-install -m 0755 "$here/bin/pvesm" "$base/bin/pvesm"
+install -m 0755 "$here/commands/pvesm" "$base/bin/pvesm"
 printf '#!/bin/sh\n# dpkg as root, as on a Proxmox node where the actions log in as root.\nexec sudo -n /usr/bin/dpkg "$@"\n' > "$base/bin/dpkg"
 chmod 0755 "$base/bin/dpkg"
 touch "$state/storage.cfg"
@@ -52,7 +52,7 @@ chown "$user:$user" "$home/.ssh/environment"
 # The plugin installer: a .deb that installs the ssy-plugin stand-in as /usr/bin/ssy-plugin.
 pkg=$(mktemp -d)
 install -d "$pkg/DEBIAN" "$pkg/usr/bin"
-install -m 0755 "$here/bin/ssy-plugin" "$pkg/usr/bin/ssy-plugin"
+install -m 0755 "$here/commands/ssy-plugin" "$pkg/usr/bin/ssy-plugin"
 cat > "$pkg/DEBIAN/control" <<CONTROL
 Package: ssy-plugin
 Version: 1.0.0
