@@ -74,24 +74,6 @@ namespace EvveVex.Integrations.Common.Management
         }
 
         /// <inheritdoc />
-        public bool IsInstalled
-        {
-            get
-            {
-                try
-                {
-                    return Scope.IsConnected;
-                }
-                catch (ManagementException ex)
-                {
-                    if (ex.ErrorCode == ManagementStatus.InvalidNamespace)
-                        return false;
-                    throw;
-                }
-            }
-        }
-
-        /// <inheritdoc />
         public MSCluster_Cluster GetCluster()
         {
             var cluster = GetInstances<MSCluster_Cluster>().FirstOrDefault();

@@ -487,13 +487,7 @@ namespace EvveVex.Integrations.Common.Management
         {
             using (var registry = GetClass("StdRegProv"))
             {
-                var inParams = registry.GetMethodParameters(method);
-                inParams["hDefKey"] = HKeyLocalMachine;
-                inParams["sSubKeyName"] = key;
-                if (value != null)
-                    inParams["sValueName"] = value;
-                var outParams = registry.InvokeMethod(method, inParams, null);
-                return Convert.ToUInt32(outParams["ReturnValue"]) == 0 ? outParams : null;
+                return Invoke(registry, method, key, value);
             }
         }
 

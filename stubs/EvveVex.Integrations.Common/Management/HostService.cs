@@ -396,7 +396,7 @@ namespace EvveVex.Integrations.Common.Management
         /// <summary>
         /// Calls a StdRegProv method on HKLM; null when the method reports an error (e.g. the key does not exist).
         /// </summary>
-        private static ManagementBaseObject Invoke(ManagementClass registry, string method, string key, string value)
+        protected static ManagementBaseObject Invoke(ManagementClass registry, string method, string key, string value)
         {
             var inParams = registry.GetMethodParameters(method);
             inParams["hDefKey"] = HKeyLocalMachine;

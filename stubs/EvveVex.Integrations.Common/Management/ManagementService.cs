@@ -79,6 +79,26 @@ namespace EvveVex.Integrations.Common.Management
         }
 
         /// <summary>
+        /// Gets whether the service's WMI namespace exists on the server.
+        /// </summary>
+        public bool IsInstalled
+        {
+            get
+            {
+                try
+                {
+                    return Scope.IsConnected;
+                }
+                catch (ManagementException ex)
+                {
+                    if (ex.ErrorCode == ManagementStatus.InvalidNamespace)
+                        return false;
+                    throw;
+                }
+            }
+        }
+
+        /// <summary>
         /// Returns a connected scope of another WMI namespace of the same server, with the same account.
         /// </summary>
         protected ManagementScope GetScope(string namespacePath)

@@ -126,24 +126,6 @@ namespace EvveVex.Integrations.Common.Management
         #region :: Host ::
 
         /// <inheritdoc />
-        public bool IsInstalled
-        {
-            get
-            {
-                try
-                {
-                    return Scope.IsConnected;
-                }
-                catch (ManagementException ex)
-                {
-                    if (ex.ErrorCode == ManagementStatus.InvalidNamespace)
-                        return false;
-                    throw;
-                }
-            }
-        }
-
-        /// <inheritdoc />
         public string FullyQualifiedName
         {
             get
