@@ -71,7 +71,10 @@ namespace SmartDeployment.Tests.Versioning
             Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
             Assert.Null(error);
             Assert.Equal(content, File.ReadAllBytes(localPath));
-            Assert.Equal(100.0, progress.Last());
+            // Without a synchronization context WebClient raises its progress events on the thread pool, so they may
+            // arrive out of order and after the completion: progress must reach 100 and never go past it.
+            Assert.True(SpinWait.SpinUntil(() => { lock (progress) return progress.Contains(100.0); }, TimeSpan.FromSeconds(10)));
+            lock (progress) Assert.All(progress, p => Assert.InRange(p, 0.0, 100.0));
         }
 
         [Fact]
