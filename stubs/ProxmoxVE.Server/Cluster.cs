@@ -32,7 +32,7 @@ namespace ProxmoxVE.Server
 
         /// <summary>
         /// Reads the initial state from the text of a data file: users, the time a task runs, and the nodes
-        /// with their CPU, memory, disks, networks, storages and iSCSI targets.
+        /// with their CPU, memory, disks, networks, storages (with the volumes they already hold) and iSCSI targets.
         /// </summary>
         public static Cluster Parse(string json)
         {
@@ -71,14 +71,17 @@ namespace ProxmoxVE.Server
 
                 foreach (var storage in item["storages"]?.AsArray() ?? new JsonArray())
                 {
-                    node.Storages.Add(new Storage
+                    var added = new Storage
                     {
                         Name = (string)storage["storage"],
                         Type = (string)storage["type"],
                         Content = (string)storage["content"] ?? "",
                         Shared = (long?)storage["shared"] ?? 0,
                         Total = (long?)storage["total"] ?? 0
-                    });
+                    };
+                    foreach (var volume in storage["volumes"]?.AsArray() ?? new JsonArray())
+                        added.Volumes.Add(new Volume { VolId = (string)volume["volid"], Content = (string)volume["content"], Size = (long?)volume["size"] ?? 0 });
+                    node.Storages.Add(added);
                 }
 
                 cluster.Nodes.Add(node);
@@ -99,15 +102,15 @@ namespace ProxmoxVE.Server
 
         /// <summary>
         /// Starts a task of the given type on the node and returns its UPID. The task runs for <see cref="TaskDuration"/>,
-        /// then ends "stopped" with exit status "OK".
+        /// then ends "stopped" with exit status "OK", or with the error when its work can't be done.
         /// </summary>
-        public string StartTask(Node node, string type, string id, string user, string line)
+        public string StartTask(Node node, string type, string id, string user, string line, string error = null)
         {
             var now = DateTime.UtcNow;
             int pid = 0x1000 + ++_taskCount;
             long start = new DateTimeOffset(now).ToUnixTimeSeconds();
             string upid = $"UPID:{node.Name}:{pid:X8}:{_taskCount:X8}:{start:X8}:{type}:{id}:{user}:";
-            Tasks[upid] = new PveTask { Upid = upid, Node = node.Name, Type = type, Id = id, User = user, Started = now, Ends = now + TaskDuration, Line = line };
+            Tasks[upid] = new PveTask { Upid = upid, Node = node.Name, Type = type, Id = id, User = user, Started = now, Ends = now + TaskDuration, Line = line, Error = error };
             return upid;
         }
 
@@ -177,8 +180,7 @@ namespace ProxmoxVE.Server
         /// </summary>
         public long FreeMemory()
         {
-            long used = Vms.Where(vm => vm.Status == "running")
-                .Sum(vm => vm.Config.TryGetValue("memory", out var memory) && long.TryParse(Convert.ToString(memory), out long mib) ? mib * 1024 * 1024 : 0);
+            long used = Vms.Where(vm => vm.Status == "running").Sum(vm => vm.Memory);
             return Math.Max(0, MemoryFree - used);
         }
 
@@ -230,6 +232,11 @@ namespace ProxmoxVE.Server
         public long Id { get; set; }
         public string Status { get; set; } = "stopped";
         public Dictionary<string, object> Config { get; } = new Dictionary<string, object>();
+
+        /// <summary>
+        /// The memory the VM needs in bytes (config "memory" in MiB).
+        /// </summary>
+        public long Memory => Config.TryGetValue("memory", out var memory) && long.TryParse(Convert.ToString(memory), out long mib) ? mib * 1024 * 1024 : 0;
     }
 
     public class PveTask
@@ -242,6 +249,11 @@ namespace ProxmoxVE.Server
         public DateTime Started { get; set; }
         public DateTime Ends { get; set; }
         public string Line { get; set; }
+
+        /// <summary>
+        /// Why the task fails (its exit status and "TASK ERROR" line), or null when it ends "OK".
+        /// </summary>
+        public string Error { get; set; }
 
         public bool Running => DateTime.UtcNow < Ends;
     }

@@ -3,7 +3,8 @@
 // certificate signed by the placeholder test CA in certs/. It serves the calls the code makes: ticket login
 // (CSRFPreventionToken header and PVEAuthCookie cookie on every later call), nodes and node status, disks, storages
 // and their content (upload, delete), networks (list, create, update, reload), VMs (create, list, config, start, stop),
-// tasks (status, log) and iSCSI scan, on the in-memory state of Cluster.cs. Errors carry their text in the reason phrase.
+// tasks (status, log) and iSCSI scan, on the in-memory state of Cluster.cs. Errors carry their text in the reason phrase;
+// a task whose work can't be done ends with its error as exit status and a "TASK ERROR: ..." line in its log.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -174,7 +175,7 @@ namespace ProxmoxVE.Server
                     { "starttime", new DateTimeOffset(task.Started).ToUnixTimeSeconds() }, { "status", task.Running ? "running" : "stopped" }
                 };
                 if (!task.Running)
-                    status["exitstatus"] = "OK";
+                    status["exitstatus"] = task.Error ?? "OK";
                 return Answer.Ok(status);
             });
 
@@ -183,9 +184,9 @@ namespace ProxmoxVE.Server
                 var lines = new List<string>();
                 if (call.Cluster.Tasks.TryGetValue(call.Route("upid"), out PveTask task))
                 {
-                    lines.Add(task.Line);
+                    lines.AddRange(task.Line.Split('\n'));
                     if (!task.Running)
-                        lines.Add("TASK OK");
+                        lines.Add(task.Error == null ? "TASK OK" : "TASK ERROR: " + task.Error);
                 }
                 else
                 {
@@ -352,6 +353,10 @@ namespace ProxmoxVE.Server
                 if (call.Cluster.FindVm(vmid.ToString()) != null)
                     return Answer.Fail(500, $"unable to create VM {vmid} - VM {vmid} already exists");
 
+                string refused = CheckDrives(call.Node, call.Parameters);
+                if (refused != null)
+                    return Answer.Fail(500, refused);
+
                 var vm = new Vm { Id = vmid };
                 SetConfig(vm, call.Parameters.Where(p => p.Key != "vmid"));
                 call.Node.Vms.Add(vm);
@@ -362,6 +367,10 @@ namespace ProxmoxVE.Server
 
             On("POST", "/nodes/{node}/qemu/{vmid}/config", call => WithVm(call, vm =>
             {
+                string refused = CheckDrives(call.Node, call.Parameters);
+                if (refused != null)
+                    return Answer.Fail(500, refused);
+
                 SetConfig(vm, call.Parameters);
                 return Answer.Ok(call.Cluster.StartTask(call.Node, "qmconfig", vm.Id.ToString(), call.User, $"update VM {vm.Id}: {string.Join(", ", call.Parameters.Keys)}"));
             }));
@@ -370,6 +379,11 @@ namespace ProxmoxVE.Server
             {
                 if (vm.Status == "running")
                     return Answer.Fail(500, $"VM {vm.Id} already running");
+
+                // QEMU can't set up more guest memory than the node has free: the task fails and the VM stays stopped.
+                if (vm.Memory > call.Node.FreeMemory())
+                    return Answer.Ok(call.Cluster.StartTask(call.Node, "qmstart", vm.Id.ToString(), call.User,
+                        $"start VM {vm.Id}\nkvm: cannot set up guest memory 'pc.ram': Cannot allocate memory", "start failed: QEMU exited with code 1"));
 
                 vm.Status = "running";
                 return Answer.Ok(call.Cluster.StartTask(call.Node, "qmstart", vm.Id.ToString(), call.User, $"start VM {vm.Id}"));
@@ -388,6 +402,33 @@ namespace ProxmoxVE.Server
             return vm == null
                 ? Answer.Fail(500, $"Configuration file 'nodes/{call.Node.Name}/qemu-server/{call.Route("vmid")}.conf' does not exist")
                 : handler(vm);
+        }
+
+        // Why the node refuses the drives of a VM config, or null. A drive's volume ("local-lvm:64", "file=local:iso/x.iso,media=cdrom")
+        // must be on a storage of the node: a new disk or a disk volume on one that holds VM images, an ISO image only once uploaded.
+        // "none", "cdrom" and device paths name no volume.
+        private static string CheckDrives(Node node, Dictionary<string, object> parameters)
+        {
+            var drives = new[] { "ide", "sata", "scsi", "virtio", "efidisk", "tpmstate" };
+            foreach (var parameter in parameters.Where(p => drives.Contains(p.Key.TrimEnd("0123456789".ToCharArray())) && p.Value is string))
+            {
+                string volume = ((string)parameter.Value).Split(',').Select(p => p.StartsWith("file=") ? p.Substring(5) : p).FirstOrDefault(p => !p.Contains('='));
+                if (volume == null || volume.StartsWith("/") || !volume.Contains(':'))
+                    continue;
+
+                string name = volume.Substring(0, volume.IndexOf(':'));
+                var storage = node.FindStorage(name);
+                if (storage == null)
+                    return $"storage '{name}' does not exist";
+                if (volume.Substring(name.Length + 1).StartsWith("iso/"))
+                {
+                    if (!storage.Volumes.Any(v => v.VolId == volume))
+                        return $"volume '{volume}' does not exist";
+                }
+                else if (!storage.Holds("images"))
+                    return $"storage '{name}' does not support vm images";
+            }
+            return null;
         }
 
         // Sets config keys as sent; a network device given without a MAC address ("virtio,bridge=vmbr0") gets one.

@@ -239,11 +239,13 @@ namespace SmartDeployment.Tests.ProxmoxActions
             Assert.Equal(("Virtual Machines Moref 2.200", "order=1,down=300", "file=local-lvm:1,format=raw,pre-enrolled-keys=1"), ((string)config["tags"], (string)config["startup"], (string)config["efidisk0"]));
 
             var storage = new ProxmoxAssignStorage { ComputerName = Node, VirtualMachineId = vmid, ScsiHardware = "virtio-scsi-single", StorageDeviceIds = new Dictionary<string, string> { { "/dev/disk/by-id/ata-DATA1", "SSYDATA1" } } }.Execute();
-            var iso = new ProxmoxAttachVMIsoDevice { ComputerName = Node, VirtualMachineId = vmid, StorageDevice = "local", IsoName = "autounattend-ssy1.iso", Index = 1 }.Execute();
+            var iso = new ProxmoxAttachVMIsoDevice { ComputerName = Node, VirtualMachineId = vmid, StorageDevice = "local", IsoName = "virtio-win.iso", Index = 1 }.Execute();
             var networks = new ProxmoxAttachVmNetworks { ComputerName = Node, VirtualMachineId = vmid, NetworkMapping = new Dictionary<int, string> { { 0, "virtio,bridge=vmbr0" }, { 1, "e1000,bridge=vmbr0" } } }.Execute();
             config = VmConfig(vmid);
             Assert.Equal((ResultState.Passed, ResultState.Passed, ResultState.Passed), (storage.State, iso.State, networks.State));
-            Assert.Equal(("/dev/disk/by-id/ata-DATA1,serial=SSYDATA1", "file=local:iso/autounattend-ssy1.iso,media=cdrom"), ((string)config["scsi0"], (string)config["ide1"]));
+            Assert.Equal(("/dev/disk/by-id/ata-DATA1,serial=SSYDATA1", "file=local:iso/virtio-win.iso,media=cdrom"), ((string)config["scsi0"], (string)config["ide1"]));
+            var unknownIso = Assert.ThrowsAny<Exception>(() => new ProxmoxAttachVMIsoDevice { ComputerName = Node, VirtualMachineId = vmid, StorageDevice = "local", IsoName = "never-uploaded.iso", Index = 2 }.Execute());
+            Assert.Equal("Mount ISO never-uploaded.iso on VM Id 301: volume 'local:iso/never-uploaded.iso' does not exist", unknownIso.Message);
 
             var start = new ProxmoxStartVirtualMachine { ComputerName = Node, VirtualMachineId = vmid }.Execute();
             var started = Follow(start.UPId);
@@ -261,6 +263,42 @@ namespace SmartDeployment.Tests.ProxmoxActions
             Assert.Throws<ActionParameterException>(() => new ProxmoxStartVirtualMachine { ComputerName = Node }.Execute());
             var missing = Assert.ThrowsAny<Exception>(() => new ProxmoxStartVirtualMachine { ComputerName = Node, VirtualMachineId = "399" }.Execute());
             Assert.StartsWith("Start VM 399:", missing.Message);
+        }
+
+        [Theory]
+        [InlineData("local", "win2022.iso", "storage 'local' does not support vm images")]
+        [InlineData("nosuchstorage", "win2022.iso", "storage 'nosuchstorage' does not exist")]
+        [InlineData("local-lvm", "never-uploaded.iso", "volume 'local:iso/never-uploaded.iso' does not exist")]
+        public void A_vm_whose_disk_the_node_cannot_hold_is_refused_and_not_created(string vmStorage, string isoFile, string reason)
+        {
+            Login();
+
+            var refused = Assert.ThrowsAny<Exception>(() => new CreateProxmoxVirtualMachine
+            {
+                ComputerName = Node, VirtualMachineId = "303", DisplayName = "ssy-refused", CpuCount = 2, RamSizeMb = 4096, DiskSizeGB = 64,
+                TargetVMStorageDeviceName = vmStorage, IsoFileName = isoFile, TargetISOStorageDeviceName = "local"
+            }.Execute());
+
+            Assert.Equal("Create virtual machine - ssy-refused : " + reason, refused.Message);
+            Assert.False(ProxmoxClusterClient.GetClient().Vms.GetVmConfig(Node, "303").Result.IsSuccess);
+        }
+
+        [Fact]
+        public void Starting_a_vm_that_needs_more_memory_than_the_node_has_free_ends_in_error()
+        {
+            Login();
+            const string vmid = "302";
+            Follow(new CreateProxmoxVirtualMachine
+            {
+                ComputerName = Node, VirtualMachineId = vmid, DisplayName = "ssy-large", CpuCount = 2, RamSizeMb = 65536, DiskSizeGB = 64,
+                TargetVMStorageDeviceName = "local-lvm", IsoFileName = "win2022.iso", TargetISOStorageDeviceName = "local"
+            }.Execute().UPId);
+
+            var start = new ProxmoxStartVirtualMachine { ComputerName = Node, VirtualMachineId = vmid }.Execute();
+            var task = Follow(start.UPId);
+
+            Assert.Equal(ResultState.Passed, start.State);
+            Assert.Equal((ResultState.Failed, "start failed: QEMU exited with code 1"), (task.State, task.ExitStatus));
         }
 
         [Fact]

@@ -103,7 +103,7 @@ namespace SmartDeployment.Tests.ProxmoxSDK
         public void Creates_a_vm_then_reads_and_updates_its_config()
         {
             var client = LoggedIn();
-            var iso = new Dictionary<int, string> { { 0, "file=local:iso/win.iso,media=cdrom" } };
+            var iso = new Dictionary<int, string> { { 0, "file=local:iso/win2022.iso,media=cdrom" } };
             var disk = new Dictionary<int, string> { { 0, "local-lvm:64" } };
 
             string upid = Upid(client.Vms.CreateVm(Node, 201, "ssy-vm1", "1", "q35", null, 0, "ovmf", 4, "host", null, 1, "8192", true, "win11",
