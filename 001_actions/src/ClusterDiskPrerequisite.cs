@@ -1,7 +1,6 @@
 using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Logging;
-using FailoverClusters.ObjectModel;
 using System;
 using System.Linq;
 
@@ -37,7 +36,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
 
    try
    {
-    var cluster = ClusterContext.Get(ComputerName, Credential, UsePacketPrivacy: false);
+    var cluster = ClusterContext.Get(ComputerName, Credential, usePacketPrivacy: false);
 
     if (cluster != null)
     {

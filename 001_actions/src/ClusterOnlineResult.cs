@@ -1,5 +1,4 @@
 using EvveVex.SmartDeployment.Common.Entity;
-using FailoverClusters.ObjectModel;
 
 namespace EvveVex.SmartDeployment.Actions.Validation
 {

@@ -1,7 +1,6 @@
 using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Logging;
-using FailoverClusters.ObjectModel;
 using System;
 using System.Linq;
 using System.Net;

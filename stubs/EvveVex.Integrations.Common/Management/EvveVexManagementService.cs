@@ -15,7 +15,7 @@ namespace EvveVex.Integrations.Common.Management
     /// <summary>
     /// Management of a Windows host.
     /// </summary>
-    public interface IEvveVexManagementService : IHostService, IManagementService, IIscsiInitiatorService
+    public interface IEvveVexManagementService : IHostService, IManagementService, IIscsiInitiatorService, IServerComponentService
     {
         /// <summary>Returns the Windows services matching a WQL condition.</summary>
         IEnumerable<Win32_Service> GetWinServices(string condition);
@@ -147,7 +147,7 @@ namespace EvveVex.Integrations.Common.Management
     /// <summary>
     /// Management of a Windows host over WMI.
     /// </summary>
-    public class EvveVexManagementService : HostService, IEvveVexManagementService, IProductService
+    public partial class EvveVexManagementService : HostService, IEvveVexManagementService, IProductService
     {
         private const string StorageNamespace = @"root\Microsoft\Windows\Storage";
         private const string StandardCimv2Namespace = @"root\standardcimv2";

@@ -60,7 +60,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
 
             try
             {
-                var cluster = ClusterContext.Get(ComputerName, Credential, throwOnError: false);
+                var cluster = ClusterContext.Get(ComputerName, Credential);
                 if (cluster == null)
                 {
                     throw new NullReferenceException();

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using EvveVex.SmartDeployment.Common;
-using EvveVex.SmartDeployment.Common.Attributes;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Logging;
 

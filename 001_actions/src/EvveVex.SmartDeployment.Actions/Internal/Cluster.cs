@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Management;
-using EvveVex.Integrations.Extensions;
 
 namespace EvveVex.SmartDeployment.Actions.Internal {
     /// <summary>

@@ -57,7 +57,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
 			var comparison = StringComparison.OrdinalIgnoreCase;
 			try
 			{
-				using (var virtualizationHost = VirtualizationContext.Get(ComputerName, Credential))
+				var virtualizationHost = VirtualizationContext.Get(ComputerName, Credential);
 				{
 					if (virtualizationHost != null)
 					{

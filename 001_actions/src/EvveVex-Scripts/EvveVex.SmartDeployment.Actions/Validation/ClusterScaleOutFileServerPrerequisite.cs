@@ -46,7 +46,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
             try
             {
                 var cluster =
-                    ClusterContext.Get(ComputerName, Credential, useCacheIfAvailable: false);
+                    ClusterContext.Get(ComputerName, Credential);
 
                 if (cluster != null)
                 {

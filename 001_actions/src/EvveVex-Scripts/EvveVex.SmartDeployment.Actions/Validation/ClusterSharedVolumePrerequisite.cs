@@ -47,7 +47,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
             try
             {
                 var cluster =
-                    ClusterContext.Get(ComputerName, Credential, useCacheIfAvailable: false);
+                    ClusterContext.Get(ComputerName, Credential);
 
                 if (cluster != null)
                 {

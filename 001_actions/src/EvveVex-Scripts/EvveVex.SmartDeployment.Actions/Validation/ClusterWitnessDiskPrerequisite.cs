@@ -50,7 +50,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
             try
             {
                 var cluster =
-                    ClusterContext.Get(ComputerName, Credential, useCacheIfAvailable: false);
+                    ClusterContext.Get(ComputerName, Credential);
 
                 if (cluster != null)
                 {

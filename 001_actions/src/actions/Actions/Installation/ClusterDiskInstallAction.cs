@@ -1,7 +1,6 @@
 using System.Management;
 using EvveVex.Integrations.Common.Management;
 using EvveVex.SmartDeployment.Common.Entity;
-using EvveVex.SmartDeployment.Common.Entity.Validation.Data;
 using EvveVex.SmartDeployment.Common.Logging;
 using EvveVex.SmartDeployment.Common.Management;
 

@@ -74,7 +74,7 @@ namespace EvveVex.SmartDeployment.Actions.Internal.Virtualization
             }
 
             var vmPath = new ManagementPath((string)outParameterList["ResultingSystem"]);
-            return GetInstanceList<ComputerSystem>(vmPath.Server)
+            return GetInstanceList<ComputerSystem>(vmPath.Server, null)
                 .First(vm => vm.Path.Equals(vmPath.Path, StringComparison.OrdinalIgnoreCase));
         }
     }

@@ -12,11 +12,10 @@ using System.IO;
 using System.Security.Principal;
 using EvveVex.SmartDeployment.Actions.Properties;
 using EvveVex.Integrations.Common.Management;
-using EvveVex.SmartDeployment.Common.Integration;
+using EvveVex.SmartDeployment.Common;
 using EvveVex.Integrations.Common.Management.root.CIMV2;
 using System.ServiceProcess;
 using System.Reflection;
-using FailoverClusters.ObjectModel;
 
 namespace EvveVex.SmartDeployment.Actions.Installation
 {

@@ -223,7 +223,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
 			bool valBefore = serializerSection.UseLegacySerializerGeneration;
 			string sectionName = serializerSection.SectionInformation.SectionName;
 
-			Action<bool> setLegacyMode = delegate(bool useLegacy)
+			System.Action<bool> setLegacyMode = delegate(bool useLegacy)
 			{
 			   serializerSection.UseLegacySerializerGeneration = useLegacy;
 

@@ -1,10 +1,7 @@
 using System;
 using EvveVex.SmartDeployment.Actions.Properties;
-using EvveVex.SmartDeployment.Actions.Storage.PowerShellScripts;
 using EvveVex.SmartDeployment.Common;
-using EvveVex.SmartDeployment.Common.PowerShell.Server;
 using EvveVex.SmartDeployment.Common.Entity;
-using EvveVex.SmartDeployment.Common.InteropServices.Win32;
 using EvveVex.SmartDeployment.Common.Logging;
 
 namespace EvveVex.SmartDeployment.Actions.Installation
@@ -24,7 +21,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
                 if (cluster == null)
                     throw new NullReferenceException();
                 if (!cluster.IsSharedVolumesEnabled)
-                    ClusterContext.EnableSharedVolumes();
+                    ClusterContext.EnableSharedVolumes(ComputerName, Credential, true);
 
             }
             catch (Exception ex)

@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
 using EvveVex.SmartDeployment.Actions.Properties;
-using EvveVex.SmartDeployment.Actions.Storage.PowerShellScripts;
 using EvveVex.SmartDeployment.Common;
-using EvveVex.SmartDeployment.Common.PowerShell.Server;
 using EvveVex.SmartDeployment.Common.Entity;
-using EvveVex.SmartDeployment.Common.InteropServices.Win32;
 using EvveVex.SmartDeployment.Common.Logging;
 
 namespace EvveVex.SmartDeployment.Actions.Installation

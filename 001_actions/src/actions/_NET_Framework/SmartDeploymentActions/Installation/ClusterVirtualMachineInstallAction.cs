@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using EvveVex.SmartDeployment.Actions.Properties;
 using EvveVex.SmartDeployment.Actions.Validation;
-using EvveVex.SmartDeployment.Actions.Virtualization.PowerShellScripts;
 using EvveVex.SmartDeployment.Common;
-using EvveVex.SmartDeployment.Common.PowerShell.Server;
 using EvveVex.SmartDeployment.Common.Entity;
-using EvveVex.SmartDeployment.Common.InteropServices.Win32;
 using EvveVex.SmartDeployment.Common.Logging;
-using EvveVex.SmartDeployment.Common.PowerShell;
 using Action = EvveVex.SmartDeployment.Common.Entity.Action;
 
 namespace EvveVex.SmartDeployment.Actions.Installation

@@ -1,0 +1,141 @@
+// Stand-in for EvveVex.Integrations.Common.Management.ServerComponent and the adding of server roles and features
+// (maker's shared library): through the Server Manager WMI provider (root\Microsoft\Windows\ServerManager,
+// MSFT_ServerManagerDeploymentTasks) with the real System.Management.
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Management;
+using System.Threading;
+using EvveVex.Integrations.Common.Core;
+
+namespace EvveVex.Integrations.Common.Management
+{
+    /// <summary>
+    /// Windows Server roles and features; the description is the feature's unique name.
+    /// </summary>
+    public enum ServerComponent
+    {
+        /// <summary>Failover clustering.</summary>
+        [Description("Failover-Clustering")]
+        FailoverClustering,
+
+        /// <summary>The failover cluster PowerShell module.</summary>
+        [Description("RSAT-Clustering-PowerShell")]
+        FailoverClusteringPowerShell,
+
+        /// <summary>Hyper-V.</summary>
+        [Description("Hyper-V")]
+        HyperV,
+
+        /// <summary>The Hyper-V PowerShell module.</summary>
+        [Description("Hyper-V-PowerShell")]
+        HyperVPowerShell,
+
+        /// <summary>Multipath I/O.</summary>
+        [Description("Multipath-IO")]
+        MultipathIO,
+
+        /// <summary>File server.</summary>
+        [Description("FS-FileServer")]
+        FileServer,
+
+        /// <summary>Data deduplication.</summary>
+        [Description("FS-Data-Deduplication")]
+        DataDeduplication,
+
+        /// <summary>Server for NFS.</summary>
+        [Description("FS-NFS-Service")]
+        NfsServer
+    }
+
+    /// <summary>
+    /// Adding server roles and features to a host.
+    /// </summary>
+    public interface IServerComponentService
+    {
+        /// <summary>Adds a role or feature (with its sub-features) and waits for the end.</summary>
+        /// <param name="component">The role or feature.</param>
+        /// <param name="includeManagementTools">Also adds its management tools.</param>
+        /// <param name="restartNeeded">Whether the host must restart to finish.</param>
+        void AddServerComponent(ServerComponent component, bool includeManagementTools, out bool restartNeeded);
+    }
+
+    public partial class EvveVexManagementService
+    {
+        private const string ServerManagerNamespace = @"root\Microsoft\Windows\ServerManager";
+        private const uint RequestInProgress = 0;
+        private const uint RequestCompleted = 1;
+
+        /// <inheritdoc />
+        public void AddServerComponent(ServerComponent component, bool includeManagementTools, out bool restartNeeded)
+        {
+            var scope = GetScope(ServerManagerNamespace);
+            using (var tasks = new ManagementClass(scope, new ManagementPath("MSFT_ServerManagerDeploymentTasks"), null))
+            using (var descriptorClass = new ManagementClass(scope, new ManagementPath("MSFT_ServerManagerServerComponentDescriptor"), null))
+            {
+                var names = new[] { component.GetDescription() };
+                if (includeManagementTools)
+                    names = names.Concat(ManagementTools(tasks, names[0])).ToArray();
+                var descriptors = names.Select(n =>
+                {
+                    var descriptor = descriptorClass.CreateInstance();
+                    descriptor["UniqueName"] = n;
+                    return descriptor.GetText(TextFormat.WmiDtd20);
+                }).ToArray();
+
+                var requestGuid = Guid.NewGuid().ToString();
+                var inParams = tasks.GetMethodParameters("AddServerComponentAsync");
+                inParams["RequestGuid"] = requestGuid;
+                inParams["ServerComponentDescriptors"] = descriptors;
+                inParams["ScanForUpdates"] = false;
+                tasks.InvokeMethod("AddServerComponentAsync", inParams, null);
+
+                var stateParams = tasks.GetMethodParameters("GetAlterationRequestState");
+                stateParams["RequestGuid"] = requestGuid;
+                while (true)
+                {
+                    var outParams = tasks.InvokeMethod("GetAlterationRequestState", stateParams, null);
+                    var state = (ManagementBaseObject)outParams["AlterationRequestState"];
+                    var requestState = Convert.ToUInt32(state["RequestState"]);
+                    if (requestState == RequestCompleted)
+                    {
+                        var installed = outParams["ServerComponents"] as ManagementBaseObject[] ?? new ManagementBaseObject[0];
+                        restartNeeded = installed.Any(c => Convert.ToBoolean(c["RestartNeeded"]));
+                        return;
+                    }
+                    if (requestState != RequestInProgress)
+                        throw new InvalidOperationException(string.Format("Adding {0} on {1} failed.", names[0], Server));
+                    Thread.Sleep(1000);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The unique names of the management tools of a feature (its Features-on-Demand "RSAT" companions).
+        /// </summary>
+        private static string[] ManagementTools(ManagementClass tasks, string uniqueName)
+        {
+            var requestGuid = Guid.NewGuid().ToString();
+            var inParams = tasks.GetMethodParameters("GetServerComponentsAsync");
+            inParams["RequestGuid"] = requestGuid;
+            tasks.InvokeMethod("GetServerComponentsAsync", inParams, null);
+
+            var stateParams = tasks.GetMethodParameters("GetEnumerationRequestState");
+            stateParams["RequestGuid"] = requestGuid;
+            while (true)
+            {
+                var outParams = tasks.InvokeMethod("GetEnumerationRequestState", stateParams, null);
+                var state = (ManagementBaseObject)outParams["EnumerationRequestState"];
+                if (Convert.ToUInt32(state["RequestState"]) != RequestInProgress)
+                {
+                    var components = outParams["ServerComponents"] as ManagementBaseObject[] ?? new ManagementBaseObject[0];
+                    return components.Select(c => Convert.ToString(c["UniqueName"]))
+                        .Where(n => n.StartsWith("RSAT-", StringComparison.OrdinalIgnoreCase)
+                                    && n.IndexOf(uniqueName.Split('-')[0], StringComparison.OrdinalIgnoreCase) >= 0)
+                        .ToArray();
+                }
+                Thread.Sleep(1000);
+            }
+        }
+    }
+}
