@@ -2,6 +2,7 @@
 // (maker's shared library): through the Server Manager WMI provider (root\Microsoft\Windows\ServerManager,
 // MSFT_ServerManagerDeploymentTasks) with the real System.Management.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Management;
@@ -66,6 +67,16 @@ namespace EvveVex.Integrations.Common.Management
         private const uint RequestInProgress = 0;
         private const uint RequestCompleted = 1;
 
+        /// <summary>
+        /// The unique names of the management tools of the roles and features that have some.
+        /// </summary>
+        private static readonly Dictionary<ServerComponent, string[]> ManagementTools = new Dictionary<ServerComponent, string[]>
+        {
+            { ServerComponent.FailoverClustering, new[] { "RSAT-Clustering", "RSAT-Clustering-Mgmt", "RSAT-Clustering-PowerShell" } },
+            { ServerComponent.HyperV, new[] { "RSAT-Hyper-V-Tools", "Hyper-V-Tools", "Hyper-V-PowerShell" } },
+            { ServerComponent.NfsServer, new[] { "RSAT-NFS-Admin" } }
+        };
+
         /// <inheritdoc />
         public void AddServerComponent(ServerComponent component, bool includeManagementTools, out bool restartNeeded)
         {
@@ -74,8 +85,9 @@ namespace EvveVex.Integrations.Common.Management
             using (var descriptorClass = new ManagementClass(scope, new ManagementPath("MSFT_ServerManagerServerComponentDescriptor"), null))
             {
                 var names = new[] { component.GetDescription() };
-                if (includeManagementTools)
-                    names = names.Concat(ManagementTools(tasks, names[0])).ToArray();
+                string[] tools;
+                if (includeManagementTools && ManagementTools.TryGetValue(component, out tools))
+                    names = names.Concat(tools).ToArray();
                 var descriptors = names.Select(n =>
                 {
                     var descriptor = descriptorClass.CreateInstance();
@@ -107,34 +119,6 @@ namespace EvveVex.Integrations.Common.Management
                         throw new InvalidOperationException(string.Format("Adding {0} on {1} failed.", names[0], Server));
                     Thread.Sleep(1000);
                 }
-            }
-        }
-
-        /// <summary>
-        /// The unique names of the management tools of a feature (its Features-on-Demand "RSAT" companions).
-        /// </summary>
-        private static string[] ManagementTools(ManagementClass tasks, string uniqueName)
-        {
-            var requestGuid = Guid.NewGuid().ToString();
-            var inParams = tasks.GetMethodParameters("GetServerComponentsAsync");
-            inParams["RequestGuid"] = requestGuid;
-            tasks.InvokeMethod("GetServerComponentsAsync", inParams, null);
-
-            var stateParams = tasks.GetMethodParameters("GetEnumerationRequestState");
-            stateParams["RequestGuid"] = requestGuid;
-            while (true)
-            {
-                var outParams = tasks.InvokeMethod("GetEnumerationRequestState", stateParams, null);
-                var state = (ManagementBaseObject)outParams["EnumerationRequestState"];
-                if (Convert.ToUInt32(state["RequestState"]) != RequestInProgress)
-                {
-                    var components = outParams["ServerComponents"] as ManagementBaseObject[] ?? new ManagementBaseObject[0];
-                    return components.Select(c => Convert.ToString(c["UniqueName"]))
-                        .Where(n => n.StartsWith("RSAT-", StringComparison.OrdinalIgnoreCase)
-                                    && n.IndexOf(uniqueName.Split('-')[0], StringComparison.OrdinalIgnoreCase) >= 0)
-                        .ToArray();
-                }
-                Thread.Sleep(1000);
             }
         }
     }
