@@ -11,7 +11,7 @@ namespace EvveVex.SmartDeployment.Actions.TIN
         public override RemotePowerShellActionResult Execute()
         {
             RemotePowerShellActionResult result = base.Execute();
-            if (result.RawResult)
+            if ((bool)result.RawResult)
             {
                 result.State = ResultState.Success;
             }

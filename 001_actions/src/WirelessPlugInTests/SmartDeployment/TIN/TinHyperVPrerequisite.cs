@@ -17,7 +17,7 @@ namespace EvveVex.SmartDeployment.Actions.TIN
             {
                 throw new NullReferenceException();
             }
-            result.IsHyperVInstalledCompletely = result.RawResult;
+            result.IsHyperVInstalledCompletely = (bool)result.RawResult;
 
             // Updated Result State
             result.State = ResultState.Success;

@@ -19,11 +19,11 @@ namespace EvveVex.SmartDeployment.Actions.TIN
             {
                 if (!(result.RawResult is IEnumerable))
                 {
-                    result.IsRestartNeeded = result.RawResult.RestartNeeded;
+                    result.IsRestartNeeded = ((dynamic)result.RawResult).RestartNeeded;
                 }
                 else
                 {
-                    foreach (dynamic res in result.RawResult)
+                    foreach (dynamic res in (IEnumerable)result.RawResult)
                     {
                         if (res.RestartNeeded)
                         {
