@@ -87,7 +87,7 @@ namespace EvveVex.SmartDeployment.Actions.Vim
                     regInfo = (ProviderRegInfo)xString.Deserialize(sr);
                 }
 
-                var name = string.Format(Resources.VasaProviderNameFormat, regInfo.Fqdn);
+                var name = string.Format(Resources.VasaProviderNameFormat, regInfo.Fqdn, VasaProviderPort);
                 // Provider name should be up to 80 characters only
                 if (name.Length > 80)
                 {
