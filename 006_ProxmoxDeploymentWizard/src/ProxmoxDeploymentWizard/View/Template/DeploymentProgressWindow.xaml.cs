@@ -1,0 +1,47 @@
+using System.Windows;
+using ProxmoxDeploymentWizard.Helper;
+using ProxmoxDeploymentWizard.ViewModel;
+
+namespace ProxmoxDeploymentWizard.View.Template
+{
+    /// <summary>
+    /// Interaction logic for DeploymentProgressWindow.xaml: starts the deployment as soon as it opens.
+    /// </summary>
+    public partial class DeploymentProgressWindow : Window, IMessageBoxService
+    {
+        public DeploymentProgressWindow()
+        {
+            InitializeComponent();
+            var viewModel = new DeploymentProgressViewModel();
+            viewModel.CloseAction = Close;
+            viewModel.MessageBoxService = this;
+            DataContext = viewModel;
+        }
+
+        private DeploymentProgressViewModel ViewModel => (DeploymentProgressViewModel)DataContext;
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            ViewModel.StartDeployment();
+        }
+
+        // While the deployment runs the button aborts it (when the ShowAbortButton setting allows); afterwards it closes the window.
+        private void ExitButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (!ViewModel.IsDeployProgress)
+            {
+                ViewModel.CloseAction();
+                return;
+            }
+
+            ViewModel.AbortRequested = true;
+            ((FrameworkElement)sender).IsEnabled = false;
+            AbortText.Text = Properties.Resources.DeploymentAbortNotification;
+            WizardController.GetInstance().EngineController.Engine.AbortActionThreads();
+        }
+
+        MessageBoxResult IMessageBoxService.Show(string message, string caption) => WindowMessageBox.Show(this, message, caption);
+
+        MessageBoxResult IMessageBoxService.Show(string message, string caption, MessageBoxButton button, MessageBoxImage image) => WindowMessageBox.Show(this, message, caption, button, image);
+    }
+}
