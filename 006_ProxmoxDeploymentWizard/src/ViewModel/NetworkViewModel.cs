@@ -2,7 +2,7 @@ namespace ProxmoxDeploymentWizard.ViewModel
 {
     using EvveVex.Integrations.Common.Core;
     using EvveVex.SmartDeployment.Clients.Common.WpfHelper;
-    using EvveVex.SmartDeployment.Templates;
+    using EvveVex.SmartDeployment.Templates; using ProxmoxGuestOS = EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
     using System;
     using System.Globalization;
     using System.Linq;

@@ -4,7 +4,6 @@ namespace ProxmoxDeploymentWizard.Helper
 {
     using System.Windows;
     using EvveVex.SmartDeployment.Engine.Common;
-    using EvveVex.SmartDeployment.Engine.Common.Workflow;
 
     public class UnattendedMessageBoxService : IMessageBoxService
     {

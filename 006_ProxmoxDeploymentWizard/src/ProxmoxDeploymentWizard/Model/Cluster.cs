@@ -11,7 +11,6 @@ using EvveVex.SmartDeployment.Extensions.Controllers;
 using EvveVex.SmartDeployment.Templates.Config;
 using EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
 using EvveVex.SmartDeployment.Templates.ProxmoxGuestOS.XmlTemplate;
-using ProxmoxDeploymentWizard.Actions;
 using ProxmoxDeploymentWizard.Properties;
 using Resources = ProxmoxDeploymentWizard.Properties.Resources;
 

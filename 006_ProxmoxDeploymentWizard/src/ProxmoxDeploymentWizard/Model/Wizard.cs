@@ -3,12 +3,8 @@ using System.Net;
 
 using CommandLine;
 using EvveVex.SmartDeployment.Engine.Common;
-using EvveVex.SmartDeployment.Extentions;
-using EvveVex.SmartDeployment.Extentions.Attributes;
-using EvveVex.SmartDeployment.Extentions.Model;
-using EvveVex.SmartDeployment.Templates;
+using EvveVex.SmartDeployment.Templates; using ProxmoxGuestOS = EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
 using EvveVex.Integrations.Common.Core;
-using EvveVex.SmartDeployment.Engine.Common.Workflow;
 
 namespace ProxmoxDeploymentWizard.Model
 {

@@ -24,7 +24,7 @@ namespace ProxmoxDeploymentWizard.ViewModel
 {
    public class MainViewModel : MainWindowViewModel
    {
-      public Action CloseAction { get; set; }
+      public System.Action CloseAction { get; set; }
 
       public IDialogService DialogService { get; set; }
 
@@ -363,7 +363,7 @@ namespace ProxmoxDeploymentWizard.ViewModel
       {
          try
          {
-            Process.Start(@"http://www.vendor.example/SSV-WebHelp/Welcome.htm");
+            Process.Start(new ProcessStartInfo(@"http://www.vendor.example/SSV-WebHelp/Welcome.htm") { UseShellExecute = true });
          }
          catch
          {

@@ -1,5 +1,4 @@
 using EvveVex.SmartDeployment.Clients.Common.WpfHelper;
-using EvveVex.SmartDeployment.Common.Extensions;
 using EvveVex.SmartDeployment.Engine.Common.Validation;
 using EvveVex.SmartDeployment.Extensions;
 using ProxmoxDeploymentWizard.Model;

@@ -7,7 +7,6 @@ using EvveVex.SmartDeployment.Engine.Templates;
 using EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
 using ProxmoxDeploymentWizard.Model;
 using ProxmoxDeploymentWizard.ViewModel.Template;
-using ProxmoxDeploymentWizard.Video;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -540,6 +539,7 @@ namespace ProxmoxDeploymentWizard.ViewModel
             {
                 _tier = value;
                 OnPropertyChanged(nameof(Tier));
+                TierChanged?.Invoke(this, EventArgs.Empty);
                 DeviceChanged?.Invoke(this, EventArgs.Empty);
             }
         }
