@@ -115,7 +115,7 @@ namespace ProxmoxDeploymentWizard.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("Downloads\\ssy-plugin.deb")]
+        [global::System.Configuration.DefaultSettingValueAttribute("ssy-plugin.deb")]
         public string EvveVexPluginInstallerPath {
             get {
                 return ((string)(this["EvveVexPluginInstallerPath"]));
@@ -124,7 +124,7 @@ namespace ProxmoxDeploymentWizard.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("Downloads\\WindowsServer2016.iso")]
+        [global::System.Configuration.DefaultSettingValueAttribute("InstallationMedia.iso")]
         public string InstallationMedia {
             get {
                 return ((string)(this["InstallationMedia"]));
@@ -133,7 +133,7 @@ namespace ProxmoxDeploymentWizard.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("Downloads\\WindowsServer2019.iso")]
+        [global::System.Configuration.DefaultSettingValueAttribute("InstallationMedia2019.iso")]
         public string InstallationMedia2019 {
             get {
                 return ((string)(this["InstallationMedia2019"]));
@@ -142,7 +142,7 @@ namespace ProxmoxDeploymentWizard.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("Downloads\\WindowsServer2022.iso")]
+        [global::System.Configuration.DefaultSettingValueAttribute("InstallationMedia2022.iso")]
         public string InstallationMedia2022 {
             get {
                 return ((string)(this["InstallationMedia2022"]));
@@ -151,7 +151,7 @@ namespace ProxmoxDeploymentWizard.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("Downloads\\WindowsServer2025.iso")]
+        [global::System.Configuration.DefaultSettingValueAttribute("InstallationMedia2025.iso")]
         public string InstallationMedia2025 {
             get {
                 return ((string)(this["InstallationMedia2025"]));
@@ -160,7 +160,7 @@ namespace ProxmoxDeploymentWizard.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("Downloads\\WindowsServer2019Core.iso")]
+        [global::System.Configuration.DefaultSettingValueAttribute("InstallationMediaCore2019.iso")]
         public string InstallationMediaCore2019 {
             get {
                 return ((string)(this["InstallationMediaCore2019"]));
@@ -169,7 +169,7 @@ namespace ProxmoxDeploymentWizard.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("Downloads\\WindowsServer2022Core.iso")]
+        [global::System.Configuration.DefaultSettingValueAttribute("InstallationMediaCore2022.iso")]
         public string InstallationMediaCore2022 {
             get {
                 return ((string)(this["InstallationMediaCore2022"]));
@@ -178,7 +178,7 @@ namespace ProxmoxDeploymentWizard.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("Downloads\\WindowsServer2025Core.iso")]
+        [global::System.Configuration.DefaultSettingValueAttribute("InstallationMediaCore2025.iso")]
         public string InstallationMediaCore2025 {
             get {
                 return ((string)(this["InstallationMediaCore2025"]));
@@ -290,9 +290,9 @@ namespace ProxmoxDeploymentWizard.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("80")]
-        public ulong PreferredDiskSize {
+        public int PreferredDiskSize {
             get {
-                return ((ulong)(this["PreferredDiskSize"]));
+                return ((int)(this["PreferredDiskSize"]));
             }
         }
         
