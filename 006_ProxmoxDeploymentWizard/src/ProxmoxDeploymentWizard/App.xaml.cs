@@ -47,10 +47,10 @@ namespace ProxmoxDeploymentWizard
             }
             catch (Exception ex)
             {
-                var errorMessage = string.Format(Properties.Resources.AppControllerInitializationFailed, ex.Message.TrimEnd('.') + ".");
+                var errorMessage = string.Format(ProxmoxDeploymentWizard.Properties.Resources.AppControllerInitializationFailed, ex.Message.TrimEnd('.') + ".");
                 Log.Write(errorMessage);
                 if (Wizard.GetInstance().WizardType == WizardType.DefaultUI)
-                    MessageBox.Show(errorMessage, Properties.Resources.MainDisplayName, MessageBoxButton.OK,
+                    MessageBox.Show(errorMessage, ProxmoxDeploymentWizard.Properties.Resources.MainDisplayName, MessageBoxButton.OK,
                         MessageBoxImage.Error);
                 Environment.Exit(-1);
             }

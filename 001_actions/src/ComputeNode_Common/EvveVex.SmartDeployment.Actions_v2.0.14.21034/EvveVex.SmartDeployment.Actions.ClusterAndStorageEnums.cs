@@ -220,14 +220,26 @@ namespace EvveVex.SmartDeployment.Actions.GuestOs
         [Description("Windows Server 2022")]
         Server2022,
         [Description("Windows Server 2025")]
-        Server2025
+        Server2025,
+        // The names the wizard uses for the same versions.
+        [Description("Windows Server 2019")]
+        WindowsServer2019 = Server2019,
+        [Description("Windows Server 2022")]
+        WindowsServer2022 = Server2022,
+        [Description("Windows Server 2025")]
+        WindowsServer2025 = Server2025
     }
     public enum OperatingSystemType
     {
         [Description("Desktop Experience")]
         DesktopExperience,
         [Description("Core")]
-        Core
+        Core,
+        // The names the wizard uses for the same editions.
+        [Description("Desktop Experience")]
+        Full = DesktopExperience,
+        [Description("Core")]
+        WindowsCore = Core
     }
 }
 namespace EvveVex.SmartDeployment.Actions

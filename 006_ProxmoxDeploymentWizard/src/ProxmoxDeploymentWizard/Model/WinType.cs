@@ -4,6 +4,7 @@ namespace ProxmoxDeploymentWizard.Model
     {
         DesktopExperience,
         Core,
-        All
+        All,
+        Full = DesktopExperience // the name DownloadViewModel uses
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 
-using CommandLine;
+using CommandLine; using Parser = CommandLine.Parser;
 using EvveVex.SmartDeployment.Engine.Common;
 using EvveVex.SmartDeployment.Templates; using ProxmoxGuestOS = EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
 using EvveVex.Integrations.Common.Core;

@@ -2,8 +2,6 @@
 
 using EvveVex.SmartDeployment.Actions.ProxmoxGuestOs_Common;
 using EvveVex.SmartDeployment.Engine.Common.Validation;
-using EvveVex.SmartDeployment.Engine.Model.Unattended;
-using EvveVex.SmartDeployment.Engine.Templates;
 using EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
 using ProxmoxDeploymentWizard.Model;
 using ProxmoxDeploymentWizard.ViewModel.Template;
