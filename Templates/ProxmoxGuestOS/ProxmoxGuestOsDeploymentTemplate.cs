@@ -72,11 +72,16 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         /// </summary>
         public override void SetMethods()
         {
-            SetMethod("Query^Login", parent => Run(parent, new QueryProxmoxCluster
+            SetMethod("Query^Login", parent =>
             {
-                ComputerName = Configuration.ClusterConnection?.Host,
-                Credential = Configuration.ClusterConnection?.Credential
-            }.Execute()));
+                // A new login talks to the configured cluster with a new client.
+                ProxmoxClusterClient.ResetClient();
+                return Run(parent, new QueryProxmoxCluster
+                {
+                    ComputerName = Configuration.ClusterConnection?.Host,
+                    Credential = Configuration.ClusterConnection?.Credential
+                }.Execute());
+            });
             SetMethod("Query^Nodes", QueryNodes);
             SetMethod("Query^Settings", QuerySettings);
             SetMethod("Load^ReadXmlTemplate", ReadXmlTemplate);

@@ -16,11 +16,24 @@ namespace SmartDeployment.Tests.ProxmoxSDK
         public const string Password = "test-password";
         public const string Node = "localhost";
 
-        private readonly WebApplication _server;
+        private static readonly string DefaultCluster = Path.Combine(AppContext.BaseDirectory, "007_ProxmoxSDK", "proxmox-cluster.json");
+
+        private WebApplication _server;
 
         public ProxmoxServerFixture()
         {
-            _server = ProxmoxServer.Start(Cluster.Load(Path.Combine(AppContext.BaseDirectory, "007_ProxmoxSDK", "proxmox-cluster.json")));
+            _server = ProxmoxServer.Start(Cluster.Load(DefaultCluster));
+        }
+
+        /// <summary>
+        /// Serves a fresh cluster from <paramref name="dataFile"/> (null: the default one) in place of the running one.
+        /// </summary>
+        public Cluster Serve(string dataFile)
+        {
+            var cluster = Cluster.Load(dataFile ?? DefaultCluster);
+            _server.StopAsync().GetAwaiter().GetResult();
+            _server = ProxmoxServer.Start(cluster);
+            return cluster;
         }
 
         public void Dispose()
