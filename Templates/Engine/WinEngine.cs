@@ -202,7 +202,7 @@ namespace EvveVex.SmartDeployment.Engine.Workflow
             ActionStarting?.Invoke(node);
             action.SetStatus(OperationActionStatus.InProgress);
 
-            var run = Task.Run(() =>
+            var run = token.IsCancellationRequested ? Task.FromCanceled<OperationActionResult>(token) : Task.Run(() =>
             {
                 var e = new ActionResultArguments();
                 var result = action.Do(e);
@@ -221,7 +221,7 @@ namespace EvveVex.SmartDeployment.Engine.Workflow
                 run.Wait(token);
                 actionResult = run.Result;
             }
-            catch (OperationCanceledException)
+            catch (Exception ex) when (ex is OperationCanceledException || ex.InnerException is OperationCanceledException)
             {
                 actionResult = OperationActionResult.Failed;
                 action.Details = "Aborted.";

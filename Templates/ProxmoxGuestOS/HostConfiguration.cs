@@ -61,6 +61,11 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         /// </summary>
         public long RamSizeMb { get; set; }
 
+        /// <summary>
+        /// Gets or sets the node's address on its management bridge (where its shell is reached).
+        /// </summary>
+        public string ManagementAddress { get; set; }
+
         /// <inheritdoc />
         public override string VMStorage { get => TargetVMStorageDevice?.Name; set => TargetVMStorageDevice = value == null ? null : new VMDiskStorageDrive(Id, value); }
 

@@ -48,7 +48,8 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
             "@LoadXmlConfiguration\nLoad^(ReadXmlTemplate,BuildConfiguration)\n" +
             BuildMap +
             ".\n" +
-            "CpuCount=4|RamSizeMb=8192|DiskMaxSizeBytes=107374182400|VmSockets=1|TimeoutInMinutes=60|AdministratorName=Administrator|LanguagePackTag=en-US\n" +
+            "CpuCount=4|RamSizeMb=8192|DiskMaxSizeBytes=107374182400|VmSockets=1|TimeoutInMinutes=60|AdministratorName=Administrator|LanguagePackTag=en-US|" +
+            "CpuProcessor=host|NetworkModel=virtio|ScsiHardware=virtio-scsi-single|OStype=win11|VmBIOS=ovmf|VmHardwareModel=q35|VirtualMachineAgent=1\n" +
             ".\n"
         };
 
@@ -72,16 +73,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         /// </summary>
         public override void SetMethods()
         {
-            SetMethod("Query^Login", parent =>
-            {
-                // A new login talks to the configured cluster with a new client.
-                ProxmoxClusterClient.ResetClient();
-                return Run(parent, new QueryProxmoxCluster
-                {
-                    ComputerName = Configuration.ClusterConnection?.Host,
-                    Credential = Configuration.ClusterConnection?.Credential
-                }.Execute());
-            });
+            SetMethod("Query^Login", Login);
             SetMethod("Query^Nodes", QueryNodes);
             SetMethod("Query^Settings", QuerySettings);
             SetMethod("Load^ReadXmlTemplate", ReadXmlTemplate);
@@ -110,6 +102,17 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         #endregion
 
         #region QueryData
+
+        private OperationActionResult Login(OperationAction parent)
+        {
+            // A new login talks to the configured cluster with a new client.
+            ProxmoxClusterClient.ResetClient();
+            return Run(parent, new QueryProxmoxCluster
+            {
+                ComputerName = Configuration.ClusterConnection?.Host,
+                Credential = Configuration.ClusterConnection?.Credential
+            }.Execute());
+        }
 
         private List<string> _nodeNames = new List<string>();
 
@@ -169,6 +172,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
                 }));
 
                 var managementBridge = settings.Bridges.FirstOrDefault(b => !string.IsNullOrEmpty(b.Gateway) && !string.IsNullOrEmpty(b.Address));
+                hosts.Last().ManagementAddress = managementBridge?.Address;
                 if (managementBridge != null && hosts.Count == 1)
                     DefaultManagementNetwork(managementBridge);
             }

@@ -51,9 +51,9 @@ namespace SmartDeployment.Tests.Templates
         /// <summary>
         /// Cluster.ConnectAndQueryData.
         /// </summary>
-        public StepRunResult ConnectAndQueryData(string address = "127.0.0.1", string password = ProxmoxServerFixture.Password)
+        public StepRunResult ConnectAndQueryData(string address = "127.0.0.1", string password = ProxmoxServerFixture.Password, string user = ProxmoxServerFixture.User)
         {
-            Configuration.ClusterConnection = new StorableConnectionData { Host = address, Credential = new NetworkCredential(ProxmoxServerFixture.User, password) };
+            Configuration.ClusterConnection = new StorableConnectionData { Host = address, Credential = new NetworkCredential(user, password) };
             TemplateProgress.Reset();
             return TemplateCtrl.QueryData().Result;
         }
