@@ -2,10 +2,8 @@ using EvveVex.Executive;
 using EvveVex.SmartDeployment.Actions.Validation;
 using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
-using EvveVex.SmartDeployment.Common.Entity.Resource;
 using EvveVex.SmartDeployment.Common.Executive;
 using EvveVex.SmartDeployment.Common.Logging;
-using EvveVex.SmartDeployment.Engine.Common.ResourceAdaptation;
 
 namespace EvveVex.SmartDeployment.Actions.Installation
 {

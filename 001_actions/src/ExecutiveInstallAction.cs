@@ -112,7 +112,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             ExecutiveInstallResult result = base.Execute() ?? new ExecutiveInstallResult();
             try
             {
-                ExecutivePrerequisite awaiter = new ExecutivePrerequisite { ComputerName = ComputerName, Credential = Credential, Version = new Version(), BuildNumber = new Version() };
+                Validation.ExecutivePrerequisite awaiter = new Validation.ExecutivePrerequisite { ComputerName = ComputerName, Credential = Credential, Version = new Version(), BuildNumber = new Version() };
                 ExecutiveResult executivePrerequisite = awaiter.Execute();
                 if (executivePrerequisite.ActualVersion != null || executivePrerequisite.ActualBuildNumber != null || !string.IsNullOrEmpty(executivePrerequisite.InstallPath))
                 {
@@ -200,7 +200,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
                                 if (remoteDirectory != null)
                                 {
                                     string remoteDir = string.Format(@"\\{0}\{1}", ComputerName, remoteDirectory.Replace(":", "$"));
-                                    Action delete = delegate
+                                    System.Action delete = delegate
                                     {
                                         if (Directory.Exists(remoteDir))
                                         {
@@ -298,7 +298,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             string folder = Guid.NewGuid().ToString();
             string[] components = FindComponents();
 
-            Action distribute = delegate
+            System.Action distribute = delegate
             {
                 DirectoryInfo distributionDirectory = Directory.CreateDirectory($@"\\{ComputerName}\{disk.Replace(":", "$")}\{folder}");
 

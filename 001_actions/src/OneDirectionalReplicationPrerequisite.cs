@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ClientProxies;
+using EvveVex.Executive.ClientProxies;
 using EvveVex.Executive;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Executive;

@@ -35,7 +35,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             PoolInstallResult result = base.Execute() ?? new PoolInstallResult();
             try
             {
-                ClientProxies.IBaseServiceAgent<ServiceProxy> serviceProxy = ServiceProxy.Connect(ComputerName, Credential);
+                EvveVex.Executive.ClientProxies.IBaseServiceAgent<ServiceProxy> serviceProxy = ServiceProxy.Connect(ComputerName, Credential);
 
                 ServerHostData[] servers = serviceProxy.StorageProxy.GetServers();
                 if (!string.IsNullOrWhiteSpace(ServerName))

@@ -38,7 +38,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             PortLoopInstallResult result = base.Execute() ?? new PortLoopInstallResult();
             try
             {
-                ClientProxies.IBaseServiceAgent<ServiceProxy> serviceProxy = ServiceProxy.Connect(ComputerName, Credential);
+                EvveVex.Executive.ClientProxies.IBaseServiceAgent<ServiceProxy> serviceProxy = ServiceProxy.Connect(ComputerName, Credential);
 
                 ScsiPortData[] ports = serviceProxy.StorageProxy.GetPorts();
                 iScsiSessionData[] sessions = serviceProxy.StorageProxy.GetiScsiSessions();

@@ -319,7 +319,16 @@ namespace EvveVex.Executive
     public enum VirtualDiskStatus
     {
         Online = 0,
-        Offline = 1
+        Offline = 1,
+        RedundancyFailed = 2
+    }
+
+    /// <summary>
+    /// The status of a virtual disk under the name the health checks use: healthy is online with every copy.
+    /// </summary>
+    public static class DiskStatus
+    {
+        public const VirtualDiskStatus Healthy = VirtualDiskStatus.Online;
     }
 
     public class VirtualDiskData : Identifiable
@@ -380,6 +389,22 @@ namespace EvveVex.Executive
         public string Alias { get; set; }
         public string Description { get; set; }
         public string ExtendedCaption { get; set; }
+    }
+
+    /// <summary>
+    /// The port roles under the names some callers use.
+    /// </summary>
+    public static class PortRoles
+    {
+        public const PortRole Target = PortRole.Target;
+    }
+
+    /// <summary>
+    /// The server port roles under the names some callers use.
+    /// </summary>
+    public static class ServerScsiPortRole
+    {
+        public const PortRole Target = PortRole.Target;
     }
 
     public class ServerPortPropertiesData

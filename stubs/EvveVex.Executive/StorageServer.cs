@@ -597,9 +597,10 @@ namespace EvveVex.Executive
         {
             foreach (var disk in _virtualDisks)
             {
-                disk.DiskStatus = _servers.Any(s => (s.Id == disk.FirstHostId || s.Id == disk.SecondHostId) && s.State == ServerState.Online)
-                    ? VirtualDiskStatus.Online
-                    : VirtualDiskStatus.Offline;
+                // online with every copy, offline with none, else the redundancy has failed
+                var online = _servers.Count(s => (s.Id == disk.FirstHostId || s.Id == disk.SecondHostId) && s.State == ServerState.Online);
+                var copies = disk.SecondHostId == null ? 1 : 2;
+                disk.DiskStatus = online == copies ? VirtualDiskStatus.Online : online == 0 ? VirtualDiskStatus.Offline : VirtualDiskStatus.RedundancyFailed;
             }
             return _virtualDisks.ToArray();
         }

@@ -147,7 +147,7 @@ namespace EvveVex.Integrations.Common.Management
     /// <summary>
     /// Management of a Windows host over WMI.
     /// </summary>
-    public class EvveVexManagementService : HostService, IEvveVexManagementService, IProductService
+    public partial class EvveVexManagementService : HostService, IEvveVexManagementService, IProductService
     {
         private const string StorageNamespace = @"root\Microsoft\Windows\Storage";
         private const string StandardCimv2Namespace = @"root\standardcimv2";

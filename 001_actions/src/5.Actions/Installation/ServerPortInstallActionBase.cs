@@ -56,7 +56,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             return basicCheck;
         }
 
-        protected void WaitReinitialization(ClientProxies.IBaseServiceAgent<ServiceProxy> agent, string physicalName)
+        protected void WaitReinitialization(EvveVex.Executive.ClientProxies.IBaseServiceAgent<ServiceProxy> agent, string physicalName)
         {
             var checkInterval = TimeSpan.FromSeconds(2);
             int nReady = 0;
@@ -78,7 +78,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             }
         }
 
-        protected bool IsPortReady(ClientProxies.IBaseServiceAgent<ServiceProxy> agent, string physicalName)
+        protected bool IsPortReady(EvveVex.Executive.ClientProxies.IBaseServiceAgent<ServiceProxy> agent, string physicalName)
         {
             var port = GetPort(agent, physicalName);
 
@@ -97,7 +97,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             throw new NotSupportedException(string.Format(Resources.NotSupportedServerPortType, port.GetType()));
         }
 
-        internal static ServerScsiPortData GetPort(ClientProxies.IBaseServiceAgent<ServiceProxy> agent, string physicalName)
+        internal static ServerScsiPortData GetPort(EvveVex.Executive.ClientProxies.IBaseServiceAgent<ServiceProxy> agent, string physicalName)
         {
             if (agent == null)
             {

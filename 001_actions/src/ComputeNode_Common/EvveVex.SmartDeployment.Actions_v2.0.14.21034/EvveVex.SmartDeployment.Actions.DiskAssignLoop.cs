@@ -1,5 +1,8 @@
 using EvveVex.SmartDeployment.Common.Entity;
 
+// IDiskAssignLoopInstallAction<T> is built from actions/Installation/DiskAssignLoop.cs, the fuller copy: this
+// duplicate declaration is left out of the build.
+#if false
 namespace EvveVex.SmartDeployment.Actions.Installation
 {
     public interface IDiskAssignLoopInstallAction<out T> : IExecutiveAction<T>, IRemoteAction<T>
@@ -9,6 +12,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
        string ServerName { get; set; }
     }
 }
+#endif
 namespace EvveVex.SmartDeployment.Actions.Validation
 {
     public interface IDiskAssignLoopPrerequisite<out T> : IExecutivePrerequisite<T>, IRemotePrerequisite<T>, IRemoteAction<T>

@@ -1,6 +1,4 @@
 using System;
-using EvveVex.Cluster;
-using EvveVex.Cluster.Attributes;
 using EvveVex.Executive;
 using EvveVex.Executive.Scsi;
 using EvveVex.SmartDeployment.Common.Entity;

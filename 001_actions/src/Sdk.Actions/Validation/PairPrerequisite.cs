@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 
 using System.Net;
+using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Executive;
 using EvveVex.SmartDeployment.Common.Logging;

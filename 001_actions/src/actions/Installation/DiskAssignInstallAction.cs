@@ -74,7 +74,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             try
             {
                 var proxy = ServiceProxy.Connect(ComputerName, Credential);
-                proxy.StorageProxy.ServeVirtualDisksToHost(HostId, new string[] { DiskId }, allowReadOnly: true);
+                proxy.StorageProxy.ServeVirtualDisksToHost(HostId, new string[] { DiskId }, addRedundancy: true, startingLun: null);
             }
             catch (Exception ex)
             {

@@ -2,17 +2,14 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using EvveVex.Executive.Management;
 
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Logging;
-using EvveVex.SmartDeployment.Common.Interactive;
 using EvveVex.SmartDeployment.Common.Management;
-using EvveVex.SmartDeployment.Common.Management.Objects;
 using EvveVex.SmartDeployment.Common.Executive;
 using EvveVex.Executive;
+using EvveVex.Executive.Scsi;
 using System.Net.Http;
-using EvveVex.SmartDeployment.Actions.Definitions;
 
 namespace EvveVex.SmartDeployment.Actions.Installation
 {

@@ -3,7 +3,6 @@ using System.Net.Sockets;
 using EvveVex.Executive;
 using EvveVex.SmartDeployment.Actions.Installation;
 using EvveVex.SmartDeployment.Common;
-using EvveVex.SmartDeployment.Common.Actions;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Executive;
 

@@ -67,7 +67,7 @@ namespace EvveVex.SmartDeployment.Actions.Update
                     }
 
                     uri = uri.ToAdminShare(server.HostName);
-                    Action installer = () =>
+                    System.Action installer = () =>
                     {
                         Directory.CreateDirectory(uri.LocalPath);
                     };

@@ -8,7 +8,6 @@ using EvveVex.SmartDeployment.Actions.Validation;
 using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Logging;
-using EvveVex.SmartDeployment.Common.Network;
 using EvveVex.SmartDeployment.Engine.Common;
 
 namespace EvveVex.SmartDeployment.Actions.Update

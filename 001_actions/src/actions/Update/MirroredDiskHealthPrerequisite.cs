@@ -3,7 +3,6 @@ using System.Linq;
 using EvveVex.Executive;
 using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
-using EvveVex.SmartDeployment.Common.Extensions;
 using EvveVex.SmartDeployment.Common.Executive;
 
 namespace EvveVex.SmartDeployment.Actions.Update

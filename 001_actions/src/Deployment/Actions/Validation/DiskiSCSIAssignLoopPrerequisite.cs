@@ -15,7 +15,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
 			DiskiSCSIAssignLoopResult diskiSCSIAssignLoopResult = base.Execute() ?? new DiskiSCSIAssignLoopResult();
 			try
 			{
-				ClientProxies.IBaseServiceAgent<ServiceProxy> iBaseServiceAgent = ServiceProxy.Connect(ComputerName, Credential);
+				EvveVex.Executive.ClientProxies.IBaseServiceAgent<ServiceProxy> iBaseServiceAgent = ServiceProxy.Connect(ComputerName, Credential);
 				ServerHostGroupData ourGroup = (from g in iBaseServiceAgent.StorageProxy.GetServerGroups()
 				where g.OurGroup
 				select g).First();

@@ -1,4 +1,5 @@
 using EvveVex.Executive;
+using Scsi = EvveVex.Executive.Scsi;
 using EvveVex.SmartDeployment.Common.Executive;
 using EvveVex.SmartDeployment.Common.Logging;
 using System;

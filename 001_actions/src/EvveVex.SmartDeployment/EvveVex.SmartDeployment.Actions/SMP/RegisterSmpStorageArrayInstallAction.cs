@@ -20,7 +20,7 @@ namespace EvveVex.SmartDeployment.Actions.SMP
         public Version Version { get; set; }
     }
 
-    public class RegisterSmpStorageArrayInstallAction : Action<RegisterSmpStorageArrayInstallResult>
+    public class RegisterSmpStorageArrayInstallAction : SmartDeployment.Common.Entity.Action<RegisterSmpStorageArrayInstallResult>
     {
         private Uri _uri;
         private XElement _configuration;
@@ -95,7 +95,7 @@ namespace EvveVex.SmartDeployment.Actions.SMP
 
         private void LoadConfiguration()
         {
-            Exec((Action)(() =>
+            Exec((System.Action)(() =>
                 {
                     _configuration = XElement.Load(_uri.ToString());
                 }), SmpCredential);
@@ -103,7 +103,7 @@ namespace EvveVex.SmartDeployment.Actions.SMP
 
         private void SaveConfiguration()
         {
-            Exec((Action)(() =>
+            Exec((System.Action)(() =>
                 {
                     _configuration.Save(_uri.LocalPath);
                 }), SmpCredential);
@@ -133,7 +133,7 @@ namespace EvveVex.SmartDeployment.Actions.SMP
             _configuration.Add(thisGroup);
         }
 
-        private static void Exec(Action action, NetworkCredential credential)
+        private static void Exec(System.Action action, NetworkCredential credential)
         {
             new ImpersonateRunInstallAction
             {

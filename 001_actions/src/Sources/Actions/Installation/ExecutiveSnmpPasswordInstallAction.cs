@@ -56,7 +56,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
 
             try
             {
-                var executiveValidation = new ExecutivePrerequisite
+                var executiveValidation = new Validation.ExecutivePrerequisite
                 {
                     ComputerName = ComputerName,
                     Credential = Credential,

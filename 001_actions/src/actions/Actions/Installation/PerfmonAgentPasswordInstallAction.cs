@@ -49,7 +49,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             {
                 if (string.IsNullOrWhiteSpace(InstallPath))
                 {
-                    var executiveAction = new ExecutivePrerequisite
+                    var executiveAction = new Validation.ExecutivePrerequisite
                     {
                         ComputerName = ComputerName,
                         Credential = Credential,

@@ -6,7 +6,7 @@ using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Executive;
 using EvveVex.SmartDeployment.Common.Logging;
-using ClientProxies;
+using EvveVex.Executive.ClientProxies;
 using EvveVex.SmartDeployment.Actions.Properties;
 using System.Threading;
 

@@ -7,7 +7,6 @@ using EvveVex.SmartDeployment.Common.Logging;
 using System.Threading;
 using EvveVex.SmartDeployment.Common.Executive;
 using EvveVex.SmartDeployment.Actions.Installation;
-using EvveVex.Executive.Reports;
 
 namespace EvveVex.SmartDeployment.Actions.Validation
 {

@@ -203,7 +203,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             return result;
         }
 
-        internal static DiskPoolData GetMaxPool(ClientProxies.IBaseServiceAgent<ServiceProxy> agent, DiskPoolData[] pools)
+        internal static DiskPoolData GetMaxPool(EvveVex.Executive.ClientProxies.IBaseServiceAgent<ServiceProxy> agent, DiskPoolData[] pools)
         {
             var performances = agent.StorageProxy.GetPerformanceByType(PerformanceType.DiskPoolGrossDataPerformance,
                 PerformanceType.DiskPoolNetDataPerformance);

@@ -35,7 +35,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
             try
             {
                 var manager = ManagementProxy.Connect(ComputerName, Credential);
-                if (manager.GetProduct<Executive>() != null)
+                if (manager.GetProduct<Integrations.Common.Management.Executive>() != null)
                 {
                     res.ServerInstalled = manager.ServerInstalled;
                     var product = manager.GetProduct<SANsymphony>() ?? (EvveVexProduct)manager.GetProduct<MaxParallel>();
