@@ -1,7 +1,8 @@
 // Stand-in for a storage server group (SANsymphony) that can't be had: an in-memory server behind
 // IAsyncStorageServices. It keeps servers, ports, physical disks, pools, logical and virtual disks, templates, mirrors,
-// clients, target domains/devices, logical units, iSCSI sessions, users, roles and long operations; what one call
-// creates the next call returns, an unknown id fails with a fault and a wrong credential is refused.
+// clients, target domains/devices, logical units, iSCSI sessions, users, roles, long operations and asynchronous
+// replications to partner groups; what one call creates the next call returns, an unknown id fails with a fault and a
+// wrong credential is refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,6 +51,7 @@ namespace EvveVex.Executive
         private readonly List<UserData> _users = new List<UserData>();
         private readonly List<RoleData> _roles = new List<RoleData>();
         private readonly List<Operation> _operations = new List<Operation>();
+        private readonly List<Replication> _replications = new List<Replication>();
         private bool _stopped;
 
         #endregion
@@ -266,11 +268,19 @@ namespace EvveVex.Executive
             return new VersionData { ProductVersion = new ProductVersionData { Build = _setup.ProductBuild } };
         }
 
-        internal ServerHostData[] GetServers() => _servers.ToArray();
+        /// <summary>
+        /// The servers of the group and those of its partner groups, known by their remote ids.
+        /// </summary>
+        internal ServerHostData[] GetServers() => _servers.Concat(FromPartners(p => p._servers, (p, server) =>
+        {
+            server.Id = p.RemoteId(server.Id);
+            server.GroupId = p._group.Id;
+        })).ToArray();
 
-        internal ServerHostGroupData[] GetServerGroups() => new[] { _group };
+        internal ServerHostGroupData[] GetServerGroups() => new[] { _group }.Concat(FromPartners(p => new[] { p._group }, (p, group) => group.OurGroup = false)).ToArray();
 
-        internal PartnershipData[] GetPartnerships() => new PartnershipData[0];
+        internal PartnershipData[] GetPartnerships() =>
+            Partners().Select(p => new PartnershipData { Id = p._group.Id, GroupId = p._group.Id, HostAddresses = p.Addresses().ToArray() }).ToArray();
 
         /// <summary>
         /// Joins the servers of the group that answers on a host name to this group.
@@ -549,12 +559,85 @@ namespace EvveVex.Executive
         internal CollectionPointData[] GetPerformanceByType(PerformanceType[] types)
         {
             var poolTypes = new[] { PerformanceType.DiskPool, PerformanceType.DiskPoolGrossDataPerformance, PerformanceType.DiskPoolNetDataPerformance };
-            return (types ?? new PerformanceType[0]).Any(poolTypes.Contains)
-                ? _pools.Select(p => new CollectionPointData { ObjectId = p.Id, PerformanceData = new DiskPoolPerformance { BytesAvailable = BytesAvailable(p) } }).ToArray()
+            types = types ?? new PerformanceType[0];
+            var pools = types.Any(poolTypes.Contains)
+                ? _pools.Select(p => new CollectionPointData { ObjectId = p.Id, PerformanceData = new DiskPoolPerformance { BytesAvailable = BytesAvailable(p) } })
                 : new CollectionPointData[0];
+            var replications = types.Contains(PerformanceType.AsyncReplication)
+                ? _replications.Select(r => new CollectionPointData { ObjectId = r.Data.Id, PerformanceData = new ReplicationPerformance { InitializationPercentage = r.InitializationPercentage(_setup.OperationMilliseconds) } })
+                : new CollectionPointData[0];
+            return pools.Concat(replications).ToArray();
         }
 
-        internal AsyncReplicationData[] GetAsyncReplications() => new AsyncReplicationData[0];
+        #endregion
+
+        #region Asynchronous replication
+
+        private sealed class Replication
+        {
+            public AsyncReplicationData Data;
+            public StorageServer Partner;
+            public DateTime Started;
+
+            /// <summary>
+            /// The initial copy to the partner takes the time of a long operation.
+            /// </summary>
+            public int InitializationPercentage(int operationMilliseconds) =>
+                (int)Math.Min(100, (DateTime.UtcNow - Started).TotalMilliseconds * 100 / Math.Max(1, operationMilliseconds));
+        }
+
+        /// <summary>
+        /// Replicates a virtual disk of this group to a virtual disk of another group, set up by a test (no call of Smart
+        /// Deployment creates one): the groups become partners, and the replication initializes in the time of a long
+        /// operation. <paramref name="license"/> is the state of the automatic asynchronous replication licence.
+        /// </summary>
+        public AsyncReplicationData ReplicateAsync(string virtualDiskId, StorageServer partner, string partnerVirtualDiskId, LicenseSettingState license)
+        {
+            lock (_lock)
+            {
+                lock (partner._lock)
+                {
+                    var disk = Find(_virtualDisks, virtualDiskId, "virtual disk");
+                    var remote = Find(partner._virtualDisks, partnerVirtualDiskId, "virtual disk");
+                    var data = new AsyncReplicationData
+                    {
+                        Id = NewId(), Caption = $"{disk.Alias} to {remote.Alias}", FirstServerId = disk.FirstHostId, FirstVirtualDiskId = disk.Id,
+                        SecondServerId = partner.RemoteId(remote.FirstHostId), SecondVirtualDiskId = partner.RemoteId(remote.Id), IsActiveSide = true,
+                        AutoAsyncReplicationLicense = license
+                    };
+                    _replications.Add(new Replication { Data = data, Partner = partner, Started = DateTime.UtcNow });
+                    return Copy(data);
+                }
+            }
+        }
+
+        internal AsyncReplicationData[] GetAsyncReplications() => _replications.Select(r => r.Data).ToArray();
+
+        /// <summary>
+        /// The id under which partner groups know an object of this group.
+        /// </summary>
+        private string RemoteId(string id) => $"{_group.Id}:{id}";
+
+        private IEnumerable<StorageServer> Partners() => _replications.Select(r => r.Partner).Distinct();
+
+        /// <summary>
+        /// Copies of objects of the partner groups, as this group shows them.
+        /// </summary>
+        private IEnumerable<T> FromPartners<T>(Func<StorageServer, IEnumerable<T>> items, Action<StorageServer, T> remote)
+        {
+            return Partners().SelectMany(p =>
+            {
+                lock (p._lock)
+                {
+                    return items(p).Select(item =>
+                    {
+                        var copy = Copy(item);
+                        remote(p, copy);
+                        return copy;
+                    }).ToList();
+                }
+            });
+        }
 
         #endregion
 
@@ -602,7 +685,14 @@ namespace EvveVex.Executive
                 var copies = disk.SecondHostId == null ? 1 : 2;
                 disk.DiskStatus = online == copies ? VirtualDiskStatus.Online : online == 0 ? VirtualDiskStatus.Offline : VirtualDiskStatus.RedundancyFailed;
             }
-            return _virtualDisks.ToArray();
+            // and the partners' disks that are replicas of ours
+            var replicas = FromPartners(p => p._virtualDisks.Where(d => _replications.Any(r => r.Partner == p && r.Data.SecondVirtualDiskId == p.RemoteId(d.Id))), (p, disk) =>
+            {
+                disk.Id = p.RemoteId(disk.Id);
+                disk.FirstHostId = p.RemoteId(disk.FirstHostId);
+                disk.SecondHostId = disk.SecondHostId == null ? null : p.RemoteId(disk.SecondHostId);
+            });
+            return _virtualDisks.Concat(replicas).ToArray();
         }
 
         internal string GetNextVirtualDiskAlias(string baseAlias) => NextAlias(baseAlias, _virtualDisks.Select(d => d.Alias));

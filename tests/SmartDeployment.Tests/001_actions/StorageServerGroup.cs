@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using EvveVex.Executive;
 using EvveVex.Executive.Scsi;
 using EvveVex.SmartDeployment.Common.Executive;
@@ -19,7 +20,8 @@ namespace SmartDeployment.Tests.StorageServerActions
         internal static readonly Guid Readers = new Guid("B1210FAD-5DAC-4a7b-B3D6-EEB8DFFE1F7A");
         internal static readonly Guid VVolManagers = new Guid("E1077253-9FD3-4460-A39A-7A13AF1E885E");
 
-        private readonly StorageServer _server;
+        private static int _groups;
+
 
         /// <summary>
         /// Starts a group of servers "&lt;address&gt;-1" and "-2". Each has a boot disk, two free disks of 100 GB and a
@@ -27,11 +29,12 @@ namespace SmartDeployment.Tests.StorageServerActions
         /// port "MR&lt;n&gt;"; a client initiator port is seen.
         /// </summary>
         public StorageServerGroup(string productBuild = "15.0.1000.0", PhysicalDiskStatus diskStatus = PhysicalDiskStatus.PinnedOnline,
-            string productType = "Full", bool disksInUse = false)
+            string productType = "Full", bool disksInUse = false, int operationMilliseconds = 200)
         {
+            var number = Interlocked.Increment(ref _groups);
             ServerSetup Server(int n) => new ServerSetup
             {
-                HostName = $"{Address}-{n}", IpAddresses = new[] { $"10.9.{Address.GetHashCode() & 0xff}.{n}" }, ProductType = productType,
+                HostName = $"{Address}-{n}", IpAddresses = new[] { $"10.{number >> 8 & 0xff}.{number & 0xff}.{n}" }, ProductType = productType,
                 ProductName = "SANsymphony",
                 Disks = new[]
                 {
@@ -46,10 +49,10 @@ namespace SmartDeployment.Tests.StorageServerActions
                     new PortSetup { PhysicalName = $"MR{n}", Address = $"10.1.{n}.1", Role = PortRole.HAMirror }
                 }
             };
-            _server = StorageServer.Start(new StorageServerSetup
+            StandIn = StorageServer.Start(new StorageServerSetup
             {
                 Address = Address, UserName = Admin.UserName, Password = Admin.Password, ProductBuild = productBuild,
-                OperationMilliseconds = 200, Accounts = { [DcsAdmin.UserName] = DcsAdmin.Password },
+                OperationMilliseconds = operationMilliseconds, Accounts = { [DcsAdmin.UserName] = DcsAdmin.Password },
                 Roles = new[]
                 {
                     new RoleData { Id = Owners.ToString(), Alias = "Full Privileges" },
@@ -66,6 +69,11 @@ namespace SmartDeployment.Tests.StorageServerActions
         /// </summary>
         public string Address { get; } = "ssy" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
+        /// <summary>
+        /// The in-memory group.
+        /// </summary>
+        public StorageServer StandIn { get; }
+
         public string Server1 => Address + "-1";
 
         public string Server2 => Address + "-2";
@@ -79,7 +87,7 @@ namespace SmartDeployment.Tests.StorageServerActions
 
         public void Dispose()
         {
-            _server.Stop();
+            StandIn.Stop();
         }
     }
 }
