@@ -59,6 +59,35 @@ namespace SmartDeployment.Tests.StorageServerActions
         }
 
         [Fact]
+        public void Loops_each_server_initiator_back_to_its_front_end_ports()
+        {
+            using (var group = new StorageServerGroup())
+            {
+                var proxy = group.Proxy;
+                foreach (var name in new[] { "FE1", "FE2" })
+                {
+                    proxy.SetServerPortProperties(Port(group, name).Id, new ServeriScsiPortPropertiesData { Role = PortRole.InitiatorTarget, NodeName = Port(group, name).PortName });
+                }
+                var check = new PortLoopPrerequisite { ComputerName = group.Address, Credential = Admin };
+                Assert.NotEqual(ResultState.Passed, check.Execute().State);
+
+                Assert.Equal(ResultState.Passed, new PortLoopInstallAction { ComputerName = group.Address, Credential = Admin }.Execute().State);
+
+                Assert.Equal(ResultState.Passed, check.Execute().State);
+                foreach (var initiator in proxy.GetPorts().OfType<ServerMSiScsiInitiatorData>())
+                {
+                    var target = proxy.GetiScsiSessions().Single(s => s.Target.InitiatorId == initiator.Id && s.Connected).Target.TargetName;
+                    Assert.Equal(initiator.HostId, proxy.GetPorts().Single(p => p.PortName == target).HostId);
+                }
+
+                // a server with no front-end port to loop to
+                proxy.SetServerPortProperties(Port(group, "FE1").Id, new ServeriScsiPortPropertiesData { Role = PortRole.HAMirror, NodeName = Port(group, "FE1").PortName });
+                proxy.SetServerPortProperties(Port(group, "MR1").Id, new ServeriScsiPortPropertiesData { Role = PortRole.None, NodeName = Port(group, "MR1").PortName });
+                Assert.Throws<DeploymentException>(() => new PortLoopInstallAction { ComputerName = group.Address, Credential = Admin, ServerName = group.Server1 }.Execute());
+            }
+        }
+
+        [Fact]
         public void Connects_the_mirror_ports_of_the_pair_both_ways()
         {
             using (var group = new StorageServerGroup())
