@@ -1033,7 +1033,12 @@ namespace EvveVex.Executive
             var device = _devices.FirstOrDefault(d => d.InitiatorPortId == nexus?.InitiatorPortId && d.TargetPortId == nexus.TargetPortId &&
                                                       _domains.Any(t => t.Id == d.TargetDomainId && t.InitiatorHostId == initiatorHostId))
                          ?? throw Fault(ExecutiveStatus.OBJECT_NOT_FOUND, "ObjectNotFoundException", "No target device joins the ports of the nexus.");
-            return Map(logicalDisk, device, lun, mappingType);
+            if (mappingType == LogicalUnitType.iSCSI && _ports.First(p => p.Id == device.InitiatorPortId).PortType != ScsiPortType.iSCSI)
+            {
+                throw Fault(ExecutiveStatus.INVALID_PARAMETER, "InvalidMappingTypeException", "An iSCSI mapping needs an iSCSI initiator port.");
+            }
+            // the unit is a disk, whatever the transport of the mapping
+            return Map(logicalDisk, device, lun, LogicalUnitType.Disk);
         }
 
         private VirtualLogicalUnitData Map(PoolLogicalDiskData logicalDisk, VirtualTargetDeviceData device, LUN lun, LogicalUnitType type)

@@ -4,6 +4,7 @@ using EvveVex.Executive;
 using EvveVex.SmartDeployment.Actions.Installation;
 using EvveVex.SmartDeployment.Actions.Update;
 using EvveVex.SmartDeployment.Actions.Validation;
+using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
 using Xunit;
 using static SmartDeployment.Tests.StorageServerActions.StorageServerGroup;
@@ -80,6 +81,33 @@ namespace SmartDeployment.Tests.StorageServerActions
                 new DiskAssignInstallAction { ComputerName = group.Address, Credential = Admin, DiskId = diskId, HostId = server.Id }.Execute();
 
                 Assert.Equal(ResultState.Passed, new DiskAssignPrerequisite { ComputerName = group.Address, Credential = Admin, DiskId = diskId, HostId = server.Id }.Execute().State);
+            }
+        }
+
+        [Fact]
+        public void Serves_a_mirrored_disk_to_both_its_servers_through_their_iscsi_loopback()
+        {
+            using (var group = new StorageServerGroup())
+            {
+                var diskId = CreateMirroredDisk(group);
+                var install = new DiskiSCSIAssignLoopInstallAction { ComputerName = group.Address, Credential = Admin, DiskId = diskId };
+                var check = new DiskiSCSIAssignLoopPrerequisite { ComputerName = group.Address, Credential = Admin, DiskId = diskId };
+                Assert.Throws<DeploymentException>(() => install.Execute());
+                Assert.NotEqual(ResultState.Passed, check.Execute().State);
+
+                new PortLoopInstallAction { ComputerName = group.Address, Credential = Admin }.Execute();
+                Assert.Equal(ResultState.Passed, install.Execute().State);
+
+                Assert.Equal(ResultState.Passed, check.Execute().State);
+                foreach (var server in new[] { group.Server1, group.Server2 })
+                {
+                    var hostId = group.Server(server).Id;
+                    Assert.Equal(ResultState.Passed, new DiskAssignPrerequisite { ComputerName = group.Address, Credential = Admin, DiskId = diskId, HostId = hostId }.Execute().State);
+                }
+                // a second run finds the paths
+                var units = group.Proxy.GetLogicalUnits().Length;
+                install.Execute();
+                Assert.Equal(units, group.Proxy.GetLogicalUnits().Length);
             }
         }
 
