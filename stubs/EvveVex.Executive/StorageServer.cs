@@ -1138,7 +1138,8 @@ namespace EvveVex.Executive
         }
 
         /// <summary>
-        /// A connection for each path; a path from a server's iSCSI initiator is connected once it is logged in.
+        /// A connection for each path, down while the target's server is offline; a path from a server's iSCSI initiator
+        /// is connected once it is logged in.
         /// </summary>
         internal PortConnectionData[] GetPortConnections()
         {
@@ -1146,7 +1147,8 @@ namespace EvveVex.Executive
             {
                 var initiator = _ports.First(p => p.Id == d.InitiatorPortId);
                 var target = _ports.OfType<ServerScsiPortData>().First(p => p.Id == d.TargetPortId);
-                var connected = target.PresenceStatus == PresenceStatus.Present && (!(initiator is ServerMSiScsiInitiatorData) ||
+                var connected = target.PresenceStatus == PresenceStatus.Present && _servers.Any(s => s.Id == target.HostId && s.State == ServerState.Online) &&
+                                (!(initiator is ServerMSiScsiInitiatorData) ||
                                 _iScsiSessions.Any(s => s.Connected && s.Target.InitiatorId == initiator.Id && s.Target.TargetName == target.PortName));
                 return new PortConnectionData { PortAId = d.TargetPortId, PortBId = d.InitiatorPortId, Connected = connected };
             }).ToArray();

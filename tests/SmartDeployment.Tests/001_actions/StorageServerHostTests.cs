@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using EvveVex.SmartDeployment.Actions.Installation;
 using EvveVex.SmartDeployment.Actions.SMP;
+using EvveVex.SmartDeployment.Actions.Update;
 using EvveVex.SmartDeployment.Actions.Validation;
 using EvveVex.SmartDeployment.Common;
 using Xunit;
@@ -27,6 +28,16 @@ namespace SmartDeployment.Tests.StorageServerActions
             yield return new object[] { (Func<object>)(() => new GetExpertModeCodeInstallAction().Execute()) };
             yield return new object[] { (Func<object>)(() => new DiskDiscoverIndexInstallAction { ComputerName = host, Credential = Admin }.Execute()) };
             yield return new object[] { (Func<object>)(() => new RegisterSmpStorageArrayInstallAction { SmpNode = host }.Execute()) };
+        }
+
+        [Theory]
+        [InlineData("ssy1.example.com", "SSY1", true)]
+        [InlineData("ssy1.example.com", "ssy1.example.org", false)]
+        [InlineData("ssy1", "ssy2.example.com", false)]
+        [InlineData("", "ssy2", true)]
+        public void A_host_name_resolves_consistently_when_the_names_agree_as_far_as_both_go(string host1, string host2, bool same)
+        {
+            Assert.Equal(same, IPHostVerificationPrerequisite.CheckIfHostNamesAreSame(host1, host2));
         }
 
         [Theory]

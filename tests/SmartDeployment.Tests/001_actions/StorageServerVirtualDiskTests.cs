@@ -66,6 +66,14 @@ namespace SmartDeployment.Tests.StorageServerActions
                 var targets = units.Select(u => proxy.GetTargetDevices().Single(d => d.Id == u.VirtualTargetDeviceId).TargetPortId)
                     .Select(id => proxy.GetPorts().OfType<ServerScsiPortData>().Single(p => p.Id == id).PhysicalName);
                 Assert.Equal(new[] { "FE1", "FE2" }, targets.OrderBy(t => t));
+                Assert.Equal(ResultState.Passed, new ClientConnectionPrerequisite { ComputerName = group.Address, Credential = Admin }.Execute().State);
+
+                // the host loses its paths to a server that stops
+                new ServerStopInstallAction { ComputerName = group.Address, Credential = Admin, ServerName = group.Server2 }.Execute();
+                var connections = new ClientConnectionPrerequisite { ComputerName = group.Address, Credential = Admin }.Execute();
+                Assert.NotEqual(ResultState.Passed, connections.State);
+                Assert.Equal("pve1", connections.NotConnectedClients.Single().Alias);
+                Assert.Equal(ResultState.Passed, new ClientConnectionPrerequisite { ComputerName = group.Address, Credential = Admin, ServerId = group.Server(group.Server1).Id }.Execute().State);
             }
         }
 
