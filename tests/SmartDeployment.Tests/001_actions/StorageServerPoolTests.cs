@@ -37,10 +37,20 @@ namespace SmartDeployment.Tests.StorageServerActions
                 Assert.Equal(128UL << 20, pool1.ChunkSize.Value);
                 Assert.Equal(ResultState.Passed, new PoolPrerequisite { ComputerName = group.Address, Credential = Admin }.Execute().State);
                 Assert.Equal(ResultState.Passed, new PoolAvailableSpacePrerequisite { ComputerName = group.Address, Credential = Admin }.Execute().State);
+                Assert.Equal(ResultState.Passed, new PoolReclaimPrerequisite { ComputerName = group.Address, Credential = Admin }.Execute().State);
 
                 // a server that has a pool gets no other
                 new PoolInstallAction { ComputerName = group.Address, Credential = Admin }.Execute();
                 Assert.Equal(2, group.Proxy.GetDiskPools().Length);
+            }
+        }
+
+        [Fact]
+        public void Finds_the_physical_disks_of_a_server_online_and_healthy()
+        {
+            using (var group = new StorageServerGroup(diskStatus: PhysicalDiskStatus.Healthy))
+            {
+                Assert.Equal(ResultState.Passed, new DiskOnlinePrerequisite { ComputerName = group.Address, Credential = Admin, ServerName = group.Server2 }.Execute().State);
             }
         }
 
