@@ -26,10 +26,12 @@ namespace SmartDeployment.Tests.StorageServerActions
         /// <summary>
         /// Starts a group of servers "&lt;address&gt;-1" and "-2". Each has a boot disk, two free disks of 100 GB and a
         /// 4K disk of 50 GB in <paramref name="diskStatus"/> (in use by the host when <paramref name="disksInUse"/>), a front-end iSCSI target port "FE&lt;n&gt;" and a mirror
-        /// port "MR&lt;n&gt;"; a client initiator port is seen.
+        /// port "MR&lt;n&gt;" (and a Fibre Channel target port "FC&lt;n&gt;" when <paramref name="fibrePorts"/>); a client initiator port is
+        /// seen.
         /// </summary>
         public StorageServerGroup(string productBuild = "15.0.1000.0", PhysicalDiskStatus diskStatus = PhysicalDiskStatus.PinnedOnline,
-            string productType = "Full", bool disksInUse = false, int operationMilliseconds = 200)
+            string productType = "Full", bool disksInUse = false, int operationMilliseconds = 200,
+            bool fibrePorts = false)
         {
             var number = Interlocked.Increment(ref _groups);
             ServerSetup Server(int n) => new ServerSetup
@@ -47,7 +49,7 @@ namespace SmartDeployment.Tests.StorageServerActions
                 {
                     new PortSetup { PhysicalName = $"FE{n}", Address = $"10.0.{n}.1" },
                     new PortSetup { PhysicalName = $"MR{n}", Address = $"10.1.{n}.1", Role = PortRole.HAMirror }
-                }
+                }.Concat(fibrePorts ? new[] { new PortSetup { PhysicalName = $"FC{n}", Type = ScsiPortType.Fibre } } : new PortSetup[0]).ToArray()
             };
             StandIn = StorageServer.Start(new StorageServerSetup
             {

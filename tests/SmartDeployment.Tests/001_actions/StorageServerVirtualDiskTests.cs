@@ -120,6 +120,26 @@ namespace SmartDeployment.Tests.StorageServerActions
         }
 
         [Fact]
+        public void Serves_a_mirrored_disk_to_both_its_servers_through_a_fibre_channel_port_looped_to_itself()
+        {
+            using (var group = new StorageServerGroup(fibrePorts: true))
+            {
+                var diskId = CreateMirroredDisk(group);
+
+                Assert.Equal(ResultState.Passed, new DiskNullPortAssignLoopInstallAction { ComputerName = group.Address, Credential = Admin, DiskId = diskId }.Execute().State);
+
+                foreach (var server in new[] { group.Server1, group.Server2 })
+                {
+                    var hostId = group.Server(server).Id;
+                    Assert.Equal(ResultState.Passed, new DiskAssignPrerequisite { ComputerName = group.Address, Credential = Admin, DiskId = diskId, HostId = hostId }.Execute().State);
+                }
+                var devices = group.Proxy.GetTargetDevices();
+                Assert.Equal(2, devices.Length);
+                Assert.All(devices, d => Assert.Equal(d.InitiatorPortId, d.TargetPortId));
+            }
+        }
+
+        [Fact]
         public void A_mirror_is_unhealthy_while_a_server_of_the_pair_is_stopped()
         {
             using (var group = new StorageServerGroup())
