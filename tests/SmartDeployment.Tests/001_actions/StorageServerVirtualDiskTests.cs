@@ -4,6 +4,7 @@ using EvveVex.Executive;
 using EvveVex.SmartDeployment.Actions.Installation;
 using EvveVex.SmartDeployment.Actions.Update;
 using EvveVex.SmartDeployment.Actions.Validation;
+using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
 using Xunit;
 using static SmartDeployment.Tests.StorageServerActions.StorageServerGroup;
@@ -65,6 +66,14 @@ namespace SmartDeployment.Tests.StorageServerActions
                 var targets = units.Select(u => proxy.GetTargetDevices().Single(d => d.Id == u.VirtualTargetDeviceId).TargetPortId)
                     .Select(id => proxy.GetPorts().OfType<ServerScsiPortData>().Single(p => p.Id == id).PhysicalName);
                 Assert.Equal(new[] { "FE1", "FE2" }, targets.OrderBy(t => t));
+                Assert.Equal(ResultState.Passed, new ClientConnectionPrerequisite { ComputerName = group.Address, Credential = Admin }.Execute().State);
+
+                // the host loses its paths to a server that stops
+                new ServerStopInstallAction { ComputerName = group.Address, Credential = Admin, ServerName = group.Server2 }.Execute();
+                var connections = new ClientConnectionPrerequisite { ComputerName = group.Address, Credential = Admin }.Execute();
+                Assert.NotEqual(ResultState.Passed, connections.State);
+                Assert.Equal("pve1", connections.NotConnectedClients.Single().Alias);
+                Assert.Equal(ResultState.Passed, new ClientConnectionPrerequisite { ComputerName = group.Address, Credential = Admin, ServerId = group.Server(group.Server1).Id }.Execute().State);
             }
         }
 
@@ -80,6 +89,53 @@ namespace SmartDeployment.Tests.StorageServerActions
                 new DiskAssignInstallAction { ComputerName = group.Address, Credential = Admin, DiskId = diskId, HostId = server.Id }.Execute();
 
                 Assert.Equal(ResultState.Passed, new DiskAssignPrerequisite { ComputerName = group.Address, Credential = Admin, DiskId = diskId, HostId = server.Id }.Execute().State);
+            }
+        }
+
+        [Fact]
+        public void Serves_a_mirrored_disk_to_both_its_servers_through_their_iscsi_loopback()
+        {
+            using (var group = new StorageServerGroup())
+            {
+                var diskId = CreateMirroredDisk(group);
+                var install = new DiskiSCSIAssignLoopInstallAction { ComputerName = group.Address, Credential = Admin, DiskId = diskId };
+                var check = new DiskiSCSIAssignLoopPrerequisite { ComputerName = group.Address, Credential = Admin, DiskId = diskId };
+                Assert.Throws<DeploymentException>(() => install.Execute());
+                Assert.NotEqual(ResultState.Passed, check.Execute().State);
+
+                new PortLoopInstallAction { ComputerName = group.Address, Credential = Admin }.Execute();
+                Assert.Equal(ResultState.Passed, install.Execute().State);
+
+                Assert.Equal(ResultState.Passed, check.Execute().State);
+                foreach (var server in new[] { group.Server1, group.Server2 })
+                {
+                    var hostId = group.Server(server).Id;
+                    Assert.Equal(ResultState.Passed, new DiskAssignPrerequisite { ComputerName = group.Address, Credential = Admin, DiskId = diskId, HostId = hostId }.Execute().State);
+                }
+                // a second run finds the paths
+                var units = group.Proxy.GetLogicalUnits().Length;
+                install.Execute();
+                Assert.Equal(units, group.Proxy.GetLogicalUnits().Length);
+            }
+        }
+
+        [Fact]
+        public void Serves_a_mirrored_disk_to_both_its_servers_through_a_fibre_channel_port_looped_to_itself()
+        {
+            using (var group = new StorageServerGroup(fibrePorts: true))
+            {
+                var diskId = CreateMirroredDisk(group);
+
+                Assert.Equal(ResultState.Passed, new DiskNullPortAssignLoopInstallAction { ComputerName = group.Address, Credential = Admin, DiskId = diskId }.Execute().State);
+
+                foreach (var server in new[] { group.Server1, group.Server2 })
+                {
+                    var hostId = group.Server(server).Id;
+                    Assert.Equal(ResultState.Passed, new DiskAssignPrerequisite { ComputerName = group.Address, Credential = Admin, DiskId = diskId, HostId = hostId }.Execute().State);
+                }
+                var devices = group.Proxy.GetTargetDevices();
+                Assert.Equal(2, devices.Length);
+                Assert.All(devices, d => Assert.Equal(d.InitiatorPortId, d.TargetPortId));
             }
         }
 
