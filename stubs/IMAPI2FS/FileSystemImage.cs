@@ -31,9 +31,30 @@ namespace IMAPI2FS
     }
 
     /// <summary>
+    /// The file system image interface of <see cref="MsftFileSystemImage"/>.
+    /// </summary>
+    public interface IFileSystemImage
+    {
+        /// <summary>Gets or sets the file systems the result image holds.</summary>
+        FsiFileSystems FileSystemsToCreate { get; set; }
+
+        /// <summary>Gets or sets the volume name of the image.</summary>
+        string VolumeName { get; set; }
+
+        /// <summary>Gets the root directory of the image.</summary>
+        FsiDirectoryItem Root { get; }
+
+        /// <summary>Sets the file systems that suit the media type.</summary>
+        void ChooseImageDefaultsForMediaType(IMAPI_MEDIA_PHYSICAL_TYPE value);
+
+        /// <summary>Builds the image from the files added so far.</summary>
+        FileSystemImageResult CreateResultImage();
+    }
+
+    /// <summary>
     /// A file system image: files added to its root are written into an ISO 9660 image.
     /// </summary>
-    public class MsftFileSystemImage
+    public class MsftFileSystemImage : IFileSystemImage
     {
         private readonly FsiDirectoryItem _root = new FsiDirectoryItem();
 

@@ -8,6 +8,8 @@ using System.Net;
 using System.Security;
 using System.ServiceProcess;
 using EvveVex.Integrations.Common.Management.root.CIMV2;
+using EvveVex.Integrations.Common.Core;
+using EvveVex.Integrations.Common.Management.root.Microsoft.Windows.ServerManager;
 using EvveVex.Integrations.Common.Management.root.Microsoft.Windows.Storage;
 
 namespace EvveVex.Integrations.Common.Management
@@ -118,6 +120,12 @@ namespace EvveVex.Integrations.Common.Management
 
         /// <summary>Sets the storage server's ShutdownDirty value.</summary>
         int ShutdownDirty { set; }
+
+        /// <summary>Returns the host's roles and features with the name of a server component.</summary>
+        MSFT_ServerManagerServerComponent[] FindServerComponents(ServerComponent component);
+
+        /// <summary>Installs a server component (with its management tools when asked) and tells whether a restart is needed.</summary>
+        void AddServerComponent(ServerComponent component, bool includeManagementTools, out bool restartRequired);
     }
 
     /// <summary>
@@ -574,6 +582,71 @@ namespace EvveVex.Integrations.Common.Management
             var code = outParams == null ? 0u : Convert.ToUInt32(outParams["ReturnValue"]);
             if (code != 0)
                 throw new InvalidOperationException(string.Format("{0} failed with return value {1}.", method, code));
+        }
+
+        #endregion
+
+        #region :: Server components ::
+
+        private const string ServerManagerNamespace = @"root\Microsoft\Windows\ServerManager";
+        private const uint RequestInProgress = 0;
+        private const uint RequestCompleted = 1;
+
+        /// <inheritdoc />
+        public MSFT_ServerManagerServerComponent[] FindServerComponents(ServerComponent component)
+        {
+            var name = component.GetDescription();
+            using (var tasks = GetDeploymentTasks())
+            {
+                var request = RunRequest(tasks, tasks.InvokeMethod("GetServerComponentsAsync", null, null), "GetEnumerationRequestState");
+                return ((ManagementBaseObject[])request["ServerComponents"] ?? new ManagementBaseObject[0])
+                    .Select(c => new MSFT_ServerManagerServerComponent(c))
+                    .Where(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)).ToArray();
+            }
+        }
+
+        /// <inheritdoc />
+        public void AddServerComponent(ServerComponent component, bool includeManagementTools, out bool restartRequired)
+        {
+            using (var tasks = GetDeploymentTasks())
+            using (var descriptorClass = new ManagementClass(GetScope(ServerManagerNamespace), new ManagementPath("MSFT_ServerManagerServerComponentDescriptor"), null))
+            {
+                var descriptor = descriptorClass.CreateInstance();
+                descriptor["UniqueName"] = component.GetDescription();
+                var inParams = tasks.GetMethodParameters("AddServerComponentAsync");
+                inParams["ServerComponentDescriptors"] = new ManagementBaseObject[] { descriptor };
+                inParams["ScanForUpdates"] = false;
+                if (includeManagementTools)
+                    inParams["IncludeManagementTools"] = true;
+                RunRequest(tasks, tasks.InvokeMethod("AddServerComponentAsync", inParams, null), "GetAlterationRequestState");
+            }
+            restartRequired = FindServerComponents(component).Any(c => c.InstallState == InstallState.InstallPending);
+        }
+
+        private ManagementClass GetDeploymentTasks()
+        {
+            return new ManagementClass(GetScope(ServerManagerNamespace), new ManagementPath("MSFT_ServerManagerDeploymentTasks"), null);
+        }
+
+        /// <summary>
+        /// Waits for an asynchronous Server Manager request to end and returns the output of its last state query.
+        /// </summary>
+        private static ManagementBaseObject RunRequest(ManagementClass tasks, ManagementBaseObject started, string stateMethod)
+        {
+            var state = (ManagementBaseObject)started["EnumerationState"] ?? (ManagementBaseObject)started["AlterationState"];
+            while (true)
+            {
+                var inParams = tasks.GetMethodParameters(stateMethod);
+                inParams["RequestGuid"] = state["RequestGuid"];
+                var outParams = tasks.InvokeMethod(stateMethod, inParams, null);
+                state = (ManagementBaseObject)(outParams["EnumerationState"] ?? outParams["AlterationState"]);
+                var requestState = Convert.ToUInt32(state["RequestState"]);
+                if (requestState == RequestCompleted)
+                    return outParams;
+                if (requestState != RequestInProgress)
+                    throw new InvalidOperationException(string.Format("MSFT_ServerManagerDeploymentTasks.{0} reported request state {1}.", stateMethod, requestState));
+                System.Threading.Thread.Sleep(1000);
+            }
         }
 
         #endregion
