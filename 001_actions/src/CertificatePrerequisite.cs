@@ -24,7 +24,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
     new X509Certificate2(Properties.Resources.Certificate_2023_07_07)
    };
 
-   Action delegated = () =>
+   System.Action delegated = () =>
    {
     using (var store = new X509Store(storeName, StoreLocation.LocalMachine))
     {

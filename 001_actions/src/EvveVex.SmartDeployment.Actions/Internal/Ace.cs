@@ -1,6 +1,5 @@
 using System;
 using System.Management;
-using EvveVex.Integrations.Extensions;
 
 namespace EvveVex.SmartDeployment.Actions.Internal {
     /// <summary>

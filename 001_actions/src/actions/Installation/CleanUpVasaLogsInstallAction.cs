@@ -35,7 +35,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
 
 			try
 			{
-				Action action = () =>
+				System.Action action = () =>
 				{
 					var logsdirectoryPath = new Uri(logsDirectory).ToAdminShare(ComputerName);
 

@@ -7,10 +7,8 @@ using EvveVex.Integrations.Common.Management.root.CIMV2;
 using EvveVex.Integrations.Common.Net;
 using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
-using EvveVex.SmartDeployment.Common.Installation;
 using EvveVex.SmartDeployment.Common.Logging;
 using EvveVex.SmartDeployment.Common.Management;
-using EvveVex.SmartDeployment.Common.Platform;
 
 namespace EvveVex.SmartDeployment.Actions.Installation
 {

@@ -2,7 +2,6 @@ using System;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Logging;
 using EvveVex.SmartDeployment.Common.Management;
-using EvveVex.SmartDeployment.Common.Platform;
 
 namespace EvveVex.SmartDeployment.Actions.Installation
 {

@@ -5,7 +5,6 @@ using System.Security.Principal;
 using EvveVex.Integrations.Common.Management.root.CIMV2;
 using EvveVex.SmartDeployment.Actions.Properties;
 using EvveVex.SmartDeployment.Common.Entity;
-using EvveVex.SmartDeployment.Common.Installation;
 using EvveVex.SmartDeployment.Common.Logging;
 
 namespace EvveVex.SmartDeployment.Actions.Installation

@@ -2,6 +2,7 @@ using EvveVex.Integrations.Common.Management;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Logging;
 using EvveVex.SmartDeployment.Common.Management;
+using EvveVex.SmartDeployment.Actions.Hyperv;
 using System;
 using System.Linq;
 

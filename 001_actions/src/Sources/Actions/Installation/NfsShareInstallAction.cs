@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EvveVex.SmartDeployment.Actions.Configuration;
-using EvveVex.SmartDeployment.Actions.Feature.Installation;
 using EvveVex.SmartDeployment.Actions.Validation;
 using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;

@@ -136,7 +136,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             ((IProductService)proxy).InstallMsiPackage(fileInfo.FullName, Options, AllUsers);
         }
 
-        private static void Exec(Action action, NetworkCredential credential)
+        private static void Exec(System.Action action, NetworkCredential credential)
         {
             new ImpersonateRunInstallAction {Delegate = action, Credential = credential}.Execute();
         }

@@ -13,7 +13,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
         public string EulaFilePath { get; set; }
     }
 
-    public class ProductVersionInstallAction : Action<ProductVersionInstallResult>
+    public class ProductVersionInstallAction : Common.Entity.Action<ProductVersionInstallResult>
     {
         private const string FileName = "version_info.txt";
         private readonly TimeSpan _defaultTimeOut = TimeSpan.FromSeconds(180);

@@ -5,6 +5,7 @@ using System.DirectoryServices;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Linq;
+using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Logging;
 using EvveVex.SmartDeployment.Common.Management;
 using EvveVex.SmartDeployment.Common.Entity;
@@ -12,11 +13,9 @@ using System.IO;
 using System.Security.Principal;
 using EvveVex.SmartDeployment.Actions.Properties;
 using EvveVex.Integrations.Common.Management;
-using EvveVex.SmartDeployment.Common.Integration;
 using EvveVex.Integrations.Common.Management.root.CIMV2;
 using System.ServiceProcess;
 using System.Reflection;
-using FailoverClusters.ObjectModel;
 
 namespace EvveVex.SmartDeployment.Actions.Installation
 {

@@ -100,7 +100,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
             string filePath = Path.Combine(installPath, "install_recomended_hotfixes.txt.txt");
             var getPathPrerequ = new ImpersonateRunInstallAction
             {
-                Delegate = new Action(() =>
+                Delegate = new System.Action(() =>
                 {
                     if (!File.Exists(filePath))
                     {

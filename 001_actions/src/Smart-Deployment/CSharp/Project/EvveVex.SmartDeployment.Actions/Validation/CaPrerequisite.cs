@@ -25,7 +25,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                 string.Format(@"\\{0}\{1}", ComputerName, StoreName.AuthRoot)
             };
 
-            Action handler = () =>
+            System.Action handler = () =>
             {
                 foreach (string storeName in storeNames)
                 {
