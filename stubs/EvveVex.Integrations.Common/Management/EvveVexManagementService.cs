@@ -599,7 +599,7 @@ namespace EvveVex.Integrations.Common.Management
             using (var tasks = GetDeploymentTasks())
             {
                 var request = RunRequest(tasks, tasks.InvokeMethod("GetServerComponentsAsync", null, null), "GetEnumerationRequestState");
-                return ((ManagementBaseObject[])request["ServerComponents"] ?? new ManagementBaseObject[0])
+                return ObjectParameters(request, true).SelectMany(p => (ManagementBaseObject[])p.Value ?? new ManagementBaseObject[0])
                     .Select(c => new MSFT_ServerManagerServerComponent(c))
                     .Where(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)).ToArray();
             }
@@ -614,10 +614,15 @@ namespace EvveVex.Integrations.Common.Management
                 var descriptor = descriptorClass.CreateInstance();
                 descriptor["UniqueName"] = component.GetDescription();
                 var inParams = tasks.GetMethodParameters("AddServerComponentAsync");
-                inParams["ServerComponentDescriptors"] = new ManagementBaseObject[] { descriptor };
-                inParams["ScanForUpdates"] = false;
-                if (includeManagementTools)
-                    inParams["IncludeManagementTools"] = true;
+                foreach (var parameter in ObjectParameters(inParams, true))
+                    inParams[parameter.Name] = new ManagementBaseObject[] { descriptor };
+                foreach (PropertyData parameter in inParams.Properties)
+                {
+                    if (parameter.Name == "ScanForUpdates")
+                        inParams[parameter.Name] = false;
+                    else if (parameter.Name == "IncludeManagementTools")
+                        inParams[parameter.Name] = includeManagementTools;
+                }
                 RunRequest(tasks, tasks.InvokeMethod("AddServerComponentAsync", inParams, null), "GetAlterationRequestState");
             }
             restartRequired = FindServerComponents(component).Any(c => c.InstallState == InstallState.InstallPending);
@@ -629,17 +634,26 @@ namespace EvveVex.Integrations.Common.Management
         }
 
         /// <summary>
-        /// Waits for an asynchronous Server Manager request to end and returns the output of its last state query.
+        /// The embedded-object parameters of a method's parameters: the arrays or the single objects.
+        /// </summary>
+        private static IEnumerable<PropertyData> ObjectParameters(ManagementBaseObject parameters, bool arrays)
+        {
+            return parameters.Properties.Cast<PropertyData>().Where(p => p.Type == CimType.Object && p.IsArray == arrays).ToList();
+        }
+
+        /// <summary>
+        /// Waits for an asynchronous Server Manager request to end (its MSFT_ServerManagerRequestState) and returns the
+        /// output of the last state query.
         /// </summary>
         private static ManagementBaseObject RunRequest(ManagementClass tasks, ManagementBaseObject started, string stateMethod)
         {
-            var state = (ManagementBaseObject)started["EnumerationState"] ?? (ManagementBaseObject)started["AlterationState"];
+            var state = (ManagementBaseObject)ObjectParameters(started, false).First().Value;
             while (true)
             {
                 var inParams = tasks.GetMethodParameters(stateMethod);
                 inParams["RequestGuid"] = state["RequestGuid"];
                 var outParams = tasks.InvokeMethod(stateMethod, inParams, null);
-                state = (ManagementBaseObject)(outParams["EnumerationState"] ?? outParams["AlterationState"]);
+                state = (ManagementBaseObject)ObjectParameters(outParams, false).First().Value;
                 var requestState = Convert.ToUInt32(state["RequestState"]);
                 if (requestState == RequestCompleted)
                     return outParams;
