@@ -17,7 +17,7 @@ namespace EvveVex.Integrations.Common.Management
     /// <summary>
     /// Management of a Windows host.
     /// </summary>
-    public interface IEvveVexManagementService : IHostService, IManagementService, IIscsiInitiatorService
+    public interface IEvveVexManagementService : IHostService, IManagementService, IIscsiInitiatorService, IServerComponentService
     {
         /// <summary>Returns the Windows services matching a WQL condition.</summary>
         IEnumerable<Win32_Service> GetWinServices(string condition);
@@ -123,9 +123,6 @@ namespace EvveVex.Integrations.Common.Management
 
         /// <summary>Returns the host's roles and features with the name of a server component.</summary>
         MSFT_ServerManagerServerComponent[] FindServerComponents(ServerComponent component);
-
-        /// <summary>Installs a server component (with its management tools when asked) and tells whether a restart is needed.</summary>
-        void AddServerComponent(ServerComponent component, bool includeManagementTools, out bool restartRequired);
     }
 
     /// <summary>
@@ -155,7 +152,7 @@ namespace EvveVex.Integrations.Common.Management
     /// <summary>
     /// Management of a Windows host over WMI.
     /// </summary>
-    public class EvveVexManagementService : HostService, IEvveVexManagementService, IProductService
+    public partial class EvveVexManagementService : HostService, IEvveVexManagementService, IProductService
     {
         private const string StorageNamespace = @"root\Microsoft\Windows\Storage";
         private const string StandardCimv2Namespace = @"root\standardcimv2";
@@ -588,78 +585,31 @@ namespace EvveVex.Integrations.Common.Management
 
         #region :: Server components ::
 
-        private const string ServerManagerNamespace = @"root\Microsoft\Windows\ServerManager";
-        private const uint RequestInProgress = 0;
-        private const uint RequestCompleted = 1;
-
         /// <inheritdoc />
         public MSFT_ServerManagerServerComponent[] FindServerComponents(ServerComponent component)
         {
             var name = component.GetDescription();
-            using (var tasks = GetDeploymentTasks())
+            using (var tasks = new ManagementClass(GetScope(ServerManagerNamespace), new ManagementPath("MSFT_ServerManagerDeploymentTasks"), null))
             {
-                var request = RunRequest(tasks, tasks.InvokeMethod("GetServerComponentsAsync", null, null), "GetEnumerationRequestState");
-                return ObjectParameters(request, true).SelectMany(p => (ManagementBaseObject[])p.Value ?? new ManagementBaseObject[0])
-                    .Select(c => new MSFT_ServerManagerServerComponent(c))
-                    .Where(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)).ToArray();
-            }
-        }
+                var requestGuid = Guid.NewGuid().ToString();
+                var inParams = tasks.GetMethodParameters("GetServerComponentsAsync");
+                inParams["RequestGuid"] = requestGuid;
+                tasks.InvokeMethod("GetServerComponentsAsync", inParams, null);
 
-        /// <inheritdoc />
-        public void AddServerComponent(ServerComponent component, bool includeManagementTools, out bool restartRequired)
-        {
-            using (var tasks = GetDeploymentTasks())
-            using (var descriptorClass = new ManagementClass(GetScope(ServerManagerNamespace), new ManagementPath("MSFT_ServerManagerServerComponentDescriptor"), null))
-            {
-                var descriptor = descriptorClass.CreateInstance();
-                descriptor["UniqueName"] = component.GetDescription();
-                var inParams = tasks.GetMethodParameters("AddServerComponentAsync");
-                foreach (var parameter in ObjectParameters(inParams, true))
-                    inParams[parameter.Name] = new ManagementBaseObject[] { descriptor };
-                foreach (PropertyData parameter in inParams.Properties)
+                var stateParams = tasks.GetMethodParameters("GetEnumerationRequestState");
+                stateParams["RequestGuid"] = requestGuid;
+                while (true)
                 {
-                    if (parameter.Name == "ScanForUpdates")
-                        inParams[parameter.Name] = false;
-                    else if (parameter.Name == "IncludeManagementTools")
-                        inParams[parameter.Name] = includeManagementTools;
+                    var outParams = tasks.InvokeMethod("GetEnumerationRequestState", stateParams, null);
+                    var requestState = Convert.ToUInt32(((ManagementBaseObject)outParams["EnumerationRequestState"])["RequestState"]);
+                    if (requestState == RequestCompleted)
+                        return (outParams["ServerComponents"] as ManagementBaseObject[] ?? new ManagementBaseObject[0])
+                            .Select(c => new MSFT_ServerManagerServerComponent(c))
+                            .Where(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)).ToArray();
+                    if (requestState != RequestInProgress)
+                        throw new InvalidOperationException(string.Format("Listing the roles and features of {0} failed.", Server));
+                    System.Threading.Thread.Sleep(1000);
                 }
-                RunRequest(tasks, tasks.InvokeMethod("AddServerComponentAsync", inParams, null), "GetAlterationRequestState");
-            }
-            restartRequired = FindServerComponents(component).Any(c => c.InstallState == InstallState.InstallPending);
-        }
-
-        private ManagementClass GetDeploymentTasks()
-        {
-            return new ManagementClass(GetScope(ServerManagerNamespace), new ManagementPath("MSFT_ServerManagerDeploymentTasks"), null);
-        }
-
-        /// <summary>
-        /// The embedded-object parameters of a method's parameters: the arrays or the single objects.
-        /// </summary>
-        private static IEnumerable<PropertyData> ObjectParameters(ManagementBaseObject parameters, bool arrays)
-        {
-            return parameters.Properties.Cast<PropertyData>().Where(p => p.Type == CimType.Object && p.IsArray == arrays).ToList();
-        }
-
-        /// <summary>
-        /// Waits for an asynchronous Server Manager request to end (its MSFT_ServerManagerRequestState) and returns the
-        /// output of the last state query.
-        /// </summary>
-        private static ManagementBaseObject RunRequest(ManagementClass tasks, ManagementBaseObject started, string stateMethod)
-        {
-            var state = (ManagementBaseObject)ObjectParameters(started, false).First().Value;
-            while (true)
-            {
-                var inParams = tasks.GetMethodParameters(stateMethod);
-                inParams["RequestGuid"] = state["RequestGuid"];
-                var outParams = tasks.InvokeMethod(stateMethod, inParams, null);
-                state = (ManagementBaseObject)ObjectParameters(outParams, false).First().Value;
-                var requestState = Convert.ToUInt32(state["RequestState"]);
-                if (requestState == RequestCompleted)
-                    return outParams;
-                if (requestState != RequestInProgress)
-                    throw new InvalidOperationException(string.Format("MSFT_ServerManagerDeploymentTasks.{0} reported request state {1}.", stateMethod, requestState));
-                System.Threading.Thread.Sleep(1000);
             }
         }
 

@@ -1,23 +1,26 @@
-// Stand-in for EvveVex.Integrations.Common.Management.ServerComponent and InstallState (maker's shared library):
-// the Windows Server roles and features that Smart Deployment checks and installs.
+// Stand-in for EvveVex.Integrations.Common.Management.ServerComponent and the adding of server roles and features
+// (maker's shared library): through the Server Manager WMI provider (root\Microsoft\Windows\ServerManager,
+// MSFT_ServerManagerDeploymentTasks) with the real System.Management.
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
+using System.Management;
+using System.Threading;
+using EvveVex.Integrations.Common.Core;
 
 namespace EvveVex.Integrations.Common.Management
 {
     /// <summary>
-    /// A Windows Server role or feature; the description is its Server Manager name.
+    /// Windows Server roles and features; the description is the feature's unique name.
     /// </summary>
     public enum ServerComponent
     {
-        /// <summary>Multipath I/O.</summary>
-        [Description("Multipath-IO")]
-        MultipathIO,
-
         /// <summary>Failover clustering.</summary>
         [Description("Failover-Clustering")]
         FailoverClustering,
 
-        /// <summary>Failover clustering PowerShell module.</summary>
+        /// <summary>The failover cluster PowerShell module.</summary>
         [Description("RSAT-Clustering-PowerShell")]
         FailoverClusteringPowerShell,
 
@@ -25,41 +28,98 @@ namespace EvveVex.Integrations.Common.Management
         [Description("Hyper-V")]
         HyperV,
 
-        /// <summary>Hyper-V PowerShell module.</summary>
+        /// <summary>The Hyper-V PowerShell module.</summary>
         [Description("Hyper-V-PowerShell")]
         HyperVPowerShell,
 
-        /// <summary>Server for NFS.</summary>
-        [Description("FS-NFS-Service")]
-        NfsService,
+        /// <summary>Multipath I/O.</summary>
+        [Description("Multipath-IO")]
+        MultipathIO,
+
+        /// <summary>File server.</summary>
+        [Description("FS-FileServer")]
+        FileServer,
 
         /// <summary>Data deduplication.</summary>
         [Description("FS-Data-Deduplication")]
         DataDeduplication,
 
-        /// <summary>.NET Framework 3.5.</summary>
-        [Description("NET-Framework-Core")]
-        NetFramework35
+        /// <summary>Server for NFS.</summary>
+        [Description("FS-NFS-Service")]
+        NfsServer
     }
 
     /// <summary>
-    /// Install state of a server component (MSFT_ServerManagerServerComponent.InstallState).
+    /// Adding server roles and features to a host.
     /// </summary>
-    public enum InstallState
+    public interface IServerComponentService
     {
-        /// <summary>Available, not installed.</summary>
-        Available = 0,
+        /// <summary>Adds a role or feature (with its sub-features) and waits for the end.</summary>
+        /// <param name="component">The role or feature.</param>
+        /// <param name="includeManagementTools">Also adds its management tools.</param>
+        /// <param name="restartNeeded">Whether the host must restart to finish.</param>
+        void AddServerComponent(ServerComponent component, bool includeManagementTools, out bool restartNeeded);
+    }
 
-        /// <summary>Installed.</summary>
-        Installed = 1,
+    public partial class EvveVexManagementService
+    {
+        private const string ServerManagerNamespace = @"root\Microsoft\Windows\ServerManager";
+        private const uint RequestInProgress = 0;
+        private const uint RequestCompleted = 1;
 
-        /// <summary>Install pending a restart.</summary>
-        InstallPending = 2,
+        /// <summary>
+        /// The unique names of the management tools of the roles and features that have some.
+        /// </summary>
+        private static readonly Dictionary<ServerComponent, string[]> ManagementTools = new Dictionary<ServerComponent, string[]>
+        {
+            { ServerComponent.FailoverClustering, new[] { "RSAT-Clustering", "RSAT-Clustering-Mgmt", "RSAT-Clustering-PowerShell" } },
+            { ServerComponent.HyperV, new[] { "RSAT-Hyper-V-Tools", "Hyper-V-Tools", "Hyper-V-PowerShell" } },
+            { ServerComponent.NfsServer, new[] { "RSAT-NFS-Admin" } }
+        };
 
-        /// <summary>Removed (payload not on the host).</summary>
-        Removed = 3,
+        /// <inheritdoc />
+        public void AddServerComponent(ServerComponent component, bool includeManagementTools, out bool restartNeeded)
+        {
+            var scope = GetScope(ServerManagerNamespace);
+            using (var tasks = new ManagementClass(scope, new ManagementPath("MSFT_ServerManagerDeploymentTasks"), null))
+            using (var descriptorClass = new ManagementClass(scope, new ManagementPath("MSFT_ServerManagerServerComponentDescriptor"), null))
+            {
+                var names = new[] { component.GetDescription() };
+                string[] tools;
+                if (includeManagementTools && ManagementTools.TryGetValue(component, out tools))
+                    names = names.Concat(tools).ToArray();
+                var descriptors = names.Select(n =>
+                {
+                    var descriptor = descriptorClass.CreateInstance();
+                    descriptor["UniqueName"] = n;
+                    return descriptor.GetText(TextFormat.WmiDtd20);
+                }).ToArray();
 
-        /// <summary>Uninstall pending a restart.</summary>
-        UninstallPending = 4
+                var requestGuid = Guid.NewGuid().ToString();
+                var inParams = tasks.GetMethodParameters("AddServerComponentAsync");
+                inParams["RequestGuid"] = requestGuid;
+                inParams["ServerComponentDescriptors"] = descriptors;
+                inParams["ScanForUpdates"] = false;
+                tasks.InvokeMethod("AddServerComponentAsync", inParams, null);
+
+                var stateParams = tasks.GetMethodParameters("GetAlterationRequestState");
+                stateParams["RequestGuid"] = requestGuid;
+                while (true)
+                {
+                    var outParams = tasks.InvokeMethod("GetAlterationRequestState", stateParams, null);
+                    var state = (ManagementBaseObject)outParams["AlterationRequestState"];
+                    var requestState = Convert.ToUInt32(state["RequestState"]);
+                    if (requestState == RequestCompleted)
+                    {
+                        var installed = outParams["ServerComponents"] as ManagementBaseObject[] ?? new ManagementBaseObject[0];
+                        restartNeeded = installed.Any(c => Convert.ToBoolean(c["RestartNeeded"]));
+                        return;
+                    }
+                    if (requestState != RequestInProgress)
+                        throw new InvalidOperationException(string.Format("Adding {0} on {1} failed.", names[0], Server));
+                    Thread.Sleep(1000);
+                }
+            }
+        }
     }
 }

@@ -6,6 +6,27 @@ using EvveVex.Integrations.Common.Core;
 namespace EvveVex.Integrations.Common.Management.root.Microsoft.Windows.ServerManager
 {
     /// <summary>
+    /// Install state of a server component (MSFT_ServerManagerServerComponent.InstallState).
+    /// </summary>
+    public enum InstallState
+    {
+        /// <summary>Available, not installed.</summary>
+        Available = 0,
+
+        /// <summary>Installed.</summary>
+        Installed = 1,
+
+        /// <summary>Install pending a restart.</summary>
+        InstallPending = 2,
+
+        /// <summary>Removed (payload not on the host).</summary>
+        Removed = 3,
+
+        /// <summary>Uninstall pending a restart.</summary>
+        UninstallPending = 4
+    }
+
+    /// <summary>
     /// A role or feature of a Windows Server host (WMI class MSFT_ServerManagerServerComponent).
     /// </summary>
     public class MSFT_ServerManagerServerComponent : WmiObject
