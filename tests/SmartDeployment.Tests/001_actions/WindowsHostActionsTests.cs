@@ -92,6 +92,8 @@ namespace SmartDeployment.Tests.WindowsHostActions
             { "SystemVersionPrerequisite", () => new SystemVersionPrerequisite().Execute() },
             // the guest's autounattend ISO: a static address needs its DNS servers
             { "CreateAutounattendIso", () => new EvveVex.SmartDeployment.Actions.GuestOs.CreateAutounattendIso { Path = "a.iso", ImageName = "image", ComputerName = "vm1", AdministratorPassword = Secure("pw"), InterfaceId = "00-15-5D-00-00-01", IpAddress = IPAddress.Loopback, DefaultGateway = IPAddress.Loopback }.Execute() },
+            { "ActivatePowerPlanInstallAction", () => new ActivatePowerPlanInstallAction().Execute() },
+            { "AddServiceDependencyInstallAction", () => new AddServiceDependencyInstallAction { ServiceName = "dcsx" }.Execute() },
             // users: a quote in a name would break the command line the account is made with
             { "CreateLocalAdminUserInstallAction", () => new CreateLocalAdminUserInstallAction { UserName = "dcs\"admin", Password = Secure("pw") }.Execute() },
         };
@@ -115,7 +117,8 @@ namespace SmartDeployment.Tests.WindowsHostActions
                 { "SetCurrentTimeZone", "TimeZoneId" }, { "CpuPrerequisite", "CpuCount" }, { "RamPrerequisite", "RamSize" },
                 { "ScreenResolutionPrerequisite", "Height" }, { "RunningProcessPrerequisite", "Process" },
                 { "SystemVersionPrerequisite", "Versions" }, { "CreateLocalAdminUserInstallAction", "UserName" },
-                { "CreateAutounattendIso", "DnsServers" },
+                { "CreateAutounattendIso", "DnsServers" }, { "ActivatePowerPlanInstallAction", "PowerPlan" },
+                { "AddServiceDependencyInstallAction", "Dependency" },
             };
         }
 
@@ -230,6 +233,52 @@ namespace SmartDeployment.Tests.WindowsHostActions
             Assert.Equal(ResultState.Failed, result.State);
             Assert.Null(result.Feature);
             Assert.Equal(new[] { "FindServerComponents(MultipathIO)" }, host.Calls);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void A_server_feature_is_added_with_its_management_tools_and_the_restart_it_needs_is_reported(bool restart)
+        {
+            string computer;
+            var host = RecordingHost.Register(out computer);
+            host.Answers["AddServerComponent"] = a => { a[2] = restart; return null; };
+
+            var result = new ServerFeatureInstallAction { ComputerName = computer, Feature = ServerComponent.FailoverClustering }.Execute();
+
+            Assert.Equal(ResultState.Passed, result.State);
+            Assert.Equal(restart, result.RestartRequired);
+            Assert.Equal(new[] { "AddServerComponent(FailoverClustering,True,)" }, host.Calls);
+        }
+
+        [Fact]
+        public void An_active_power_plan_is_left_as_it_is()
+        {
+            string computer;
+            var host = RecordingHost.Register(out computer);
+            host.Answers["IsPowerPlanActive"] = a => true;
+
+            var result = new ActivatePowerPlanInstallAction { ComputerName = computer, PowerPlan = "SCHEME_MIN" }.Execute();
+
+            Assert.Equal(ResultState.Passed, result.State);
+            Assert.Equal(new[] { "IsPowerPlanActive(Win32_PowerPlan.InstanceID=\"Microsoft:PowerPlan\\\\{8c5e7fda-e8bf-4a96-9a85-a6e23a8c635c}\")" }, host.Calls);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void A_dependency_of_a_missing_service_is_skipped_only_when_asked(bool skip)
+        {
+            string computer;
+            var host = RecordingHost.Register(out computer);
+            host.Answers["GetWinServices"] = a => new EvveVex.Integrations.Common.Management.root.CIMV2.Win32_Service[0];
+            var action = new AddServiceDependencyInstallAction { ComputerName = computer, ServiceName = "Dcs'x", Dependency = "MSiSCSI", SkipIfServiceNotFound = skip };
+
+            if (skip)
+                Assert.Equal(ResultState.Passed, action.Execute().State);
+            else
+                Assert.Equal("Service 'Dcs'x' cannot be found.", Assert.Throws<InvalidOperationException>(() => action.Execute()).Message);
+            Assert.Equal(new[] { "GetWinServices(Name='Dcs\\'x')" }, host.Calls);
         }
 
         [Theory]
