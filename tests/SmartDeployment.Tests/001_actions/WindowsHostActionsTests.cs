@@ -82,6 +82,9 @@ namespace SmartDeployment.Tests.WindowsHostActions
             { "ProductVersionInstallAction", () => new ProductVersionInstallAction { Installer = typeof(WindowsHostActionsTests).Assembly.Location }.Execute() },
             { "FileHashPrerequisite", () => new FileHashPrerequisite { Path = @"C:\file" }.Execute() },
             { "DownloadFileInstallAction", () => new DownloadFileInstallAction { SourcePath = @"C:\file" }.Execute() },
+            // the update's file backup and restore: a file below the storage server's install path, never a rooted one
+            { "BackupFileInstallAction", () => new EvveVex.SmartDeployment.Actions.Update.BackupFileInstallAction().Execute() },
+            { "RestoreFileInstallAction", () => new EvveVex.SmartDeployment.Actions.Update.RestoreFileInstallAction { File = Path.GetTempPath() }.Execute() },
             { "HotfixesPrerequisite", () => new HotfixesPrerequisite { Rules = new HotfixValidationRule[] { null } }.Execute() },
             // host settings and facts
             { "SetCurrentTimeZone", () => new SetCurrentTimeZone().Execute() },
@@ -92,6 +95,8 @@ namespace SmartDeployment.Tests.WindowsHostActions
             { "SystemVersionPrerequisite", () => new SystemVersionPrerequisite().Execute() },
             // the guest's autounattend ISO: a static address needs its DNS servers
             { "CreateAutounattendIso", () => new EvveVex.SmartDeployment.Actions.GuestOs.CreateAutounattendIso { Path = "a.iso", ImageName = "image", ComputerName = "vm1", AdministratorPassword = Secure("pw"), InterfaceId = "00-15-5D-00-00-01", IpAddress = IPAddress.Loopback, DefaultGateway = IPAddress.Loopback }.Execute() },
+            { "HbaPrerequisite", () => new HbaPrerequisite { FCPortCount = 2, NICPortCount = 1, TotalPortCount = 2 }.Execute() },
+            { "RunPortConfigurationScriptInstallAction", () => new RunPortConfigurationScriptInstallAction { DeviceId = "7" }.Execute() },
             { "ActivatePowerPlanInstallAction", () => new ActivatePowerPlanInstallAction().Execute() },
             { "AddServiceDependencyInstallAction", () => new AddServiceDependencyInstallAction { ServiceName = "dcsx" }.Execute() },
             // users: a quote in a name would break the command line the account is made with
@@ -118,7 +123,9 @@ namespace SmartDeployment.Tests.WindowsHostActions
                 { "ScreenResolutionPrerequisite", "Height" }, { "RunningProcessPrerequisite", "Process" },
                 { "SystemVersionPrerequisite", "Versions" }, { "CreateLocalAdminUserInstallAction", "UserName" },
                 { "CreateAutounattendIso", "DnsServers" }, { "ActivatePowerPlanInstallAction", "PowerPlan" },
-                { "AddServiceDependencyInstallAction", "Dependency" },
+                { "AddServiceDependencyInstallAction", "Dependency" }, { "BackupFileInstallAction", "FilePath" },
+                { "RestoreFileInstallAction", "FilePath" }, { "HbaPrerequisite", "TotalPortCount" },
+                { "RunPortConfigurationScriptInstallAction", "OutputFile" },
             };
         }
 
