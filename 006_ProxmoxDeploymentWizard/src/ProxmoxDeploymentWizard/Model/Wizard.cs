@@ -1,14 +1,10 @@
 using System;
 using System.Net;
 
-using CommandLine;
+using CommandLine; using Parser = CommandLine.Parser;
 using EvveVex.SmartDeployment.Engine.Common;
-using EvveVex.SmartDeployment.Extentions;
-using EvveVex.SmartDeployment.Extentions.Attributes;
-using EvveVex.SmartDeployment.Extentions.Model;
-using EvveVex.SmartDeployment.Templates;
+using EvveVex.SmartDeployment.Templates; using ProxmoxGuestOS = EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
 using EvveVex.Integrations.Common.Core;
-using EvveVex.SmartDeployment.Engine.Common.Workflow;
 
 namespace ProxmoxDeploymentWizard.Model
 {

@@ -2,12 +2,9 @@
 
 using EvveVex.SmartDeployment.Actions.ProxmoxGuestOs_Common;
 using EvveVex.SmartDeployment.Engine.Common.Validation;
-using EvveVex.SmartDeployment.Engine.Model.Unattended;
-using EvveVex.SmartDeployment.Engine.Templates;
 using EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
 using ProxmoxDeploymentWizard.Model;
 using ProxmoxDeploymentWizard.ViewModel.Template;
-using ProxmoxDeploymentWizard.Video;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -540,6 +537,7 @@ namespace ProxmoxDeploymentWizard.ViewModel
             {
                 _tier = value;
                 OnPropertyChanged(nameof(Tier));
+                TierChanged?.Invoke(this, EventArgs.Empty);
                 DeviceChanged?.Invoke(this, EventArgs.Empty);
             }
         }
