@@ -19,7 +19,7 @@ namespace EvveVex.SmartDeployment.Actions.Update
                 var backupInfo = new FileInfo(Path.Combine(fileInfo.DirectoryName,
                                                            $"{fileInfo.Name}_sdw_update_backup"));
 
-                Action action = () => backupInfo.Replace(fileInfo.FullName, null);
+                System.Action action = () => backupInfo.Replace(fileInfo.FullName, null);
 
                 new ImpersonateRunInstallAction()
                 {

@@ -8,6 +8,8 @@ using System.Net;
 using System.Security;
 using System.ServiceProcess;
 using EvveVex.Integrations.Common.Management.root.CIMV2;
+using EvveVex.Integrations.Common.Core;
+using EvveVex.Integrations.Common.Management.root.Microsoft.Windows.ServerManager;
 using EvveVex.Integrations.Common.Management.root.Microsoft.Windows.Storage;
 
 namespace EvveVex.Integrations.Common.Management
@@ -118,6 +120,9 @@ namespace EvveVex.Integrations.Common.Management
 
         /// <summary>Sets the storage server's ShutdownDirty value.</summary>
         int ShutdownDirty { set; }
+
+        /// <summary>Returns the host's roles and features with the name of a server component.</summary>
+        MSFT_ServerManagerServerComponent[] FindServerComponents(ServerComponent component);
     }
 
     /// <summary>
@@ -574,6 +579,38 @@ namespace EvveVex.Integrations.Common.Management
             var code = outParams == null ? 0u : Convert.ToUInt32(outParams["ReturnValue"]);
             if (code != 0)
                 throw new InvalidOperationException(string.Format("{0} failed with return value {1}.", method, code));
+        }
+
+        #endregion
+
+        #region :: Server components ::
+
+        /// <inheritdoc />
+        public MSFT_ServerManagerServerComponent[] FindServerComponents(ServerComponent component)
+        {
+            var name = component.GetDescription();
+            using (var tasks = new ManagementClass(GetScope(ServerManagerNamespace), new ManagementPath("MSFT_ServerManagerDeploymentTasks"), null))
+            {
+                var requestGuid = Guid.NewGuid().ToString();
+                var inParams = tasks.GetMethodParameters("GetServerComponentsAsync");
+                inParams["RequestGuid"] = requestGuid;
+                tasks.InvokeMethod("GetServerComponentsAsync", inParams, null);
+
+                var stateParams = tasks.GetMethodParameters("GetEnumerationRequestState");
+                stateParams["RequestGuid"] = requestGuid;
+                while (true)
+                {
+                    var outParams = tasks.InvokeMethod("GetEnumerationRequestState", stateParams, null);
+                    var requestState = Convert.ToUInt32(((ManagementBaseObject)outParams["EnumerationRequestState"])["RequestState"]);
+                    if (requestState == RequestCompleted)
+                        return (outParams["ServerComponents"] as ManagementBaseObject[] ?? new ManagementBaseObject[0])
+                            .Select(c => new MSFT_ServerManagerServerComponent(c))
+                            .Where(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)).ToArray();
+                    if (requestState != RequestInProgress)
+                        throw new InvalidOperationException(string.Format("Listing the roles and features of {0} failed.", Server));
+                    System.Threading.Thread.Sleep(1000);
+                }
+            }
         }
 
         #endregion

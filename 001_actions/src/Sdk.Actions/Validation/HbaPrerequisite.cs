@@ -2,11 +2,11 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
+using EvveVex.SmartDeployment.Common;
 using EvveVex.SmartDeployment.Common.Entity;
 using EvveVex.SmartDeployment.Common.Logging;
 
 using EvveVex.Integrations.Common.Net;
-using EvveVex.Integrations.Common.Storage.WMI;
 
 namespace EvveVex.SmartDeployment.Actions.Validation
 {

@@ -119,11 +119,11 @@ namespace EvveVex.SmartDeployment.Actions.Installation
         }
         else
         {
-          var prereqResult = new ExecutivePrerequisite { ComputerName = ComputerName, Credential = Credential, Version = new Version(), BuildNumber = new Version() }.Execute();
+          var prereqResult = new Validation.ExecutivePrerequisite { ComputerName = ComputerName, Credential = Credential, Version = new Version(), BuildNumber = new Version() }.Execute();
           if ( prereqResult.State != ResultState.Succeeded || string.IsNullOrWhiteSpace( prereqResult.InstallPath ) )
           {
             throw new InternalActionException( 
-              string.Format( Resources.InternalActionException, nameof( ExecutivePrerequisite ) ) 
+              string.Format( Resources.InternalActionException, nameof( Validation.ExecutivePrerequisite ) ) 
             );
           }
 

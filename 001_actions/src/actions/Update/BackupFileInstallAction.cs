@@ -17,7 +17,7 @@ namespace EvveVex.SmartDeployment.Actions.Update
 			{
 				var file_info = new FileInfo(GetFullFilePath());
 
-				Action installer = () =>
+				System.Action installer = () =>
 				{
 					file_info.CopyTo(Path.Combine(file_info.DirectoryName, String.Format(BackupFileInstallAction.BackupFormat, file_info.Name)), true);
 				};

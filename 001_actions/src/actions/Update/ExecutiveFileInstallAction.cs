@@ -34,7 +34,7 @@ namespace EvveVex.SmartDeployment.Actions.Update
             {
                 throw new InvalidOperationException();
             }
-            ExecutiveResult info = new ExecutivePrerequisite
+            ExecutiveResult info = new Validation.ExecutivePrerequisite
             {
                 ComputerName = this.ComputerName,
                 Credential = this.Credential,
