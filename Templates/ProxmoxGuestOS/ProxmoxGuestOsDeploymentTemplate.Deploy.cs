@@ -75,7 +75,9 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
                 {
                     ComputerName = host.Id, VirtualMachineId = vm.VmId
                 }.Execute().UPId));
+                AddStorageServerActions(deployStep, server, vm);
             }
+            BuildClusterActions();
             return OperationActionResult.Passed;
         }
 

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using EvveVex.Executive;
+using EvveVex.Executive.Scsi;
 using EvveVex.Integrations.Common.Core;
+using EvveVex.SmartDeployment.Common.Executive;
 using EvveVex.Integrations.Common.Models.Infrastructure;
 using EvveVex.SmartDeployment.Actions.ProxmoxGuestOs_Common;
 using EvveVex.SmartDeployment.Engine.Model;
@@ -13,8 +16,8 @@ namespace SmartDeployment.Tests.Templates
 {
     /// <summary>
     /// BuildWorkflow and Deploy of two VMs on two nodes, called as Cluster.Deploy calls them, against the Proxmox VE API
-    /// stand-in and the node shell stand-in (both nodes' shells are this machine's). The storage server inside the VMs
-    /// needs Windows in the VM and is not part of this deployment yet.
+    /// stand-in, the node shell stand-in (both nodes' shells are this machine's) and the storage server SDK stand-in: a
+    /// group whose servers answer at the VMs' management addresses, as the product installed by the VMs' setup would.
     /// </summary>
     [Collection(ProxmoxServerCollection.Name)]
     public class ProxmoxDeployTests : IDisposable
@@ -22,6 +25,8 @@ namespace SmartDeployment.Tests.Templates
         private readonly ProxmoxServerFixture _server;
         private readonly TemplateSession _session;
         private readonly string _image = Path.Combine(Path.GetTempPath(), "sd-win-" + Guid.NewGuid().ToString("N") + ".iso");
+        private readonly StorageServer _storageServer;
+        private static readonly System.Net.NetworkCredential Administrator = new System.Net.NetworkCredential("Administrator", "Passw0rd!");
 
         public ProxmoxDeployTests(ProxmoxServerFixture server)
         {
@@ -49,15 +54,53 @@ namespace SmartDeployment.Tests.Templates
             config.SysprepImageName = "Windows Server 2022 SERVERDATACENTER";
             config.TimeoutInMinutes = 1;
             config.Networks.Single().DnsServers = new[] { System.Net.IPAddress.Parse("127.0.0.53") };
-            config.CustomPorts = config.Hypervisors.Select((h, i) => new CustomPortConfiguration
+            config.Networks = config.Networks.Concat(new[] { new NetworkConfiguration { Name = "Target", NetworkType = NetworkType.Target, Network = System.Net.IPAddress.Parse("10.0.0.0"), Cidr = 24 } }).ToArray();
+            config.NetworkBindings = config.NetworkBindings.Concat(config.Hypervisors.Select(h => new NetworkBinding { HypervisorId = h.Id, NetworkName = "Target", NetworkBridgeId = "vmbr0" })).ToArray();
+            config.CustomPorts = config.Hypervisors.SelectMany((h, i) => new[]
             {
-                HypervisorId = h.Id, NetworkName = "Management", UseExpertMode = true, IpAddress = System.Net.IPAddress.Parse("127.0.1." + (i + 1))
+                new CustomPortConfiguration { HypervisorId = h.Id, NetworkName = "Management", UseExpertMode = true, IpAddress = System.Net.IPAddress.Parse("127.0.1." + (i + 1)) },
+                new CustomPortConfiguration { HypervisorId = h.Id, NetworkName = "Target", UseExpertMode = true, IpAddress = System.Net.IPAddress.Parse("10.0.0.1" + (i + 1)), VlanId = 20 }
             }).ToArray();
+            config.AutoCreatePool = true;
+            config.PoolSettings = config.Hypervisors.Select(h => new PoolConfiguration
+            {
+                HostName = h.Id, SauSize = "256", MaxTier = 2,
+                StorageDevices = config.AvailableDisks.Where(d => d.HypervisorId == h.Id).Select((d, i) => new PoolStorageDeviceItem
+                {
+                    Name = d.Name, Id = d.Id_Link, Tier = i + 1, MaxTier = 2, IsSelected = true, SerialId = $"{h.Id.ToUpperInvariant()}D{i}"
+                }).ToList()
+            }).ToArray();
+            config.PluginInstallerPath = "/opt/pve-node-standin/ssy-plugin.deb";
+
+            // The storage servers the VMs' setup installs (with the DcsAdmin account): each has the pool disks passed through
+            // with their serials, and the nodes' initiators are logged in.
+            _storageServer = StorageServer.Start(new StorageServerSetup
+            {
+                UserName = Administrator.UserName, Password = Administrator.Password, OperationMilliseconds = 50, Accounts = { ["DcsAdmin"] = "Passw0rd!" },
+                Roles = new[]
+                {
+                    new RoleData { Id = "DAD4B92D-BFC8-4628-A313-51D8B2F57083", Alias = "Full Privileges" },
+                    new RoleData { Id = "B1210FAD-5DAC-4a7b-B3D6-EEB8DFFE1F7A", Alias = "Read Only" },
+                    new RoleData { Id = "E1077253-9FD3-4460-A39A-7A13AF1E885E", Alias = "VVol Managers" }
+                },
+                Servers = config.Hypervisors.Select((h, i) => new ServerSetup
+                {
+                    HostName = h.ComputerName, IpAddresses = new[] { "127.0.1." + (i + 1) },
+                    Disks = new[] { new DiskSetup { Serial = "BOOT", Size = 64UL << 30, IsBootDisk = true, Status = PhysicalDiskStatus.FailoverReserve } }
+                        .Concat(config.PoolSettings[i].StorageDevices.Select(d => new DiskSetup { Serial = d.SerialId, Size = 100UL << 30, Status = PhysicalDiskStatus.FailoverReserve })).ToArray(),
+                    // 001's server port actions find a port by its physical name in the whole group: the names differ here.
+                    Ports = new[] { new PortSetup { PhysicalName = "Ethernet " + (i + 2), Address = "10.0.0.1" + (i + 1), Role = PortRole.None } }
+                }).ToArray()
+            });
+            var proxy = ServiceProxy.Connect("127.0.1.1", Administrator).StorageProxy;
+            foreach (var node in new[] { "pve1", "pve2" })
+                proxy.RegisterClientEx(node);
         }
 
         public void Dispose()
         {
             _session.Dispose();
+            _storageServer.Stop();
             File.Delete(_image);
             _server.Serve(null);
         }
@@ -101,11 +144,11 @@ namespace SmartDeployment.Tests.Templates
             _session.TemplateProgress.ProgressChanged += progress.Add;
             var result = _session.TemplateCtrl.Deploy().Result;
 
-            Assert.False(result.IsFaulted, string.Join(" ", result.Actions.Select(a => a.Details?.Text)));
+            Assert.False(result.IsFaulted, string.Join(" ", result.Actions.Where(a => a.IsBad).Select(a => a.Name + ": " + a.Details?.Text)));
             Assert.Equal(100, progress.Last());
             var tasks = _session.TemplateProgress.ParallelTasks;
             Assert.Equal(new[] { "SSY-PVE1:100", "SSY-PVE2:100" }, tasks.Select(t => $"{t.Name}:{t.Progress}").OrderBy(t => t));
-            Assert.All(tasks, t => Assert.Equal("ProxmoxStartVirtualMachine", t.LastRunningOrFirstFailedAction.Name));
+            Assert.All(tasks, t => Assert.Equal("ProxmoxUnmountIsoImages", t.LastRunningOrFirstFailedAction.Name));
 
             var client = ProxmoxClusterClient.GetClient();
             foreach (var node in new[] { "pve1", "pve2" })
@@ -116,10 +159,27 @@ namespace SmartDeployment.Tests.Templates
                 Assert.Equal(("2", "4096", "virtio-scsi-single"), (config.GetString("cores"), config.GetString("memory"), config.GetString("scsihw")));
                 Assert.StartsWith("virtio=", config.GetString("net0"));
                 Assert.Contains("bridge=vmbr0", config.GetString("net0"));
-                Assert.Equal($"file=local:iso/autounattend-ssy-{node}.iso,media=cdrom", config.GetString("ide1"));
+                Assert.Contains("bridge=vmbr0,tag=20", config.GetString("net1"));
+                Assert.Equal("none,media=cdrom", config.GetString("ide1"));
+                Assert.Contains($",serial={node.ToUpperInvariant()}D0", config.GetString("scsi0"));
                 var volumes = client.Storage.ListStorageContent(node, "local").Result.ResponseContent.data.Select(c => c.GetString("volid")).ToArray();
                 Assert.Contains("local:iso/" + Path.GetFileName(_image), volumes);
+                Assert.Contains($"local:iso/autounattend-ssy-{node}.iso", volumes);
             }
+
+            // The storage servers: DcsAdmin, the target ports, a pool of the chosen disks with their tiers, each node
+            // preferring its own VM's server; the storage class on the nodes.
+            var storage = ServiceProxy.Connect("127.0.1.2", Administrator).StorageProxy;
+            Assert.Contains(storage.GetUsers(), u => u.Name == "DcsAdmin");
+            Assert.All(storage.GetPorts().OfType<ServeriScsiPortData>(), p => Assert.Equal(PortRole.Target, p.ServerPortProperties.Role));
+            var pools = storage.GetDiskPools();
+            for (var i = 0; i < 50 && pools.Length < 2; i++, System.Threading.Thread.Sleep(100))
+                pools = storage.GetDiskPools();
+            Assert.Equal(2, pools.Length);
+            Assert.All(pools, p => Assert.Equal(256UL << 20, p.ChunkSize.Value));
+            var servers = storage.GetServers();
+            Assert.All(storage.GetClients(), c => Assert.Equal(servers.Single(s => s.HostName == "SSY-" + c.HostName.ToUpperInvariant()).Id, c.PreferredServerIds.Single()));
+            Assert.Contains("\tportal 127.0.1.1,127.0.1.2\n\tusername DcsAdmin\n", File.ReadAllText("/var/lib/pve-node-standin/storage.cfg"));
         }
 
         [Fact]
