@@ -20,9 +20,9 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         #region Storage server in the VM
 
         /// <summary>
-        /// The account the storage server is managed with.
+        /// Gets the account the storage server and its pool are managed with: the configured pool management account, else DcsAdmin.
         /// </summary>
-        public const string DcsAdminUserName = "DcsAdmin";
+        private string DcsAdminUserName => string.IsNullOrEmpty(Configuration.PoolManagementUsername) ? "DcsAdmin" : Configuration.PoolManagementUsername;
 
         private readonly object _dcsAdminLock = new object();
 

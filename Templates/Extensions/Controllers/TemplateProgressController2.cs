@@ -57,7 +57,6 @@ namespace EvveVex.SmartDeployment.Extensions.Controllers
     {
         private readonly TemplateControllerBase _templateController;
         private readonly object _lock = new object();
-        private NTree<Step> _step;
         private NTree<Step> _parallelStep;
 
         /// <summary>
@@ -110,7 +109,6 @@ namespace EvveVex.SmartDeployment.Extensions.Controllers
         {
             lock (_lock)
             {
-                _step = null;
                 _parallelStep = null;
             }
         }
@@ -125,10 +123,9 @@ namespace EvveVex.SmartDeployment.Extensions.Controllers
             var step = StepOf(action);
             if (step == null)
                 return;
-            lock (_lock)
+            if (step.Data.Parallel)
             {
-                _step = step;
-                if (step.Data.Parallel)
+                lock (_lock)
                     _parallelStep = step;
             }
             TaskChanged?.Invoke(action.Data.Caption);
