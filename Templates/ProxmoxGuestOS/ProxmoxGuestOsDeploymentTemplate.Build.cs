@@ -78,7 +78,8 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         }
 
         /// <summary>
-        /// Loads the XML template of the configuration when it names one not loaded yet (the deploy verb).
+        /// Loads the XML template of the configuration when it names one not loaded yet (the deploy verb, which never
+        /// runs LoadXmlConfiguration).
         /// </summary>
         private OperationActionResult LoadXmlTemplateOnce(OperationAction parent)
         {
@@ -86,11 +87,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
             if (string.IsNullOrEmpty(path) || path == _loadedXmlPath)
                 return OperationActionResult.Passed;
             var result = ReadXmlTemplate(parent);
-            if (result == OperationActionResult.Passed)
-                result = ApplyXmlTemplate(parent);
-            if (result == OperationActionResult.Passed)
-                _loadedXmlPath = path;
-            return result;
+            return result == OperationActionResult.Passed ? ApplyXmlTemplate(parent) : result;
         }
 
         /// <summary>

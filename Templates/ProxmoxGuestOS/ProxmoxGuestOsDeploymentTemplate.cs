@@ -311,6 +311,9 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
                 }
             }
             Configuration.PoolSettings = Configuration.LoadExpertPoolConfigEnabled ? xml.PoolSettings : null;
+
+            // BuildWorkflow loads this file no more: the user's later changes stay.
+            _loadedXmlPath = Configuration.XmlConfigurationPath;
             return OperationActionResult.Passed;
         }
 

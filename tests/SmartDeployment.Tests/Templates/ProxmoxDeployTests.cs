@@ -183,6 +183,40 @@ namespace SmartDeployment.Tests.Templates
         }
 
         [Fact]
+        public void The_deploy_verb_builds_the_workflow_from_the_xml_template_alone()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "sd-deploy-" + Guid.NewGuid().ToString("N") + ".xml");
+            _session.Configuration.SaveToXmlTemplate(path: file, saveExtendedPoolSection: true);
+            try
+            {
+                using (var unattended = new TemplateSession())
+                {
+                    // What MainWindow.LoadSettingsForProxmoxGuestOsTemplate sets for the deploy verb; nothing loads the file.
+                    Assert.False(unattended.ConnectAndQueryData(password: "pvenode-test", user: "pvenode@pam").IsFaulted);
+                    var config = unattended.Configuration;
+                    config.AdministratorPassword = "Passw0rd!".ToSecureString();
+                    config.DcsAdminPassword = "Passw0rd!".ToSecureString();
+                    config.SysprepIsoPath = _image;
+                    config.XmlConfigurationPath = file;
+                    config.SkipNslookupValidation = true;
+                    config.LoadExpertPoolConfigEnabled = true;
+                    config.ExpertPoolConfigPopupShown = true;
+
+                    var result = unattended.TemplateCtrl.BuildWorkflow().Result;
+
+                    Assert.False(result.IsFaulted, string.Join(" ", result.Actions.Where(a => a.IsBad).Select(a => a.Name + ": " + a.Details?.Text)));
+                    Assert.Equal(new[] { "SSY-PVE1:local-lvm", "SSY-PVE2:vmdata" }, config.Hypervisors.Select(h => h.ComputerName + ":" + h.VMStorage));
+                    Assert.Equal("PVE2D0", config.PoolSettings[1].StorageDevices[0].SerialId);
+                    Assert.Equal(2, unattended.TemplateCtrl.Template.Actions["Deploy"].Children.Count);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void A_failing_action_faults_the_deploy_with_its_details()
         {
             _session.Configuration.SkipNslookupValidation = true;
