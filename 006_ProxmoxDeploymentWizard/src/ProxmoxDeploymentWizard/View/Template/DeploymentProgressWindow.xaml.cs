@@ -35,7 +35,8 @@ namespace ProxmoxDeploymentWizard.View.Template
             }
 
             ViewModel.AbortRequested = true;
-            ((FrameworkElement)sender).IsEnabled = false;
+            // SetCurrentValue keeps the binding to ExitButtonEnabled, which enables the button again once the deployment ends.
+            ((FrameworkElement)sender).SetCurrentValue(IsEnabledProperty, false);
             AbortText.Text = Properties.Resources.DeploymentAbortNotification;
             WizardController.GetInstance().EngineController.Engine.AbortActionThreads();
         }
