@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using ProxmoxDeploymentWizard.Helper;
@@ -29,7 +30,13 @@ namespace ProxmoxDeploymentWizard.View.Template
 
         // The physical adapters of a Linux bridge are a multiple selection, which can't be bound: the list shows the
         // adapters of the selected bridge, and what the user selects goes into the bridge's SelectedAdapters.
+        // Both lists change with the selected host, so the bridge's adapters are shown once both bindings are done.
         private void BridgesListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(ShowBridgeAdapters));
+        }
+
+        private void ShowBridgeAdapters()
         {
             var bridge = BridgesListBox.SelectedItem as LinuxBridgeViewModel;
             _showingAdapters = true;
@@ -45,8 +52,9 @@ namespace ProxmoxDeploymentWizard.View.Template
 
         private void AdaptersListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Only what the user selects in the list counts: a new host's adapter list also clears the selection.
             var bridge = BridgesListBox.SelectedItem as LinuxBridgeViewModel;
-            if (_showingAdapters || bridge?.SelectedAdapters == null)
+            if (_showingAdapters || !AdaptersListBox.IsKeyboardFocusWithin || bridge?.SelectedAdapters == null)
                 return;
 
             foreach (PhysicalAdapterViewModel adapter in e.RemovedItems)
