@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows;
 using ProxmoxDeploymentWizard.Helper;
 using ProxmoxDeploymentWizard.ViewModel;
@@ -39,6 +40,12 @@ namespace ProxmoxDeploymentWizard.View.Template
             ((FrameworkElement)sender).SetCurrentValue(IsEnabledProperty, false);
             AbortText.Text = Properties.Resources.DeploymentAbortNotification;
             WizardController.GetInstance().EngineController.Engine.AbortActionThreads();
+        }
+
+        // While the deployment runs the window stays open, as its Exit button is disabled then: it is aborted first.
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            e.Cancel = ViewModel.IsDeployProgress;
         }
 
         MessageBoxResult IMessageBoxService.Show(string message, string caption) => WindowMessageBox.Show(this, message, caption);
