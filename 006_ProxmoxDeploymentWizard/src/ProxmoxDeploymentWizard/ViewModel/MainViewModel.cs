@@ -394,9 +394,9 @@ namespace ProxmoxDeploymentWizard.ViewModel
 
       private void SaveXmlTemplate(object obj)
       {
+         SaveFileDialog saveFileDialog = new SaveFileDialog { AddExtension = true, CheckPathExists = true, DefaultExt = ".xml", Filter = "XML Template|*.xml" };
          try
          {
-            SaveFileDialog saveFileDialog = new SaveFileDialog { AddExtension = true, CheckPathExists = true, DefaultExt = ".xml", Filter = "XML Template|*.xml" };
             if (saveFileDialog.ShowDialog() == true)
             {
                bool poolConfigOption = false;
@@ -410,15 +410,15 @@ namespace ProxmoxDeploymentWizard.ViewModel
          }
          catch (Exception ex)
          {
-            MessageBoxService.Show(string.Format(Resources.ConfigurationSaveErrorMessageFormat, ex.Message), Resources.CaptionError, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBoxService.Show(string.Format(Resources.ConfigurationSaveErrorMessageFormat, saveFileDialog.FileName, ex.Message), Resources.CaptionError, MessageBoxButton.OK, MessageBoxImage.Error);
          }
       }
 
       private async Task LoadXmlTemplate(object obj)
       {
+         OpenFileDialog openFileDialog = new OpenFileDialog { AddExtension = true, CheckFileExists = true, CheckPathExists = true, DefaultExt = ".xml", Filter = "XML Template|*.xml", Multiselect = false };
          try
          {
-            OpenFileDialog openFileDialog = new OpenFileDialog { AddExtension = true, CheckFileExists = true, CheckPathExists = true, DefaultExt = ".xml", Filter = "XML Template|*.xml", Multiselect = false };
             if (openFileDialog.ShowDialog() == true)
             {
                Cluster.GetInstance().LoadExpertPoolConfig += LoadXml_ExpertPoolConfig;
@@ -438,7 +438,7 @@ namespace ProxmoxDeploymentWizard.ViewModel
          }
          catch (Exception exc)
          {
-            MessageBox.Show(string.Format(Resources.ConfigurationLoadValidationError, Environment.NewLine + exc.Message), Resources.MainMenuHeaderXmlTemplate, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(string.Format(Resources.ConfigurationLoadValidationError, openFileDialog.FileName, Environment.NewLine + exc.Message), Resources.MainMenuHeaderXmlTemplate, MessageBoxButton.OK, MessageBoxImage.Error);
          }
       }
 
