@@ -12,6 +12,7 @@ namespace SmartDeployment.Tests.ProxmoxActions
     /// <summary>
     /// The Proxmox post-deployment job on the storage server, against the in-memory storage server of the SDK stand-in.
     /// </summary>
+    [Collection(ProxmoxSDK.ProxmoxServerCollection.Name)]
     public class ProxmoxStorageServerTests
     {
         internal static readonly NetworkCredential Admin = new NetworkCredential("administrator", "Secret1!");

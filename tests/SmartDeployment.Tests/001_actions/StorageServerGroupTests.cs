@@ -14,6 +14,7 @@ namespace SmartDeployment.Tests.StorageServerActions
     /// The server group: a server added to the pair, group and server settings, clients, the configuration backup and
     /// the support bundle.
     /// </summary>
+    [Collection(ProxmoxSDK.ProxmoxServerCollection.Name)]
     public class StorageServerGroupTests
     {
         [Fact]

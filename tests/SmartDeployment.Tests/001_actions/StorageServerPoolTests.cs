@@ -15,6 +15,7 @@ namespace SmartDeployment.Tests.StorageServerActions
     /// <summary>
     /// The disk pools of a storage server group: created from the free disks, with tiers and storage allocation unit.
     /// </summary>
+    [Collection(ProxmoxSDK.ProxmoxServerCollection.Name)]
     public class StorageServerPoolTests
     {
         private static string[] Serials(StorageServerGroup group, DiskPoolData pool) =>

@@ -14,6 +14,7 @@ namespace SmartDeployment.Tests.StorageServerActions
     /// <summary>
     /// The server ports of a storage server group: role, iSCSI name, alias, presence and the mirror paths of the pair.
     /// </summary>
+    [Collection(ProxmoxSDK.ProxmoxServerCollection.Name)]
     public class StorageServerPortTests
     {
         private static ServeriScsiPortData Port(StorageServerGroup group, string physicalName) =>

@@ -13,6 +13,7 @@ namespace SmartDeployment.Tests.StorageServerActions
     /// <summary>
     /// The checks of the asynchronous replications of a group to a partner group.
     /// </summary>
+    [Collection(ProxmoxSDK.ProxmoxServerCollection.Name)]
     public class StorageServerReplicationTests
     {
         private static string CreateDisk(StorageServerGroup group)

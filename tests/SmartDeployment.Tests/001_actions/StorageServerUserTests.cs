@@ -13,6 +13,7 @@ namespace SmartDeployment.Tests.StorageServerActions
     /// <summary>
     /// Connection, product, users, roles and passwords of a storage server group.
     /// </summary>
+    [Collection(ProxmoxSDK.ProxmoxServerCollection.Name)]
     public class StorageServerUserTests
     {
         [Fact]

@@ -15,6 +15,7 @@ namespace SmartDeployment.Tests.StorageServerActions
     /// The virtual disks of a storage server group: created in a pool, mirrored across the pair, served to hosts, and
     /// the templates of the pair.
     /// </summary>
+    [Collection(ProxmoxSDK.ProxmoxServerCollection.Name)]
     public class StorageServerVirtualDiskTests
     {
         private static readonly DataSize Size = new DataSize(10 * GB);

@@ -52,6 +52,7 @@ namespace SmartDeployment.Tests.WindowsHostActions
     /// host (parameters, result rules, what they ask of the host through ManagementProxy), and run for real what works
     /// on local files and processes.
     /// </summary>
+    [Collection(Management.ManagementProxyCollection.Name)]
     public class WindowsHostActionsTests
     {
         private static readonly Dictionary<string, Func<object>> MissingParameterCases = new Dictionary<string, Func<object>>

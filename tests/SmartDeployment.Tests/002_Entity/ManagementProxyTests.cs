@@ -8,6 +8,7 @@ namespace SmartDeployment.Tests.Management
     /// <summary>
     /// The WMI proxy as far as it runs without a Windows host.
     /// </summary>
+    [Collection(Management.ManagementProxyCollection.Name)]
     public class ManagementProxyTests
     {
         [Fact]
@@ -26,5 +27,15 @@ namespace SmartDeployment.Tests.Management
                 ManagementProxy.UnregisterService(token);
             }
         }
+    }
+
+    /// <summary>
+    /// ManagementProxy keeps its hosts in a static dictionary that is not safe across threads: the test classes that
+    /// register hosts in it or connect through it run one after the other.
+    /// </summary>
+    [CollectionDefinition(Name)]
+    public class ManagementProxyCollection
+    {
+        public const string Name = "ManagementProxy";
     }
 }

@@ -12,6 +12,7 @@ namespace SmartDeployment.Tests.Executive
     /// <summary>
     /// The storage server proxy (ServiceProxy) against the in-memory storage server of the SDK stand-in.
     /// </summary>
+    [Collection(ProxmoxSDK.ProxmoxServerCollection.Name)]
     public class ServiceProxyTests : IDisposable
     {
         private const ulong GB = 1UL << 30;

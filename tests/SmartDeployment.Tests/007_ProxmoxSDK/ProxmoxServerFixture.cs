@@ -42,6 +42,10 @@ namespace SmartDeployment.Tests.ProxmoxSDK
         }
     }
 
+    /// <summary>
+    /// The tests of the Proxmox VE API stand-in, and those that connect to a storage server through 002's ServiceProxy:
+    /// its static connection cache is not safe across threads, and the template tests here use it too.
+    /// </summary>
     [CollectionDefinition(Name)]
     public class ProxmoxServerCollection : ICollectionFixture<ProxmoxServerFixture>
     {
