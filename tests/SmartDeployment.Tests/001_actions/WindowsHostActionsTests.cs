@@ -147,6 +147,8 @@ namespace SmartDeployment.Tests.WindowsHostActions
         [InlineData("ConnectToIscsiTargetAction", true)]
         [InlineData("PinIscsiInitiatorIqnInstallAction", false)]
         [InlineData("PinIscsiInitiatorIqnInstallAction", true)]
+        [InlineData("ExecutiveRankInstallAction", false)]
+        [InlineData("ExecutiveShutdownDirtyInstallAction", false)]
         public void A_host_setting_is_asked_of_the_host_and_its_refusal_is_not_hidden(string action, bool hostRefuses)
         {
             string computer;
@@ -171,6 +173,15 @@ namespace SmartDeployment.Tests.WindowsHostActions
                 case "ConnectToIscsiTargetAction":
                     run = () => new ConnectToIscsiTargetAction { ComputerName = computer, IscsiTargets = new[] { "iqn.t1", "iqn.t2" } }.Execute();
                     expected = hostRefuses ? new[] { "QuikIscsiConnect(iqn.t1)" } : new[] { "QuikIscsiConnect(iqn.t1)", "QuikIscsiConnect(iqn.t2)" };
+                    break;
+                // the storage server's rank and dirty-shutdown flag, in its registry key on the host
+                case "ExecutiveRankInstallAction":
+                    run = () => new ExecutiveRankInstallAction { ComputerName = computer, Rank = 5 }.Execute();
+                    expected = new[] { "set_Rank(5)" };
+                    break;
+                case "ExecutiveShutdownDirtyInstallAction":
+                    run = () => new ExecutiveShutdownDirtyInstallAction { ComputerName = computer }.Execute();
+                    expected = new[] { "set_ShutdownDirty(1)" };
                     break;
                 default:
                     run = () => new PinIscsiInitiatorIqnInstallAction { ComputerName = computer }.Execute();
@@ -307,6 +318,21 @@ namespace SmartDeployment.Tests.WindowsHostActions
 
             Assert.Equal(missing ? ResultState.Failed : ResultState.Passed, result.State);
             Assert.Equal(missing ? new[] { "KB100" } : new string[0], result.MissingHotfixes);
+        }
+
+        [Fact]
+        public void The_storage_servers_hotfix_is_looked_for_in_the_drivers_folder_of_the_hosts_windows_directory()
+        {
+            string computer;
+            var host = RecordingHost.Register(out computer);
+            host.Answers["get_WindowsDirectory"] = a => @"C:\Windows";
+
+            // the driver is read on the host's admin share, which this machine can't reach: no hotfix is found missing
+            var result = new ExecutiveHotfixesPrerequisite { ComputerName = computer }.Execute();
+
+            Assert.Equal(ResultState.Passed, result.State);
+            Assert.Empty(result.MissingHotfixes);
+            Assert.Contains("get_WindowsDirectory()", host.Calls);
         }
 
         [Theory]
