@@ -29,9 +29,6 @@ namespace MS.Internal.ServerClusters
     [Flags]
     public enum NetworkConfigurationOptions
     {
-        /// <summary>Client networks that the first node has.</summary>
-        None = 0,
-
         /// <summary>Only subnets that every node has.</summary>
         AddAllMatchingSubnets = 1,
 

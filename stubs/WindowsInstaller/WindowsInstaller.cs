@@ -13,10 +13,7 @@ namespace WindowsInstaller
     public enum MsiColumnInfo
     {
         /// <summary>Column names.</summary>
-        msiColumnInfoNames = 0,
-
-        /// <summary>Column types.</summary>
-        msiColumnInfoTypes = 1
+        msiColumnInfoNames = 0
     }
 
     /// <summary>

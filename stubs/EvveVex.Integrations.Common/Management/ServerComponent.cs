@@ -20,33 +20,9 @@ namespace EvveVex.Integrations.Common.Management
         [Description("Failover-Clustering")]
         FailoverClustering,
 
-        /// <summary>The failover cluster PowerShell module.</summary>
-        [Description("RSAT-Clustering-PowerShell")]
-        FailoverClusteringPowerShell,
-
-        /// <summary>Hyper-V.</summary>
-        [Description("Hyper-V")]
-        HyperV,
-
-        /// <summary>The Hyper-V PowerShell module.</summary>
-        [Description("Hyper-V-PowerShell")]
-        HyperVPowerShell,
-
         /// <summary>Multipath I/O.</summary>
         [Description("Multipath-IO")]
-        MultipathIO,
-
-        /// <summary>File server.</summary>
-        [Description("FS-FileServer")]
-        FileServer,
-
-        /// <summary>Data deduplication.</summary>
-        [Description("FS-Data-Deduplication")]
-        DataDeduplication,
-
-        /// <summary>Server for NFS.</summary>
-        [Description("FS-NFS-Service")]
-        NfsServer
+        MultipathIO
     }
 
     /// <summary>
@@ -72,9 +48,7 @@ namespace EvveVex.Integrations.Common.Management
         /// </summary>
         private static readonly Dictionary<ServerComponent, string[]> ManagementTools = new Dictionary<ServerComponent, string[]>
         {
-            { ServerComponent.FailoverClustering, new[] { "RSAT-Clustering", "RSAT-Clustering-Mgmt", "RSAT-Clustering-PowerShell" } },
-            { ServerComponent.HyperV, new[] { "RSAT-Hyper-V-Tools", "Hyper-V-Tools", "Hyper-V-PowerShell" } },
-            { ServerComponent.NfsServer, new[] { "RSAT-NFS-Admin" } }
+            { ServerComponent.FailoverClustering, new[] { "RSAT-Clustering", "RSAT-Clustering-Mgmt", "RSAT-Clustering-PowerShell" } }
         };
 
         /// <inheritdoc />

@@ -10,20 +10,8 @@ namespace EvveVex.Integrations.Common.Management.root.Microsoft.Windows.ServerMa
     /// </summary>
     public enum InstallState
     {
-        /// <summary>Available, not installed.</summary>
-        Available = 0,
-
         /// <summary>Installed.</summary>
-        Installed = 1,
-
-        /// <summary>Install pending a restart.</summary>
-        InstallPending = 2,
-
-        /// <summary>Removed (payload not on the host).</summary>
-        Removed = 3,
-
-        /// <summary>Uninstall pending a restart.</summary>
-        UninstallPending = 4
+        Installed = 1
     }
 
     /// <summary>
@@ -38,12 +26,6 @@ namespace EvveVex.Integrations.Common.Management.root.Microsoft.Windows.ServerMa
         public string Name
         {
             get { return Get<string>("UniqueName"); }
-        }
-
-        /// <summary>Display name.</summary>
-        public string DisplayName
-        {
-            get { return Get<string>("DisplayName"); }
         }
 
         /// <summary>Install state.</summary>
