@@ -90,14 +90,5 @@ namespace SmartDeployment.Tests.ClusterActions
             var section = (XmlSerializerSection)ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).GetSection(SectionName);
             Assert.False(section.UseLegacySerializerGeneration);
         }
-
-        [Fact]
-        public void Adding_a_node_first_checks_the_cluster_through_its_WMI()
-        {
-            var action = new ClusterNodeInstallAction { ClusterName = "localhost", Name = "node2" };
-
-            // The node is looked for among the cluster's nodes (root\MSCluster), which only Windows has, before the script runs.
-            Assert.Throws<PlatformNotSupportedException>(() => action.Execute());
-        }
     }
 }

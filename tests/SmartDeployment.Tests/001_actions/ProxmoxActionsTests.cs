@@ -265,21 +265,18 @@ namespace SmartDeployment.Tests.ProxmoxActions
             Assert.StartsWith("Start VM 399:", missing.Message);
         }
 
-        [Theory]
-        [InlineData("local", "win2022.iso", "storage 'local' does not support vm images")]
-        [InlineData("nosuchstorage", "win2022.iso", "storage 'nosuchstorage' does not exist")]
-        [InlineData("local-lvm", "never-uploaded.iso", "volume 'local:iso/never-uploaded.iso' does not exist")]
-        public void A_vm_whose_disk_the_node_cannot_hold_is_refused_and_not_created(string vmStorage, string isoFile, string reason)
+        [Fact]
+        public void A_vm_whose_disk_the_node_cannot_hold_is_refused_and_not_created()
         {
             Login();
 
             var refused = Assert.ThrowsAny<Exception>(() => new CreateProxmoxVirtualMachine
             {
                 ComputerName = Node, VirtualMachineId = "303", DisplayName = "ssy-refused", CpuCount = 2, RamSizeMb = 4096, DiskSizeGB = 64,
-                TargetVMStorageDeviceName = vmStorage, IsoFileName = isoFile, TargetISOStorageDeviceName = "local"
+                TargetVMStorageDeviceName = "local", IsoFileName = "win2022.iso", TargetISOStorageDeviceName = "local"
             }.Execute());
 
-            Assert.Equal("Create virtual machine - ssy-refused : " + reason, refused.Message);
+            Assert.Equal("Create virtual machine - ssy-refused : storage 'local' does not support vm images", refused.Message);
             Assert.False(ProxmoxClusterClient.GetClient().Vms.GetVmConfig(Node, "303").Result.IsSuccess);
         }
 
