@@ -591,25 +591,10 @@ namespace EvveVex.Integrations.Common.Management
             var name = component.GetDescription();
             using (var tasks = new ManagementClass(GetScope(ServerManagerNamespace), new ManagementPath("MSFT_ServerManagerDeploymentTasks"), null))
             {
-                var requestGuid = Guid.NewGuid().ToString();
-                var inParams = tasks.GetMethodParameters("GetServerComponentsAsync");
-                inParams["RequestGuid"] = requestGuid;
-                tasks.InvokeMethod("GetServerComponentsAsync", inParams, null);
-
-                var stateParams = tasks.GetMethodParameters("GetEnumerationRequestState");
-                stateParams["RequestGuid"] = requestGuid;
-                while (true)
-                {
-                    var outParams = tasks.InvokeMethod("GetEnumerationRequestState", stateParams, null);
-                    var requestState = Convert.ToUInt32(((ManagementBaseObject)outParams["EnumerationRequestState"])["RequestState"]);
-                    if (requestState == RequestCompleted)
-                        return (outParams["ServerComponents"] as ManagementBaseObject[] ?? new ManagementBaseObject[0])
-                            .Select(c => new MSFT_ServerManagerServerComponent(c))
-                            .Where(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)).ToArray();
-                    if (requestState != RequestInProgress)
-                        throw new InvalidOperationException(string.Format("Listing the roles and features of {0} failed.", Server));
-                    System.Threading.Thread.Sleep(1000);
-                }
+                return RunServerManagerRequest(tasks, "GetServerComponentsAsync", tasks.GetMethodParameters("GetServerComponentsAsync"),
+                        "GetEnumerationRequestState", "EnumerationRequestState", string.Format("Listing the roles and features of {0} failed.", Server))
+                    .Select(c => new MSFT_ServerManagerServerComponent(c))
+                    .Where(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)).ToArray();
             }
         }
 

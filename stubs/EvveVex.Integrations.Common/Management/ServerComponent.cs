@@ -69,30 +69,37 @@ namespace EvveVex.Integrations.Common.Management
                     return descriptor.GetText(TextFormat.WmiDtd20);
                 }).ToArray();
 
-                var requestGuid = Guid.NewGuid().ToString();
                 var inParams = tasks.GetMethodParameters("AddServerComponentAsync");
-                inParams["RequestGuid"] = requestGuid;
                 inParams["ServerComponentDescriptors"] = descriptors;
                 inParams["ScanForUpdates"] = false;
-                tasks.InvokeMethod("AddServerComponentAsync", inParams, null);
+                var installed = RunServerManagerRequest(tasks, "AddServerComponentAsync", inParams, "GetAlterationRequestState", "AlterationRequestState",
+                    string.Format("Adding {0} on {1} failed.", names[0], Server));
+                restartNeeded = installed.Any(c => Convert.ToBoolean(c["RestartNeeded"]));
+            }
+        }
 
-                var stateParams = tasks.GetMethodParameters("GetAlterationRequestState");
-                stateParams["RequestGuid"] = requestGuid;
-                while (true)
-                {
-                    var outParams = tasks.InvokeMethod("GetAlterationRequestState", stateParams, null);
-                    var state = (ManagementBaseObject)outParams["AlterationRequestState"];
-                    var requestState = Convert.ToUInt32(state["RequestState"]);
-                    if (requestState == RequestCompleted)
-                    {
-                        var installed = outParams["ServerComponents"] as ManagementBaseObject[] ?? new ManagementBaseObject[0];
-                        restartNeeded = installed.Any(c => Convert.ToBoolean(c["RestartNeeded"]));
-                        return;
-                    }
-                    if (requestState != RequestInProgress)
-                        throw new InvalidOperationException(string.Format("Adding {0} on {1} failed.", names[0], Server));
-                    Thread.Sleep(1000);
-                }
+        /// <summary>
+        /// Starts an asynchronous Server Manager request and polls its state until it completes; returns the server
+        /// components it answers with.
+        /// </summary>
+        private static ManagementBaseObject[] RunServerManagerRequest(ManagementClass tasks, string method, ManagementBaseObject inParams,
+            string stateMethod, string stateName, string failure)
+        {
+            var requestGuid = Guid.NewGuid().ToString();
+            inParams["RequestGuid"] = requestGuid;
+            tasks.InvokeMethod(method, inParams, null);
+
+            var stateParams = tasks.GetMethodParameters(stateMethod);
+            stateParams["RequestGuid"] = requestGuid;
+            while (true)
+            {
+                var outParams = tasks.InvokeMethod(stateMethod, stateParams, null);
+                var requestState = Convert.ToUInt32(((ManagementBaseObject)outParams[stateName])["RequestState"]);
+                if (requestState == RequestCompleted)
+                    return outParams["ServerComponents"] as ManagementBaseObject[] ?? new ManagementBaseObject[0];
+                if (requestState != RequestInProgress)
+                    throw new InvalidOperationException(failure);
+                Thread.Sleep(1000);
             }
         }
     }
