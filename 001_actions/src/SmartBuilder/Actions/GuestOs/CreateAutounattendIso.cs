@@ -43,25 +43,20 @@ namespace EvveVex.SmartDeployment.Actions.GuestOs
         /// <param name="fCreate">Will create a file.</param>
         /// <param name="pstmTemplate">Empty <see cref="IStream"/>.</param>
         /// <param name="ppstm">Generated <see cref="IStream"/>.</param>
-        // The IMAPI2FS stand-in works on managed streams, so the shell streams are managed ones too.
-        static void SHCreateStreamOnFileEx(string pszFile,
+        [DllImport("shlwapi.dll", CharSet = CharSet.Unicode, EntryPoint = "SHCreateStreamOnFileEx", ExactSpelling = true, PreserveSig = false)]
+        static extern void SHCreateStreamOnFileEx(string pszFile,
             uint grfMode,
             uint dwAttributes,
             bool fCreate, IStream pstmTemplate,
-            out IStream ppstm)
-        {
-            ppstm = new IMAPI2FS.ManagedStream( new FileStream( pszFile, ( grfMode & StgmCreate ) != 0 ? FileMode.Create : FileMode.Open, FileAccess.Write ) );
-        }
+            out IStream ppstm);
 
         /// <summary>
         /// Creates a memory stream.
         /// </summary>
         /// <param name="pInit">Data to write and cast to a byte array.</param>
         /// <param name="cbInit">Size of the data.</param>
-        static IStream SHCreateMemStream(byte[] pInit, uint cbInit)
-        {
-            return new IMAPI2FS.ManagedStream( new MemoryStream( pInit, 0, (int)cbInit ) );
-        }
+        [DllImport("shlwapi.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
+        static extern IStream SHCreateMemStream(byte[] pInit, uint cbInit);
         #endregion
 
         #region Properties
@@ -288,15 +283,17 @@ namespace EvveVex.SmartDeployment.Actions.GuestOs
             finally
             {
                 if (fileStream != null)
-                    ( (IDisposable)fileStream ).Dispose();
+                    Marshal.ReleaseComObject( fileStream );
                 if (objectStream != null)
-                    ( (IDisposable)objectStream ).Dispose();
+                    Marshal.ReleaseComObject( objectStream );
                 if (finalStream != null)
-                    ( (IDisposable)finalStream ).Dispose();
+                    Marshal.ReleaseComObject( finalStream );
 
                 //Free memoory pointers.
                 Marshal.FreeHGlobal( dataPtr );
                 Marshal.FreeHGlobal( sizePtr );
+
+                Marshal.ReleaseComObject( fileSystemImage );
             }
         }
 
