@@ -1,7 +1,6 @@
 # TIN: tells whether Hyper-V is installed completely: its PowerShell module is there and its management service runs.
 param($action)
 $ErrorActionPreference = 'Stop'
-$dir = Join-Path (Split-Path $action.GetType().Assembly.Location) 'PowerShell'
 $module = Get-Module -ListAvailable -Name Hyper-V
 $service = if ($module) { Get-Service -Name vmms -ErrorAction SilentlyContinue }
 

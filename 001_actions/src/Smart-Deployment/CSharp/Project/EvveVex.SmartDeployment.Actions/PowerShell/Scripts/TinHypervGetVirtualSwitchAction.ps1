@@ -1,7 +1,6 @@
 # TIN: lists the virtual switches of the Hyper-V host.
 param($action)
 $ErrorActionPreference = 'Stop'
-$dir = Join-Path (Split-Path $action.GetType().Assembly.Location) 'PowerShell'
 $result = New-Object EvveVex.SmartDeployment.Actions.TIN.TinHypervVirtualSwitchResult
 $result.Switches = [EvveVex.SmartDeployment.Actions.TIN.VMSwitch[]]@(Get-VMSwitch -ComputerName $action.ComputerName | ForEach-Object {
     $switch = New-Object EvveVex.SmartDeployment.Actions.TIN.VMSwitch

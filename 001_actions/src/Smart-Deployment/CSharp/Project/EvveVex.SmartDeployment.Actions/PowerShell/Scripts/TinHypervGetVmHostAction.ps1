@@ -1,7 +1,6 @@
 # TIN: counts the Hyper-V hosts answering at ComputerName (none where the Hyper-V module is missing).
 param($action)
 $ErrorActionPreference = 'Stop'
-$dir = Join-Path (Split-Path $action.GetType().Assembly.Location) 'PowerShell'
 $result = New-Object EvveVex.SmartDeployment.Actions.TIN.TinHypervGetVmHostResult
 if (Get-Command Get-VMHost -ErrorAction SilentlyContinue) {
     $result.Count = @(Get-VMHost -ComputerName $action.ComputerName).Count

@@ -1,7 +1,6 @@
 # TIN: installs the Hyper-V role and its management tools. RawResult: what the installation reports, with RestartNeeded.
 param($action)
 $ErrorActionPreference = 'Stop'
-$dir = Join-Path (Split-Path $action.GetType().Assembly.Location) 'PowerShell'
 $installed = Install-WindowsFeature -Name Hyper-V -IncludeManagementTools -ComputerName $action.ComputerName
 
 $result = New-Object EvveVex.SmartDeployment.Actions.TIN.HypervInstallActionResult
