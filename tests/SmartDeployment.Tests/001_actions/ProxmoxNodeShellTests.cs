@@ -12,7 +12,9 @@ namespace SmartDeployment.Tests.ProxmoxActions
     /// <summary>
     /// The Proxmox jobs that log in to the node's shell over SSH/SCP, against the node shell stand-in that
     /// stubs/ProxmoxNodeShell/setup.sh sets up (sshd on 127.0.0.1:22, its test user, pvesm and ssy-plugin stand-ins).
+    /// The template's deploy installs the plugin on the same node shell (/tmp/ssy-plugin.deb): its collection.
     /// </summary>
+    [Collection(ProxmoxSDK.ProxmoxServerCollection.Name)]
     public class ProxmoxNodeShellTests
     {
         // The test user that stubs/ProxmoxNodeShell/setup.sh makes.

@@ -43,8 +43,8 @@ namespace SmartDeployment.Tests.ProxmoxSDK
     }
 
     /// <summary>
-    /// The tests of the Proxmox VE API stand-in, and those that connect to a storage server through 002's ServiceProxy:
-    /// its static connection cache is not safe across threads, and the template tests here use it too.
+    /// The tests of the Proxmox VE API stand-in, and those that share what the template tests here use too: a storage
+    /// server through 002's ServiceProxy (its static connection cache is not safe across threads) and the node shell.
     /// </summary>
     [CollectionDefinition(Name)]
     public class ProxmoxServerCollection : ICollectionFixture<ProxmoxServerFixture>
