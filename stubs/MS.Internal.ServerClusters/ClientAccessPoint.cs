@@ -45,10 +45,10 @@ namespace MS.Internal.ServerClusters
         public string Name { get; internal set; }
 
         /// <summary>Gets the network address.</summary>
-        public string Address { get; internal set; }
+        internal string Address { get; set; }
 
         /// <summary>Gets the network mask (IPv4) or prefix (IPv6).</summary>
-        public string AddressMask { get; internal set; }
+        internal string AddressMask { get; set; }
 
         /// <summary>Gets the address family.</summary>
         public AddressType AddressType { get; internal set; }
