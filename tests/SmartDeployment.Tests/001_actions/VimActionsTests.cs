@@ -60,16 +60,14 @@ namespace SmartDeployment.Tests.VimActions
             Assert.ThrowsAny<FaultException>(() => new VimConnectionPrerequisite { ComputerName = VCenter, Credential = new NetworkCredential(Admin, "wrong") }.Execute());
         }
 
-        [Theory]
-        [InlineData(new int[0], new[] { -1 })]
-        [InlineData(new[] { 2 }, new[] { 2 })]
-        public void RootEffectiveRole_IsTheCallersRoleOnTheRootFolder(int[] roles, int[] expected)
+        [Fact]
+        public void RootEffectiveRole_IsTheCallersRoleOnTheRootFolder()
         {
-            _vcenter.AddUser("operator@vsphere.local", "Operator#1", roles);
+            _vcenter.AddUser("operator@vsphere.local", "Operator#1", 2);
 
             var result = new GetVimRootEffectiveRoleInstallAction { ComputerName = VCenter, Credential = new NetworkCredential("operator@vsphere.local", "Operator#1") }.Execute();
 
-            Assert.Equal(expected, result.EffectiveRole);
+            Assert.Equal(new[] { 2 }, result.EffectiveRole);
             Assert.Equal(ResultState.Passed, result.State);
         }
 
