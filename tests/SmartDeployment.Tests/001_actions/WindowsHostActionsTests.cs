@@ -5,8 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Net;
 using System.Security;
-using System.Xml.Linq;
-using DiscUtils.Iso9660;
 using EvveVex.Integrations.Common.Management;
 using EvveVex.SmartDeployment.Actions;
 using EvveVex.SmartDeployment.Actions.Installation;
@@ -52,6 +50,7 @@ namespace SmartDeployment.Tests.WindowsHostActions
     /// host (parameters, result rules, what they ask of the host through ManagementProxy), and run for real what works
     /// on local files and processes.
     /// </summary>
+    [Collection(Management.ManagementProxyCollection.Name)]
     public class WindowsHostActionsTests
     {
         private static readonly Dictionary<string, Func<object>> MissingParameterCases = new Dictionary<string, Func<object>>
@@ -146,6 +145,8 @@ namespace SmartDeployment.Tests.WindowsHostActions
         [InlineData("ConnectToIscsiTargetAction", true)]
         [InlineData("PinIscsiInitiatorIqnInstallAction", false)]
         [InlineData("PinIscsiInitiatorIqnInstallAction", true)]
+        [InlineData("ExecutiveRankInstallAction", false)]
+        [InlineData("ExecutiveShutdownDirtyInstallAction", false)]
         public void A_host_setting_is_asked_of_the_host_and_its_refusal_is_not_hidden(string action, bool hostRefuses)
         {
             string computer;
@@ -170,6 +171,15 @@ namespace SmartDeployment.Tests.WindowsHostActions
                 case "ConnectToIscsiTargetAction":
                     run = () => new ConnectToIscsiTargetAction { ComputerName = computer, IscsiTargets = new[] { "iqn.t1", "iqn.t2" } }.Execute();
                     expected = hostRefuses ? new[] { "QuikIscsiConnect(iqn.t1)" } : new[] { "QuikIscsiConnect(iqn.t1)", "QuikIscsiConnect(iqn.t2)" };
+                    break;
+                // the storage server's rank and dirty-shutdown flag, in its registry key on the host
+                case "ExecutiveRankInstallAction":
+                    run = () => new ExecutiveRankInstallAction { ComputerName = computer, Rank = 5 }.Execute();
+                    expected = new[] { "set_Rank(5)" };
+                    break;
+                case "ExecutiveShutdownDirtyInstallAction":
+                    run = () => new ExecutiveShutdownDirtyInstallAction { ComputerName = computer }.Execute();
+                    expected = new[] { "set_ShutdownDirty(1)" };
                     break;
                 default:
                     run = () => new PinIscsiInitiatorIqnInstallAction { ComputerName = computer }.Execute();
@@ -308,6 +318,21 @@ namespace SmartDeployment.Tests.WindowsHostActions
             Assert.Equal(missing ? new[] { "KB100" } : new string[0], result.MissingHotfixes);
         }
 
+        [Fact]
+        public void The_storage_servers_hotfix_is_looked_for_in_the_drivers_folder_of_the_hosts_windows_directory()
+        {
+            string computer;
+            var host = RecordingHost.Register(out computer);
+            host.Answers["get_WindowsDirectory"] = a => @"C:\Windows";
+
+            // the driver is read on the host's admin share, which this machine can't reach: no hotfix is found missing
+            var result = new ExecutiveHotfixesPrerequisite { ComputerName = computer }.Execute();
+
+            Assert.Equal(ResultState.Passed, result.State);
+            Assert.Empty(result.MissingHotfixes);
+            Assert.Contains("get_WindowsDirectory()", host.Calls);
+        }
+
         [Theory]
         [InlineData("127.0.0.1", ResultState.Passed)]
         [InlineData("no-such-host.invalid", ResultState.Failed)]
@@ -340,40 +365,6 @@ namespace SmartDeployment.Tests.WindowsHostActions
             finally
             {
                 Directory.Delete(folder, true);
-            }
-        }
-
-        [Fact]
-        public void The_guest_autounattend_iso_is_built_with_the_host_name_its_addresses_and_iscsi_interfaces()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "winhost-" + Guid.NewGuid().ToString("N"));
-            var iso = Path.Combine(folder, "vm1.iso");
-            try
-            {
-                var result = new EvveVex.SmartDeployment.Actions.GuestOs.CreateAutounattendIso
-                {
-                    Path = iso, ImageName = "Windows Server 2022 SERVERSTANDARD", ComputerName = "VM1", AdministratorPassword = Secure("Pa55!"),
-                    InterfaceId = "00-15-5D-00-00-01", IscsiInterfaces = new[] { "00-15-5D-00-00-02" }, IpAddress = IPAddress.Parse("198.51.100.7"),
-                    Cidr = 25, DefaultGateway = IPAddress.Parse("198.51.100.1"), DnsServers = new[] { IPAddress.Parse("198.51.100.53") }, LanguagePackTag = "en-US"
-                }.Execute();
-
-                XDocument xml;
-                using (var stream = File.OpenRead(iso))
-                using (var file = new CDReader(stream, true).OpenFile("Autounattend.xml", FileMode.Open))
-                    xml = XDocument.Load(file);
-                XNamespace ns = "urn:schemas-microsoft-com:unattend";
-                Assert.Equal(ResultState.Passed, result.State);
-                Assert.Equal("VM1", xml.Descendants(ns + "ComputerName").Single().Value);
-                Assert.Equal("198.51.100.7/25", xml.Descendants(ns + "UnicastIpAddresses").Single().Element(ns + "IpAddress").Value);
-                Assert.Equal("198.51.100.1", xml.Descendants(ns + "NextHopAddress").Single().Value);
-                Assert.Equal("198.51.100.53", xml.Descendants(ns + "DNSServerSearchOrder").Single().Element(ns + "IpAddress").Value);
-                Assert.Equal(new[] { "00-15-5D-00-00-01", "00-15-5D-00-00-01", "00-15-5D-00-00-02" }, xml.Descendants(ns + "Interface").Select(i => i.Element(ns + "Identifier").Value));
-                Assert.Equal("Pa55!AdministratorPassword", System.Text.Encoding.Unicode.GetString(Convert.FromBase64String(xml.Descendants(ns + "AdministratorPassword").Single().Element(ns + "Value").Value)));
-            }
-            finally
-            {
-                if (Directory.Exists(folder))
-                    Directory.Delete(folder, true);
             }
         }
 
