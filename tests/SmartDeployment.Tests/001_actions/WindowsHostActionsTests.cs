@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Net;
 using System.Security;
+using System.Xml.Linq;
+using DiscUtils.Iso9660;
 using EvveVex.Integrations.Common.Management;
 using EvveVex.SmartDeployment.Actions;
 using EvveVex.SmartDeployment.Actions.Installation;
@@ -365,6 +367,40 @@ namespace SmartDeployment.Tests.WindowsHostActions
             finally
             {
                 Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void The_guest_autounattend_iso_is_built_with_the_host_name_its_addresses_and_iscsi_interfaces()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "winhost-" + Guid.NewGuid().ToString("N"));
+            var iso = Path.Combine(folder, "vm1.iso");
+            try
+            {
+                var result = new EvveVex.SmartDeployment.Actions.GuestOs.CreateAutounattendIso
+                {
+                    Path = iso, ImageName = "Windows Server 2022 SERVERSTANDARD", ComputerName = "VM1", AdministratorPassword = Secure("Pa55!"),
+                    InterfaceId = "00-15-5D-00-00-01", IscsiInterfaces = new[] { "00-15-5D-00-00-02" }, IpAddress = IPAddress.Parse("198.51.100.7"),
+                    Cidr = 25, DefaultGateway = IPAddress.Parse("198.51.100.1"), DnsServers = new[] { IPAddress.Parse("198.51.100.53") }, LanguagePackTag = "en-US"
+                }.Execute();
+
+                XDocument xml;
+                using (var stream = File.OpenRead(iso))
+                using (var file = new CDReader(stream, true).OpenFile("Autounattend.xml", FileMode.Open))
+                    xml = XDocument.Load(file);
+                XNamespace ns = "urn:schemas-microsoft-com:unattend";
+                Assert.Equal(ResultState.Passed, result.State);
+                Assert.Equal("VM1", xml.Descendants(ns + "ComputerName").Single().Value);
+                Assert.Equal("198.51.100.7/25", xml.Descendants(ns + "UnicastIpAddresses").Single().Element(ns + "IpAddress").Value);
+                Assert.Equal("198.51.100.1", xml.Descendants(ns + "NextHopAddress").Single().Value);
+                Assert.Equal("198.51.100.53", xml.Descendants(ns + "DNSServerSearchOrder").Single().Element(ns + "IpAddress").Value);
+                Assert.Equal(new[] { "00-15-5D-00-00-01", "00-15-5D-00-00-01", "00-15-5D-00-00-02" }, xml.Descendants(ns + "Interface").Select(i => i.Element(ns + "Identifier").Value));
+                Assert.Equal("Pa55!AdministratorPassword", System.Text.Encoding.Unicode.GetString(Convert.FromBase64String(xml.Descendants(ns + "AdministratorPassword").Single().Element(ns + "Value").Value)));
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
             }
         }
 

@@ -43,20 +43,25 @@ namespace EvveVex.SmartDeployment.Actions.GuestOs
         /// <param name="fCreate">Will create a file.</param>
         /// <param name="pstmTemplate">Empty <see cref="IStream"/>.</param>
         /// <param name="ppstm">Generated <see cref="IStream"/>.</param>
-        [DllImport("shlwapi.dll", CharSet = CharSet.Unicode, EntryPoint = "SHCreateStreamOnFileEx", ExactSpelling = true, PreserveSig = false)]
-        static extern void SHCreateStreamOnFileEx(string pszFile,
+        // The IMAPI2FS stand-in works on managed streams, so the shell streams are managed ones too.
+        static void SHCreateStreamOnFileEx(string pszFile,
             uint grfMode,
             uint dwAttributes,
             bool fCreate, IStream pstmTemplate,
-            out IStream ppstm);
+            out IStream ppstm)
+        {
+            ppstm = new IMAPI2FS.ManagedStream( new FileStream( pszFile, ( grfMode & StgmCreate ) != 0 ? FileMode.Create : FileMode.Open, FileAccess.Write ) );
+        }
 
         /// <summary>
         /// Creates a memory stream.
         /// </summary>
         /// <param name="pInit">Data to write and cast to a byte array.</param>
         /// <param name="cbInit">Size of the data.</param>
-        [DllImport("shlwapi.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
-        static extern IStream SHCreateMemStream(byte[] pInit, uint cbInit);
+        static IStream SHCreateMemStream(byte[] pInit, uint cbInit)
+        {
+            return new IMAPI2FS.ManagedStream( new MemoryStream( pInit, 0, (int)cbInit ) );
+        }
         #endregion
 
         #region Properties
@@ -283,17 +288,15 @@ namespace EvveVex.SmartDeployment.Actions.GuestOs
             finally
             {
                 if (fileStream != null)
-                    Marshal.ReleaseComObject( fileStream );
+                    ( (IDisposable)fileStream ).Dispose();
                 if (objectStream != null)
-                    Marshal.ReleaseComObject( objectStream );
+                    ( (IDisposable)objectStream ).Dispose();
                 if (finalStream != null)
-                    Marshal.ReleaseComObject( finalStream );
+                    ( (IDisposable)finalStream ).Dispose();
 
                 //Free memoory pointers.
                 Marshal.FreeHGlobal( dataPtr );
                 Marshal.FreeHGlobal( sizePtr );
-
-                Marshal.ReleaseComObject( fileSystemImage );
             }
         }
 
