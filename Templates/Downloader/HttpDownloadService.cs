@@ -14,7 +14,7 @@ namespace EvveVex.SmartDeployment.Extensions.Downloader
 	/// downloader; the download itself is made with HttpClient, because WebClient.CancelAsync does not stop a download
 	/// in progress on .NET (Core): it runs to the end and the file is moved into place.
 	/// </summary>
-	public class HttpDownloadService : IDownloadService
+	internal class HttpDownloadService : IDownloadService
 	{
 		#region Constants
 

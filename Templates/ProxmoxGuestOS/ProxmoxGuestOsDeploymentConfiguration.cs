@@ -190,7 +190,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         /// Returns the XML template of this configuration.
         /// </summary>
         /// <param name="withPoolSection">Whether to include the expert pool section</param>
-        public ProxmoxXmlConfigurationTemplate ToXmlTemplate(bool withPoolSection)
+        private ProxmoxXmlConfigurationTemplate ToXmlTemplate(bool withPoolSection)
         {
             return new ProxmoxXmlConfigurationTemplate
             {
@@ -367,7 +367,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         /// <summary>
         /// Returns whether <paramref name="address"/> lies in <paramref name="network"/>.
         /// </summary>
-        public static bool InNetwork(IPAddress address, NetworkConfiguration network)
+        private static bool InNetwork(IPAddress address, NetworkConfiguration network)
         {
             var a = address.GetAddressBytes();
             var n = network.Network.GetAddressBytes();

@@ -60,7 +60,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         /// <summary>
         /// Gets the online nodes the last query found.
         /// </summary>
-        public ProxmoxHostConfiguration[] QueriedHosts { get; private set; } = new ProxmoxHostConfiguration[0];
+        private ProxmoxHostConfiguration[] QueriedHosts { get; set; } = new ProxmoxHostConfiguration[0];
 
         private ProxmoxXmlConfigurationTemplate _xmlTemplate;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Text;
 using EvveVex.SmartDeployment.Engine.Model;
 using EvveVex.SmartDeployment.Engine.Model.Config;
 using EvveVex.SmartDeployment.Engine.Model.Depot;
@@ -21,30 +20,6 @@ namespace EvveVex.SmartDeployment.Extensions.Depot
         /// Gets or sets the id of the template to load.
         /// </summary>
         public string TemplateId { get; set; }
-
-        /// <summary>
-        /// Serializes this object to a memory structure.
-        /// </summary>
-        /// <param name="storage">The memory structure to write to</param>
-        public override void Store(StringBuilder storage)
-        {
-            base.Store(storage);
-            StoreString(storage, "TemplateId", TemplateId);
-        }
-
-        /// <summary>
-        /// Restores a serialized value.
-        /// </summary>
-        /// <param name="name">The value identifier</param>
-        /// <param name="value">The serialized value</param>
-        /// <returns>True if <paramref name="name"/> was set, false if not</returns>
-        public override bool Restore(string name, string value)
-        {
-            if (name != "TemplateId")
-                return base.Restore(name, value);
-            TemplateId = RestoreString(value);
-            return true;
-        }
     }
 
     /// <summary>

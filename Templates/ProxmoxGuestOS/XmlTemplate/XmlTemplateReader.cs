@@ -36,28 +36,5 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS.XmlTemplate
                 Serializer.Serialize(writer, template);
             }
         }
-
-        /// <summary>
-        /// Writes <paramref name="value"/> to XML text.
-        /// </summary>
-        public static string ToXml(T value)
-        {
-            using (var writer = new StringWriter())
-            {
-                Serializer.Serialize(writer, value);
-                return writer.ToString();
-            }
-        }
-
-        /// <summary>
-        /// Reads a value from XML text.
-        /// </summary>
-        public static T FromXml(string xml)
-        {
-            using (var reader = new StringReader(xml))
-            {
-                return (T)Serializer.Deserialize(reader);
-            }
-        }
     }
 }
