@@ -81,14 +81,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         /// <summary>
         /// Gets the network mask of <see cref="Cidr"/>.
         /// </summary>
-        public IPAddress Netmask
-        {
-            get
-            {
-                var bits = Cidr == 0 ? 0u : uint.MaxValue << (32 - Cidr);
-                return new IPAddress(new[] { (byte)(bits >> 24), (byte)(bits >> 16), (byte)(bits >> 8), (byte)bits });
-            }
-        }
+        public IPAddress Netmask => Integrations.Common.Net.IPNetwork.ToNetmask(Cidr);
 
         /// <summary>
         /// <see cref="Network"/> as text, for the XML template.

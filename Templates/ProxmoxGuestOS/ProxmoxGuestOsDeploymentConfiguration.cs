@@ -355,7 +355,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
 
                     var port = CustomPorts?.FirstOrDefault(p => p.UseExpertMode && string.Equals(p.HypervisorId, host.Id, StringComparison.OrdinalIgnoreCase)
                                                                && string.Equals(p.NetworkName, network.Name, StringComparison.OrdinalIgnoreCase));
-                    if (port?.IpAddress != null && network.Network != null && !InNetwork(port.IpAddress, network))
+                    if (port?.IpAddress != null && network.Network != null && network.Cidr <= 32 && !InNetwork(port.IpAddress, network))
                         results.Add(new ValidationResult(NetworkSettingsTag, $"Node {host.Name}: the address {port.IpAddress} is not in the network {network.Name}."));
                 }
 

@@ -218,7 +218,6 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
 
             var address = IPAddress.Parse(bridge.Address).GetAddressBytes();
             var mask = IPAddress.Parse(bridge.Netmask).GetAddressBytes();
-            var cidr = (byte)mask.Sum(b => Convert.ToString(b, 2).Count(c => c == '1'));
             Configuration.Networks = Configuration.Networks.Concat(new[]
             {
                 new NetworkConfiguration
@@ -226,7 +225,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
                     Name = "Management",
                     NetworkType = NetworkType.Management,
                     Network = new IPAddress(address.Select((b, i) => (byte)(b & mask[i])).ToArray()),
-                    Cidr = cidr,
+                    Cidr = (byte)Integrations.Common.Net.IPNetwork.CalculateCidr(IPAddress.Parse(bridge.Netmask)),
                     DefaultGateway = IPAddress.Parse(bridge.Gateway)
                 }
             }).ToArray();
