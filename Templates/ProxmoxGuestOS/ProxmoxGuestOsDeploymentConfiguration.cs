@@ -380,7 +380,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
             if (!AutoCreatePool || PoolSettings == null)
                 return;
 
-            foreach (var pool in PoolSettings.Where(p => (Hypervisors ?? new ProxmoxHostConfiguration[0]).Any(h => h.Name == p.HostName)))
+            foreach (var pool in PoolSettings.Where(p => (Hypervisors ?? new ProxmoxHostConfiguration[0]).Any(h => string.Equals(h.Id, p.HostName, StringComparison.OrdinalIgnoreCase))))
             {
                 var selected = pool.StorageDevices?.Where(d => d.IsSelected).ToArray() ?? new PoolStorageDeviceItem[0];
                 if (selected.Length == 0)
