@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using EvveVex.Executive;
@@ -158,8 +157,10 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
                 if (!string.IsNullOrEmpty(Configuration.PluginInstallerPath))
                     Add(step, node, "InstallProxmoxPlugin", "Install the storage plugin", p =>
                     {
-                        Passed(new ProxmoxUploadToTmpAction { ComputerName = NodeAddress(host), SourcePath = Configuration.PluginInstallerPath, SshUser = credential.UserName, SshPassword = credential.Password }.Execute());
-                        return Passed(new InstallProxmoxPlugin { ComputerName = NodeAddress(host), Credential = credential, RemoteDebPath = "/tmp/" + Path.GetFileName(Configuration.PluginInstallerPath) }.Execute());
+                        // The upload's result holds the path it wrote on the node.
+                        var upload = new ProxmoxUploadToTmpAction { ComputerName = NodeAddress(host), SourcePath = Configuration.PluginInstallerPath, SshUser = credential.UserName, SshPassword = credential.Password }.Execute();
+                        Passed(upload);
+                        return Passed(new InstallProxmoxPlugin { ComputerName = NodeAddress(host), Credential = credential, RemoteDebPath = upload.UPId }.Execute());
                     });
             }
 
