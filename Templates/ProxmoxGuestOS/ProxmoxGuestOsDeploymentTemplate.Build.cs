@@ -5,6 +5,7 @@ using System.Linq;
 using EvveVex.SmartDeployment.Actions.Installation;
 using EvveVex.SmartDeployment.Actions.ProxmoxGuestOs;
 using EvveVex.SmartDeployment.Actions.ProxmoxGuestOs_Common;
+using EvveVex.SmartDeployment.Common.Logging;
 using EvveVex.SmartDeployment.Engine.Model;
 
 namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
@@ -106,6 +107,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
                 }
                 catch (Exception ex)
                 {
+                    DeploymentLog.Write(ex);
                     problems.Add($"Node {host.Name}: {ex.GetBaseException().Message}");
                 }
             }
