@@ -26,6 +26,7 @@ namespace SmartDeployment.Tests.Templates
         private readonly TemplateSession _session;
         private readonly string _image = Path.Combine(Path.GetTempPath(), "sd-win-" + Guid.NewGuid().ToString("N") + ".iso");
         private readonly StorageServer _storageServer;
+        private readonly string _pluginFolder = Path.Combine(Path.GetTempPath(), "sd-plugin-" + Guid.NewGuid().ToString("N"));
         private static readonly System.Net.NetworkCredential Administrator = new System.Net.NetworkCredential("Administrator", "Passw0rd!");
 
         public ProxmoxDeployTests(ProxmoxServerFixture server)
@@ -70,7 +71,11 @@ namespace SmartDeployment.Tests.Templates
                     Name = d.Name, Id = d.Id_Link, Tier = i + 1, MaxTier = 2, IsSelected = true, SerialId = $"{h.Id.ToUpperInvariant()}D{i}"
                 }).ToList()
             }).ToArray();
-            config.PluginInstallerPath = "/opt/pve-node-standin/ssy-plugin.deb";
+            // The plugin installer that stubs/ProxmoxNodeShell/setup.sh builds, under a name of this test's own: the node's /tmp
+            // is this machine's, where other tests upload ssy-plugin.deb.
+            config.PluginInstallerPath = Path.Combine(_pluginFolder, "sd-plugin-" + Guid.NewGuid().ToString("N") + ".deb");
+            Directory.CreateDirectory(_pluginFolder);
+            File.Copy("/opt/pve-node-standin/ssy-plugin.deb", config.PluginInstallerPath);
 
             // The storage servers the VMs' setup installs (with the DcsAdmin account): each has the pool disks passed through
             // with their serials, and the nodes' initiators are logged in.
@@ -102,6 +107,7 @@ namespace SmartDeployment.Tests.Templates
             _session.Dispose();
             _storageServer.Stop();
             File.Delete(_image);
+            Directory.Delete(_pluginFolder, true);
             _server.Serve(null);
         }
 
