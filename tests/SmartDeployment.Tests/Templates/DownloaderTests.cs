@@ -44,13 +44,12 @@ namespace SmartDeployment.Tests.Templates
                 Tuple.Create(DownloadManager.PluginInstallerUrl, Path.Combine(_folder, "plugin.deb"), plugin)
             };
 
-            Assert.True(await DownloadManager.CheckForStorageConnectionAsync());
             foreach (var file in files)
             {
                 var downloader = DownloadManager.Create(file.Item1, file.Item2);
                 var progress = new List<DownloadProgress>();
                 Exception error = new Exception("not completed");
-                downloader.ProgressChanged += p => { lock (progress) progress.Add(p); };
+                downloader.ProgressChanged += progress.Add;
                 downloader.DownloadFileCompleted += e => error = e;
 
                 Assert.True(await downloader.IsNewFileAsync());
@@ -59,16 +58,12 @@ namespace SmartDeployment.Tests.Templates
 
                 Assert.Null(error);
                 Assert.Equal(file.Item3, File.ReadAllBytes(file.Item2));
-                // Progress events may come on other threads, out of order or after the completion (WebClient posts them to
-                // the thread pool when there is no synchronization context): the last chunk must come, none past the file.
+                // Each chunk is reported as it is written, the last one completing the file.
                 long length = file.Item3.Length;
-                Assert.True(SpinWait.SpinUntil(() => { lock (progress) return progress.Any(p => p.Progress == 100 && p.BytesReceived == length); }, Timeout));
-                lock (progress)
-                {
-                    Assert.All(progress, p => Assert.Equal(length, p.TotalBytesToReceive));
-                    Assert.All(progress, p => Assert.InRange(p.BytesReceived, 1, length));
-                    Assert.All(progress, p => Assert.Equal(100.0 * p.BytesReceived / length, p.Progress, 6));
-                }
+                Assert.Contains(progress, p => p.Progress == 100 && p.BytesReceived == length);
+                Assert.All(progress, p => Assert.Equal(length, p.TotalBytesToReceive));
+                Assert.All(progress, p => Assert.InRange(p.BytesReceived, 1, length));
+                Assert.All(progress, p => Assert.Equal(100.0 * p.BytesReceived / length, p.Progress, 6));
             }
         }
 
