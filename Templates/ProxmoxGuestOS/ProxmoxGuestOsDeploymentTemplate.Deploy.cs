@@ -132,6 +132,10 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
             return result.IsSkipped ? OperationActionResult.Passed : FollowTask(vm.Host, result.UPId);
         }
 
+        /// <summary>
+        /// Creates the node's bridges that are set to be created, with their ports and the node's initiator address on
+        /// their networks, and reloads the node's network.
+        /// </summary>
         private OperationActionResult CreateBridges(VmDeployment vm)
         {
             var host = vm.Host;
@@ -139,6 +143,15 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
             {
                 var ports = Configuration.PhysicalAdapters.Where(a => Same(a.HypervisorId, host.Id) && Same(a.NetworkBridgeId, bridge.Id)).Select(a => a.Name);
                 Passed(new CreateProxmoxNetwork { ComputerName = host.Id, Iface = bridge.Name, Type = "bridge", AutoStart = true, BridgePorts = string.Join(" ", ports) }.Execute());
+
+                // The node's initiator address on the networks bound to the new bridge.
+                foreach (var network in Configuration.Networks.Where(n => Configuration.NetworkBindings.Any(b => Same(b.HypervisorId, host.Id) && Same(b.NetworkName, n.Name) && Same(b.NetworkBridgeId, bridge.Id))))
+                {
+                    // The action sets no result state: it throws when the node refuses the address.
+                    var initiator = CustomPort(host, network)?.InitiatorIP;
+                    if (initiator != null)
+                        new ProxmoxConfigureHostNetworkBridge { ComputerName = host.Id, NetworkBridge = bridge.Name, IpAddress = initiator, Cidr = network.Cidr }.Execute();
+                }
             }
             return FollowTask(host, new ProxmoxReloadNetworkConfiguration { ComputerName = host.Id }.Execute().UPId);
         }

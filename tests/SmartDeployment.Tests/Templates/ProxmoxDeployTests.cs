@@ -56,11 +56,21 @@ namespace SmartDeployment.Tests.Templates
             config.TimeoutInMinutes = 1;
             config.Networks.Single().DnsServers = new[] { System.Net.IPAddress.Parse("127.0.0.53") };
             config.Networks = config.Networks.Concat(new[] { new NetworkConfiguration { Name = "Target", NetworkType = NetworkType.Target, Network = System.Net.IPAddress.Parse("10.0.0.0"), Cidr = 24 } }).ToArray();
-            config.NetworkBindings = config.NetworkBindings.Concat(config.Hypervisors.Select(h => new NetworkBinding { HypervisorId = h.Id, NetworkName = "Target", NetworkBridgeId = "vmbr0" })).ToArray();
+            // An isolated network on a bridge the deploy creates on each node's free adapter, with the node's initiator address.
+            config.Networks = config.Networks.Concat(new[] { new NetworkConfiguration { Name = "Isolated", NetworkType = NetworkType.Isolated, Network = System.Net.IPAddress.Parse("10.1.0.0"), Cidr = 24 } }).ToArray();
+            config.NetworkBridges = config.NetworkBridges.Concat(config.Hypervisors.Select(h => new NetworkBridgeConfiguration { HypervisorId = h.Id, Id = "new", Name = "vmbr1", Operation = ConfigurationOperation.Set })).ToArray();
+            foreach (var adapter in config.PhysicalAdapters.Where(a => a.NetworkBridgeId == null))
+                adapter.NetworkBridgeId = "new";
+            config.NetworkBindings = config.NetworkBindings.Concat(config.Hypervisors.SelectMany(h => new[]
+            {
+                new NetworkBinding { HypervisorId = h.Id, NetworkName = "Target", NetworkBridgeId = "vmbr0" },
+                new NetworkBinding { HypervisorId = h.Id, NetworkName = "Isolated", NetworkBridgeId = "new" }
+            })).ToArray();
             config.CustomPorts = config.Hypervisors.SelectMany((h, i) => new[]
             {
                 new CustomPortConfiguration { HypervisorId = h.Id, NetworkName = "Management", UseExpertMode = true, IpAddress = System.Net.IPAddress.Parse("127.0.1." + (i + 1)) },
-                new CustomPortConfiguration { HypervisorId = h.Id, NetworkName = "Target", UseExpertMode = true, IpAddress = System.Net.IPAddress.Parse("10.0.0.1" + (i + 1)), VlanId = 20 }
+                new CustomPortConfiguration { HypervisorId = h.Id, NetworkName = "Target", UseExpertMode = true, IpAddress = System.Net.IPAddress.Parse("10.0.0.1" + (i + 1)), VlanId = 20 },
+                new CustomPortConfiguration { HypervisorId = h.Id, NetworkName = "Isolated", UseExpertMode = true, InitiatorIP = System.Net.IPAddress.Parse("10.1.0.1" + (i + 1)) }
             }).ToArray();
             config.AutoCreatePool = true;
             config.PoolSettings = config.Hypervisors.Select(h => new PoolConfiguration
@@ -166,11 +176,14 @@ namespace SmartDeployment.Tests.Templates
                 Assert.StartsWith("virtio=", config.GetString("net0"));
                 Assert.Contains("bridge=vmbr0", config.GetString("net0"));
                 Assert.Contains("bridge=vmbr0,tag=20", config.GetString("net1"));
+                Assert.Contains("bridge=vmbr1", config.GetString("net2"));
                 Assert.Equal("none,media=cdrom", config.GetString("ide1"));
                 Assert.Contains($",serial={node.ToUpperInvariant()}D0", config.GetString("scsi0"));
                 var volumes = client.Storage.ListStorageContent(node, "local").Result.ResponseContent.data.Select(c => c.GetString("volid")).ToArray();
                 Assert.Contains("local:iso/" + Path.GetFileName(_image), volumes);
                 Assert.Contains($"local:iso/autounattend-ssy-{node}.iso", volumes);
+                var bridge = new EvveVex.SmartDeployment.Actions.ProxmoxGuestOs.QueryProxmoxSettings { ComputerName = node }.Execute().Bridges.Single(b => b.Name == "vmbr1");
+                Assert.Equal((true, node == "pve1" ? "eno2" : "enp2s0", "10.1.0.1" + node.Substring(3), "255.255.255.0"), (bridge.Active, bridge.BridgePorts, bridge.Address, bridge.Netmask));
             }
 
             // The storage servers: DcsAdmin, the target ports, a pool of the chosen disks with their tiers, each node
