@@ -196,7 +196,6 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
             {
                 Scenario = ProxmoxGuestOsConfigurationScenario.Deploy,
                 ClusterAddress = ClusterConnection?.Host,
-                WindowsVersion = WindowsVersion,
                 Hypervisors = Hypervisors.Select(h => new HostConfiguration
                 {
                     Id = h.Id,

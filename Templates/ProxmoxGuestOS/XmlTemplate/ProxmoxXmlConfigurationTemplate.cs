@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using EvveVex.SmartDeployment.Actions.GuestOs;
 
 namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS.XmlTemplate
 {
@@ -12,7 +11,6 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS.XmlTemplate
     {
         public ProxmoxGuestOsConfigurationScenario Scenario { get; set; }
         public string ClusterAddress { get; set; }
-        public KnownWindowsVersion WindowsVersion { get; set; }
         public HostConfiguration[] Hypervisors { get; set; }
 
         #region Virtual machines
