@@ -78,10 +78,29 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
     /// </summary>
     public class StorageConfiguration
     {
+        /// <summary>
+        /// Gets or sets the node it belongs to.
+        /// </summary>
         public string HypervisorId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the storage name.
+        /// </summary>
         public string Name { get; set; }
+
+        /// <summary>
+        /// Gets or sets the free space in bytes.
+        /// </summary>
         public long AvailableSize { get; set; }
+
+        /// <summary>
+        /// Gets or sets the capacity in bytes.
+        /// </summary>
         public long TotalSize { get; set; }
+
+        /// <summary>
+        /// Gets or sets the used space in bytes.
+        /// </summary>
         public long UsedSize { get; set; }
     }
 
@@ -90,9 +109,24 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
     /// </summary>
     public class DiskConfiguration
     {
+        /// <summary>
+        /// Gets or sets the node it belongs to.
+        /// </summary>
         public string HypervisorId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the device path.
+        /// </summary>
         public string Name { get; set; }
+
+        /// <summary>
+        /// Gets or sets the size in bytes.
+        /// </summary>
         public long Size { get; set; }
+
+        /// <summary>
+        /// Gets or sets the /dev/disk/by-id path of the disk.
+        /// </summary>
         public string Id_Link { get; set; }
     }
 
@@ -101,10 +135,29 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
     /// </summary>
     public class PhysicalAdapterConfiguration
     {
+        /// <summary>
+        /// Gets or sets the node it belongs to.
+        /// </summary>
         public string HypervisorId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the id of the adapter as the query found it.
+        /// </summary>
         public string InventoryId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the interface name.
+        /// </summary>
         public string Name { get; set; }
+
+        /// <summary>
+        /// Gets or sets the id of the bridge the adapter is a port of (null: none).
+        /// </summary>
         public string NetworkBridgeId { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the adapter is a port of a bridge.
+        /// </summary>
         public bool IsBound { get; set; }
     }
 }

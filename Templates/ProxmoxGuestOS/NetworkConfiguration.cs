@@ -8,14 +8,49 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
     /// </summary>
     public class NetworkBridgeConfiguration
     {
+        /// <summary>
+        /// Gets or sets the node it belongs to.
+        /// </summary>
         public string HypervisorId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the id the bindings and adapters name the bridge by.
+        /// </summary>
         public string Id { get; set; }
+
+        /// <summary>
+        /// Gets or sets the id of the bridge as the query found it.
+        /// </summary>
         public string InventoryId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the interface name.
+        /// </summary>
         public string Name { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the wizard may not change the bridge.
+        /// </summary>
         public bool IsReadOnly { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the bridge is active on the node.
+        /// </summary>
         public bool IsActive { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the bridge carries the node's management address.
+        /// </summary>
         public bool IsManagement { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the bridge is VLAN aware.
+        /// </summary>
         public bool VlanAware { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether the bridge exists or the deployment creates it.
+        /// </summary>
         public ConfigurationOperation Operation { get; set; }
     }
 
@@ -24,8 +59,19 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
     /// </summary>
     public class NetworkBinding
     {
+        /// <summary>
+        /// Gets or sets the node it belongs to.
+        /// </summary>
         public string HypervisorId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the network.
+        /// </summary>
         public string NetworkName { get; set; }
+
+        /// <summary>
+        /// Gets or sets the id of the bridge the network is bound to.
+        /// </summary>
         public string NetworkBridgeId { get; set; }
     }
 
@@ -34,16 +80,36 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
     /// </summary>
     public class CustomPortConfiguration
     {
+        /// <summary>
+        /// Gets or sets the node it belongs to.
+        /// </summary>
         public string HypervisorId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the network.
+        /// </summary>
         public string NetworkName { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether these settings are used.
+        /// </summary>
         public bool UseExpertMode { get; set; }
 
+        /// <summary>
+        /// Gets or sets the VM's fixed address on the network.
+        /// </summary>
         [XmlIgnore]
         public IPAddress IpAddress { get; set; }
 
+        /// <summary>
+        /// Gets or sets the node's initiator address on the network (set on the bridges the deployment creates).
+        /// </summary>
         [XmlIgnore]
         public IPAddress InitiatorIP { get; set; }
 
+        /// <summary>
+        /// Gets or sets the VLAN tag of the VM adapter (0: none).
+        /// </summary>
         public int VlanId { get; set; }
 
         /// <summary>
@@ -64,17 +130,36 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
     /// </summary>
     public class NetworkConfiguration
     {
+        /// <summary>
+        /// Gets or sets the network name.
+        /// </summary>
         public string Name { get; set; }
+
+        /// <summary>
+        /// Gets or sets the role of the network.
+        /// </summary>
         public NetworkType NetworkType { get; set; }
 
+        /// <summary>
+        /// Gets or sets the network address.
+        /// </summary>
         [XmlIgnore]
         public IPAddress Network { get; set; }
 
+        /// <summary>
+        /// Gets or sets the prefix length.
+        /// </summary>
         public byte Cidr { get; set; }
 
+        /// <summary>
+        /// Gets or sets the DNS servers.
+        /// </summary>
         [XmlIgnore]
         public IPAddress[] DnsServers { get; set; }
 
+        /// <summary>
+        /// Gets or sets the default gateway.
+        /// </summary>
         [XmlIgnore]
         public IPAddress DefaultGateway { get; set; }
 

@@ -9,17 +9,51 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS.XmlTemplate
     [XmlRoot("ProxmoxConfiguration")]
     public class ProxmoxXmlConfigurationTemplate
     {
+        /// <summary>
+        /// Gets or sets what the wizard is run for.
+        /// </summary>
         public ProxmoxGuestOsConfigurationScenario Scenario { get; set; }
+
+        /// <summary>
+        /// Gets or sets the address of the cluster.
+        /// </summary>
         public string ClusterAddress { get; set; }
+
+        /// <summary>
+        /// Gets or sets the nodes that get a storage server VM, with their VM names and storages.
+        /// </summary>
         public HostConfiguration[] Hypervisors { get; set; }
 
         #region Virtual machines
 
+        /// <summary>
+        /// Gets or sets the number of CPUs of each VM.
+        /// </summary>
         public int CpuCount { get; set; }
+
+        /// <summary>
+        /// Gets or sets the memory of each VM in MB.
+        /// </summary>
         public int RamSizeMb { get; set; }
+
+        /// <summary>
+        /// Gets or sets the size of each VM's system disk in bytes.
+        /// </summary>
         public ulong DiskMaxSizeBytes { get; set; }
+
+        /// <summary>
+        /// Gets or sets the time zone of the VMs.
+        /// </summary>
         public string TimeZoneId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the language of the VMs' Windows.
+        /// </summary>
         public string LanguagePackTag { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether each storage server gets a pool.
+        /// </summary>
         public bool AutoCreatePool { get; set; }
 
         /// <summary>
@@ -44,9 +78,24 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS.XmlTemplate
 
         #region Networks
 
+        /// <summary>
+        /// Gets or sets the bridges of the nodes: those found and those the deployment creates.
+        /// </summary>
         public NetworkBridgeConfiguration[] NetworkBridges { get; set; }
+
+        /// <summary>
+        /// Gets or sets the networks of the VMs.
+        /// </summary>
         public NetworkConfiguration[] Networks { get; set; }
+
+        /// <summary>
+        /// Gets or sets the bridge each network is bound to on each node.
+        /// </summary>
         public NetworkBinding[] NetworkBindings { get; set; }
+
+        /// <summary>
+        /// Gets or sets the expert settings of each network on each node's VM.
+        /// </summary>
         public CustomPortConfiguration[] CustomPorts { get; set; }
 
         /// <summary>
