@@ -190,13 +190,12 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         /// Returns the XML template of this configuration.
         /// </summary>
         /// <param name="withPoolSection">Whether to include the expert pool section</param>
-        public ProxmoxXmlConfigurationTemplate ToXmlTemplate(bool withPoolSection)
+        private ProxmoxXmlConfigurationTemplate ToXmlTemplate(bool withPoolSection)
         {
             return new ProxmoxXmlConfigurationTemplate
             {
                 Scenario = ProxmoxGuestOsConfigurationScenario.Deploy,
                 ClusterAddress = ClusterConnection?.Host,
-                WindowsVersion = WindowsVersion,
                 Hypervisors = Hypervisors.Select(h => new HostConfiguration
                 {
                     Id = h.Id,
@@ -355,7 +354,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
 
                     var port = CustomPorts?.FirstOrDefault(p => p.UseExpertMode && string.Equals(p.HypervisorId, host.Id, StringComparison.OrdinalIgnoreCase)
                                                                && string.Equals(p.NetworkName, network.Name, StringComparison.OrdinalIgnoreCase));
-                    if (port?.IpAddress != null && network.Network != null && !InNetwork(port.IpAddress, network))
+                    if (port?.IpAddress != null && network.Network != null && network.Cidr <= 32 && !InNetwork(port.IpAddress, network))
                         results.Add(new ValidationResult(NetworkSettingsTag, $"Node {host.Name}: the address {port.IpAddress} is not in the network {network.Name}."));
                 }
 
@@ -367,7 +366,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         /// <summary>
         /// Returns whether <paramref name="address"/> lies in <paramref name="network"/>.
         /// </summary>
-        public static bool InNetwork(IPAddress address, NetworkConfiguration network)
+        private static bool InNetwork(IPAddress address, NetworkConfiguration network)
         {
             var a = address.GetAddressBytes();
             var n = network.Network.GetAddressBytes();
@@ -380,7 +379,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
             if (!AutoCreatePool || PoolSettings == null)
                 return;
 
-            foreach (var pool in PoolSettings.Where(p => (Hypervisors ?? new ProxmoxHostConfiguration[0]).Any(h => h.Name == p.HostName)))
+            foreach (var pool in PoolSettings.Where(p => (Hypervisors ?? new ProxmoxHostConfiguration[0]).Any(h => string.Equals(h.Id, p.HostName, StringComparison.OrdinalIgnoreCase))))
             {
                 var selected = pool.StorageDevices?.Where(d => d.IsSelected).ToArray() ?? new PoolStorageDeviceItem[0];
                 if (selected.Length == 0)
