@@ -136,9 +136,6 @@ namespace ProxmoxVE
         {
             _httpClient.DefaultRequestHeaders.Clear();
 
-            if (!string.IsNullOrEmpty(CsrfToken))
-                _httpClient.DefaultRequestHeaders.Add("CSRFPreventionToken", CsrfToken);
-
             if (!string.IsNullOrEmpty(ApiToken))
                 _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("PVEAuthToken", ApiToken);
 
@@ -196,6 +193,9 @@ namespace ProxmoxVE
             }
 
             var request = new HttpRequestMessage(method, reqUrl);
+            // On the request, not the shared client's default headers: the VMs of a deploy send at the same time.
+            if (!string.IsNullOrEmpty(CsrfToken))
+                request.Headers.Add("CSRFPreventionToken", CsrfToken);
             
             if (cleanedParameters.Count > 0)
             {
