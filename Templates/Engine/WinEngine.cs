@@ -45,7 +45,7 @@ namespace EvveVex.SmartDeployment.Engine.Workflow
         /// <param name="depot">The template depot</param>
         public WinEngine(TemplateDepot depot)
         {
-            Depot = depot ?? throw new ArgumentNullException(nameof(depot));
+            Depot = depot;
         }
 
         #endregion
@@ -102,7 +102,6 @@ namespace EvveVex.SmartDeployment.Engine.Workflow
         /// </summary>
         public void Start()
         {
-            CheckDisposed();
             SelectionTemplate = Depot.SelectionTemplate == null ? null : LoadTemplate(Depot.SelectionTemplate);
         }
 
@@ -113,7 +112,6 @@ namespace EvveVex.SmartDeployment.Engine.Workflow
         /// <returns>The loaded template</returns>
         public TemplateBase LoadTemplate(TemplateMetadata metadata)
         {
-            CheckDisposed();
             var template = metadata.CreateTemplate();
             template.Engine = this;
             template.Default();
@@ -144,7 +142,6 @@ namespace EvveVex.SmartDeployment.Engine.Workflow
         /// <returns>The step's actions, with their status, result and details</returns>
         public List<OperationAction> RunStep(TemplateBase template, string stepName)
         {
-            CheckDisposed();
             var step = template.Steps[stepName];
             var nodes = template.StepActionMap.GetActions(step).Where(n => n.Data is OperationAction).ToList();
 
@@ -249,12 +246,6 @@ namespace EvveVex.SmartDeployment.Engine.Workflow
         #endregion
 
         #region IDisposable
-
-        private void CheckDisposed()
-        {
-            if (_disposed)
-                throw new ObjectDisposedException(nameof(WinEngine));
-        }
 
         /// <summary>
         /// Aborts the running actions and releases the engine.

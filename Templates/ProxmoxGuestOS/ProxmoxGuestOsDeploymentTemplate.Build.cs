@@ -44,8 +44,8 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
                 var resources = new proxmoxCPUandRAMprerequisite { ComputerName = host.Id }.Execute();
                 if (resources.ActualCpuCount < Configuration.CpuCount)
                     return $"Node {host.Name} has {resources.ActualCpuCount} CPUs free; the VM needs {Configuration.CpuCount}.";
-                if (resources.ActualRamSize < (decimal)Configuration.RamSizeMb * MegaByte)
-                    return $"Node {host.Name} has {resources.ActualRamSize / MegaByte:0} MB of memory; the VM needs {Configuration.RamSizeMb} MB.";
+                if (resources.ActualUsableRamSize < (decimal)Configuration.RamSizeMb * MegaByte)
+                    return $"Node {host.Name} has {resources.ActualUsableRamSize / MegaByte:0} MB of memory free; the VM needs {Configuration.RamSizeMb} MB.";
                 return null;
             }));
             SetMethod("Build^ProxmoxStoragesPrerequisite", parent => ForEachHost(parent, host =>

@@ -264,15 +264,18 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
             }
             Configuration.ExpertPoolConfigPopupShown = true;
 
-            var hosts = new List<ProxmoxHostConfiguration>();
-            foreach (var xmlHost in xml.Hypervisors ?? new HostConfiguration[0])
+            var xmlHosts = xml.Hypervisors ?? new HostConfiguration[0];
+            var hosts = xmlHosts.Select(xmlHost => QueriedHosts.FirstOrDefault(h => Same(h.Id, xmlHost.Id ?? xmlHost.Name))).ToList();
+            var missing = xmlHosts.Where((xmlHost, i) => hosts[i] == null).FirstOrDefault();
+            if (missing != null)
             {
-                var host = QueriedHosts.FirstOrDefault(h => Same(h.Id, xmlHost.Id ?? xmlHost.Name));
-                if (host == null)
-                {
-                    parent.Details = $"The node {xmlHost.Name ?? xmlHost.Id} of the XML template is not an online node of the cluster.";
-                    return OperationActionResult.Failed;
-                }
+                parent.Details = $"The node {missing.Name ?? missing.Id} of the XML template is not an online node of the cluster.";
+                return OperationActionResult.Failed;
+            }
+            for (var i = 0; i < hosts.Count; i++)
+            {
+                var xmlHost = xmlHosts[i];
+                var host = hosts[i];
                 host.ComputerName = xmlHost.ComputerName;
                 var vmStorage = Configuration.VMStorages.FirstOrDefault(s => Same(s.HypervisorId, host.Id) && s.Name == xmlHost.VMStorage);
                 host.TargetVMStorageDevice = vmStorage == null ? null : new Integrations.Common.Models.Infrastructure.VMDiskStorageDrive(host.Id, vmStorage.Name)
@@ -284,7 +287,6 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
                 {
                     AvailableSize = isoStorage.AvailableSize, TotalSize = isoStorage.TotalSize, UsedSize = isoStorage.UsedSize
                 };
-                hosts.Add(host);
             }
 
             Configuration.Hypervisors = hosts.ToArray();

@@ -23,7 +23,7 @@ namespace IMAPI2FS
 
         public ManagedStream(Stream stream)
         {
-            _stream = stream ?? throw new ArgumentNullException(nameof(stream));
+            _stream = stream;
         }
 
         /// <summary>
@@ -31,8 +31,6 @@ namespace IMAPI2FS
         /// </summary>
         internal static byte[] ReadToEnd(IStream stream)
         {
-            if (stream == null)
-                throw new ArgumentNullException(nameof(stream));
             var result = new MemoryStream();
             var buffer = new byte[81920];
             IntPtr read = Marshal.AllocHGlobal(sizeof(int));

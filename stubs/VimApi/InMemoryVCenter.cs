@@ -87,15 +87,6 @@ namespace VimApi
                 _endpoints[url] = new VasaEndpoint { Namespace = @namespace, VasaVersion = vasaVersion, ArrayIds = arrayIds };
         }
 
-        /// <summary>
-        /// Makes the VASA provider at the URL unreachable.
-        /// </summary>
-        public void RemoveVasaEndpoint(string url)
-        {
-            lock (_sync)
-                _endpoints.Remove(url);
-        }
-
         internal static InMemoryVCenter Find(string authority)
         {
             lock (Servers)

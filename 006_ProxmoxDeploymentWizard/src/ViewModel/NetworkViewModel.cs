@@ -2,7 +2,8 @@ namespace ProxmoxDeploymentWizard.ViewModel
 {
     using EvveVex.Integrations.Common.Core;
     using EvveVex.SmartDeployment.Clients.Common.WpfHelper;
-    using EvveVex.SmartDeployment.Templates; using ProxmoxGuestOS = EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
+    using EvveVex.SmartDeployment.Templates;
+    using ProxmoxGuestOS = EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
     using System;
     using System.Globalization;
     using System.Linq;

@@ -16,7 +16,7 @@ namespace EvveVex.SmartDeployment.Extensions.Controllers
         /// <param name="engine">The engine</param>
         public EngineController(WinEngine engine)
         {
-            Engine = engine ?? throw new ArgumentNullException(nameof(engine));
+            Engine = engine;
             Engine.ActionStarting += action => ActionStarting?.Invoke(action);
             Engine.ActionCompleted += (action, result) => ActionCompleted?.Invoke(action, result);
         }

@@ -51,6 +51,7 @@ namespace SmartDeployment.Tests.StorageServerActions
                 Assert.Equal(EvveVex.Executive.ReplicationPrivileges.Grant, replication.Privileges.Replications);
                 Assert.Equal(new[] { Owners, VVolManagers, Guid.Parse(replication.Id) }.OrderBy(g => g), user.RoleIds.Select(Guid.Parse).OrderBy(g => g));
                 Assert.Equal(ResultState.Passed, new UserPrerequisite { ComputerName = group.Address, Credential = DcsAdmin, IsOnwerRole = true }.Execute().State);
+                Assert.NotEqual(ResultState.Passed, new UserPrerequisite { ComputerName = group.Address, Credential = DcsAdmin, IsOnwerRole = true, IsReaderRole = true }.Execute().State);
                 Assert.Equal(ResultState.Passed, new UserInRolePrerequisite { ComputerName = group.Address, Credential = DcsAdmin, UserRoleId = VVolManagers }.Execute().State);
                 Assert.NotEqual(ResultState.Passed, new UserInRolePrerequisite { ComputerName = group.Address, Credential = DcsAdmin, UserRoleId = Readers }.Execute().State);
 
@@ -70,10 +71,13 @@ namespace SmartDeployment.Tests.StorageServerActions
                 var unknown = new NetworkCredential("nobody", "x");
                 Assert.ThrowsAny<Exception>(() => new UserInstallAction { ComputerName = group.Address, Credential = Admin, NewUserCredential = unknown }.Execute());
 
-                // a user without the owner role
-                group.Proxy.CreateUser(DcsAdmin.UserName);
+                // a user without the owner role, in the VVol Managers role alone
+                var user = group.Proxy.CreateUser(DcsAdmin.UserName);
                 Assert.ThrowsAny<Exception>(() => new UserInstallAction { ComputerName = group.Address, Credential = Admin, NewUserCredential = DcsAdmin }.Execute());
                 Assert.NotEqual(ResultState.Passed, new UserPrerequisite { ComputerName = group.Address, Credential = DcsAdmin, IsOnwerRole = true }.Execute().State);
+                group.Proxy.AssignRole(user.Id, VVolManagers.ToString());
+                Assert.Equal(ResultState.Passed, new UserPrerequisite { ComputerName = group.Address, Credential = DcsAdmin, IsOnwerRole = false, IsVVolManagersRole = true }.Execute().State);
+                Assert.NotEqual(ResultState.Passed, new UserPrerequisite { ComputerName = group.Address, Credential = DcsAdmin, IsOnwerRole = false, IsReaderRole = true }.Execute().State);
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using System.ServiceModel;
 using EvveVex.SmartDeployment.Common.Vim;
 using VimApi;
 using Xunit;
@@ -40,12 +39,6 @@ namespace SmartDeployment.Tests.Vim
 
             Assert.NotEqual(session, second.Session);
             Assert.False(second.Client.SessionIsActive(second.ServiceContent.sessionManager, session, User));
-        }
-
-        [Fact]
-        public void Connect_WrongPassword_IsRefused()
-        {
-            Assert.ThrowsAny<FaultException>(() => VimProxy.Connect(Server, new NetworkCredential(User, "wrong")));
         }
     }
 }

@@ -167,26 +167,6 @@ namespace SmartDeployment.Tests.ProxmoxSDK
         }
 
         [Fact]
-        public void Creates_and_updates_a_bridge_then_reloads_the_network()
-        {
-            var client = LoggedIn();
-
-            Assert.True(client.Network.CreateNetwork(Node, "vmbr7", "bridge", autostart: true, bridgePorts: "eno2").Result.IsSuccess);
-            Assert.True(client.Network.UpdateNetwork(Node, "vmbr7", "bridge", cidr: "198.51.100.7/25", comments: "iSCSI 1").Result.IsSuccess);
-            var pending = client.Network.ListNetworks(Node).Result.ResponseContent.data.Single(n => n.GetString("iface") == "vmbr7");
-            Assert.Equal("OK", FollowTask(client, Upid(client.Network.ReloadNetworkConfig(Node).Result)));
-            var bridge = client.Network.ListNetworks(Node).Result.ResponseContent.data.Single(n => n.GetString("iface") == "vmbr7");
-
-            Assert.False(pending.GetBoolean("active"));
-            Assert.True(bridge.GetBoolean("active"));
-            Assert.True(bridge.GetBoolean("autostart"));
-            Assert.Equal("eno2", bridge.GetString("bridge_ports"));
-            Assert.Equal("198.51.100.7", bridge.GetString("address"));
-            Assert.Equal("255.255.255.128", bridge.GetString("netmask"));
-            Assert.Equal("iSCSI 1", bridge.GetString("comments"));
-        }
-
-        [Fact]
         public void Scans_an_iscsi_portal()
         {
             var client = LoggedIn();

@@ -143,10 +143,14 @@ namespace SmartDeployment.Tests.Templates
         }
 
         [Fact]
-        public void Build_workflow_fails_only_at_the_nslookup_of_unknown_vm_names_and_passes_when_skipped()
+        public void Build_workflow_fails_at_the_nslookup_of_unknown_vm_names_and_at_a_node_without_the_free_memory()
         {
             Assert.Equal(new[] { "NslookupVmNames" }, BuildWorkflow(false));
             Assert.Equal(new[] { "NslookupVmNames", "" }, BuildWorkflow(true));
+
+            // pve2 has 16 GB of memory, 15 GB of it free.
+            _session.Configuration.RamSizeMb = 15000;
+            Assert.Equal(new[] { "proxmoxCPUandRAMprerequisite" }, BuildWorkflow(true));
         }
 
         [Fact]

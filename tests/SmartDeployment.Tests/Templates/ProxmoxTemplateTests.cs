@@ -160,6 +160,29 @@ namespace SmartDeployment.Tests.Templates
         }
 
         [Fact]
+        public void A_template_naming_a_node_not_in_the_cluster_is_refused_and_changes_no_host()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "sd-template-" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                using (var session = new TemplateSession())
+                {
+                    Assert.False(session.ConnectAndQueryData().IsFaulted);
+                    Configure(session.Configuration);
+                    session.Configuration.SaveToXmlTemplate(path: file, saveExtendedPoolSection: false);
+                    File.WriteAllText(file, File.ReadAllText(file).Replace("SSY-PVE1", "NEW-PVE1").Replace(">pve2<", ">pve9<"));
+
+                    Assert.Equal("BuildConfiguration", Assert.Single(Assert.Single(session.LoadXmlConfiguration(file, false))));
+                    Assert.Equal(new[] { "SSY-PVE1", "SSY-PVE2" }, session.Configuration.Hypervisors.Select(h => h.ComputerName));
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void A_missing_xml_template_fails_the_load_without_a_question()
         {
             using (var session = new TemplateSession())

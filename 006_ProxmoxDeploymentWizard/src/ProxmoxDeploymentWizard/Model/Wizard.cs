@@ -1,9 +1,11 @@
 using System;
 using System.Net;
 
-using CommandLine; using Parser = CommandLine.Parser;
+using CommandLine;
+using Parser = CommandLine.Parser;
 using EvveVex.SmartDeployment.Engine.Common;
-using EvveVex.SmartDeployment.Templates; using ProxmoxGuestOS = EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
+using EvveVex.SmartDeployment.Templates;
+using ProxmoxGuestOS = EvveVex.SmartDeployment.Templates.ProxmoxGuestOS;
 using EvveVex.Integrations.Common.Core;
 
 namespace ProxmoxDeploymentWizard.Model

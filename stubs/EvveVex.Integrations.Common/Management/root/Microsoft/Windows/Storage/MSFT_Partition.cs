@@ -33,12 +33,6 @@ namespace EvveVex.Integrations.Common.Management.root.Microsoft.Windows.Storage
     {
         /// <summary>EFI system partition.</summary>
         public const PartitionType EfiSystem = PartitionType.System;
-
-        /// <summary>Microsoft reserved partition.</summary>
-        public const PartitionType MicrosoftReserved = PartitionType.Reserved;
-
-        /// <summary>Basic data partition.</summary>
-        public const PartitionType BasicData = PartitionType.Basic;
     }
 
     /// <summary>

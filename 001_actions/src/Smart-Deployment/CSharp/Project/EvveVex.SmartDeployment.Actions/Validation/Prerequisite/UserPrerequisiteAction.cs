@@ -46,7 +46,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                         {
                             ComputerName = ComputerName,
                             Credential = Credential,
-                            UserRoleId = DcsUserRoleInfo.OwnersRoleId
+                            UserRoleId = DcsUserRoleInfo.ReadersRoleId
                         }.Execute().State != ResultState.Success)
                         {
                             flag = false;
@@ -59,7 +59,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                         {
                             ComputerName = ComputerName,
                             Credential = Credential,
-                            UserRoleId = DcsUserRoleInfo.OwnersRoleId
+                            UserRoleId = DcsUserRoleInfo.VVolManagersRoleId
                         }.Execute().State != ResultState.Success)
                         {
                             flag = false;
