@@ -136,7 +136,14 @@ namespace EvveVex.SmartDeployment.Actions
             var setting = new VirtualSystemSettingData();
 
             // Create a setting data instance
-            var settingClass = new ManagementClass(string.Format(@"{0}:{1}", setting.Namespace, setting.Class));
+            var options = new ConnectionOptions();
+            if (credential != null)
+            {
+                options.Username = string.IsNullOrEmpty(credential.Domain) ? credential.UserName : credential.Domain + "\\" + credential.UserName;
+                options.Password = credential.Password;
+            }
+            var scope = new ManagementScope(string.Format(@"\\{0}\{1}", hostName, setting.Namespace), options);
+            var settingClass = new ManagementClass(scope, new ManagementPath(setting.Class), null);
             var settingData = settingClass.CreateInstance();
             if (settingData == null)
                 throw new Exception("if (settingData == null)");
