@@ -225,10 +225,10 @@ namespace EvveVex.SmartDeployment.Actions
                 retVal = HostContext.PendingRebootResponse.NetlogonAvoidSpnSet;
             else if (TestRegistryValueExist(regProv, HostContext.RegistryNames.Netlogon, HostContext.RegistryNames.NetlogonJoinDomain))
                 retVal = HostContext.PendingRebootResponse.NetlogonJoinDomain;
-            else if (TestRegistryValueExist(regProv, HostContext.RegistryNames.Control, HostContext.RegistryNames.ControlActiveComputerName)
-                && TestRegistryValueExist(regProv, HostContext.RegistryNames.Control, HostContext.RegistryNames.ControlComputerName)
-                && GetRegistryValue(regProv, HostContext.RegistryNames.Control, HostContext.RegistryNames.ControlComputerName) !=
-                GetRegistryValue(regProv, HostContext.RegistryNames.Control, HostContext.RegistryNames.ControlActiveComputerName))
+            else if (TestRegistryValueExist(regProv, $@"{HostContext.RegistryNames.Control}\{HostContext.RegistryNames.ControlComputerName}\{HostContext.RegistryNames.ControlActiveComputerName}", HostContext.RegistryNames.ControlComputerName)
+                && TestRegistryValueExist(regProv, $@"{HostContext.RegistryNames.Control}\{HostContext.RegistryNames.ControlComputerName}\{HostContext.RegistryNames.ControlComputerName}", HostContext.RegistryNames.ControlComputerName)
+                && GetRegistryValue(regProv, $@"{HostContext.RegistryNames.Control}\{HostContext.RegistryNames.ControlComputerName}\{HostContext.RegistryNames.ControlComputerName}", HostContext.RegistryNames.ControlComputerName) !=
+                GetRegistryValue(regProv, $@"{HostContext.RegistryNames.Control}\{HostContext.RegistryNames.ControlComputerName}\{HostContext.RegistryNames.ControlActiveComputerName}", HostContext.RegistryNames.ControlComputerName))
                 retVal = HostContext.PendingRebootResponse.ControlActiveComputerName;
 
             return retVal;
