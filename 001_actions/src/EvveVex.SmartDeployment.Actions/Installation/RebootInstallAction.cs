@@ -58,7 +58,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation {
 				using(ManagementObject osObject = new ManagementObject(scope, new ManagementPath(@"Win32_OperatingSystem=@"), null)) {
 					osObject.Get();
 					bootUpTime = ManagementDateTimeConverter.ToDateTime((string)osObject[@"LastBootUpTime"]);
-					if(SkipIfBootUpAfter < bootUpTime) {
+					if(SkipIfBootUpAfter != DateTime.MinValue && SkipIfBootUpAfter < bootUpTime) {
 						result.Skipped = true;
 						result.State = ResultState.Completed;
 						return result;
