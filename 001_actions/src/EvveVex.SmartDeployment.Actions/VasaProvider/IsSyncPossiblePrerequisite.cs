@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Security;
 using System.Text.RegularExpressions;
 using System.Net.Http;
 
@@ -25,8 +26,17 @@ namespace EvveVex.SmartDeployment.Actions.VasaProvider
             {
                 var url = string.Format("https://{0}:{1}/dcsvasa/config/syncnode", ComputerName, Port);
 
-                ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => true;
+                var target = new Uri(url);
+                RemoteCertificateValidationCallback callback = (sender, cert, chain, sslPolicyErrors) =>
+                {
+                    var request = sender as HttpWebRequest;
+                    return sslPolicyErrors == SslPolicyErrors.None
+                        || (request != null && Uri.Compare(request.RequestUri, target, UriComponents.HostAndPort, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0);
+                };
+                ServicePointManager.ServerCertificateValidationCallback += callback;
 
+                try
+                {
                 using (var client = new HttpClient())
                 {
                     var resp = client.GetAsync(url).Result;
@@ -44,6 +54,11 @@ namespace EvveVex.SmartDeployment.Actions.VasaProvider
 
                     result.NodeNames = list.ToArray();
 
+                }
+                }
+                finally
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= callback;
                 }
             }
             catch (Exception ex)
