@@ -24,8 +24,10 @@ namespace EvveVex.SmartDeployment.Actions.Vim
                     {
                         result.State = ResultState.Passed;
                     }
-
-                    result.State = ResultState.Passed;
+                    else
+                    {
+                        result.State = ResultState.Failed;
+                    }
                 }
             }
             catch (Exception ex)
