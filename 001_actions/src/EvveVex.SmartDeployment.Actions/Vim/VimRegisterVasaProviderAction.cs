@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Security;
 using System.Xml.Serialization;
 using System.IO;
 using System.Net.Http;
@@ -72,8 +73,18 @@ namespace EvveVex.SmartDeployment.Actions.Vim
 
         private VasaProviderSpec GetProviderSpec()
         {
-            ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => true;
+            RemoteCertificateValidationCallback acceptProviderCert = (sender, cert, chain, sslPolicyErrors) =>
+            {
+                var request = sender as HttpWebRequest;
+                return sslPolicyErrors == SslPolicyErrors.None ||
+                    (request != null &&
+                     string.Equals(request.RequestUri.Host, VasaProviderHost, StringComparison.OrdinalIgnoreCase) &&
+                     request.RequestUri.Port == VasaProviderPort);
+            };
+            ServicePointManager.ServerCertificateValidationCallback += acceptProviderCert;
 
+            try
+            {
             using (var client = new HttpClient())
             {
                 var resp = client.GetAsync(string.Format("https://{0}:{1}/dcsvasa/config/cert", VasaProviderHost, VasaProviderPort)).Result;
@@ -104,6 +115,11 @@ namespace EvveVex.SmartDeployment.Actions.Vim
                 };
 
                 return spec;
+            }
+            }
+            finally
+            {
+                ServicePointManager.ServerCertificateValidationCallback -= acceptProviderCert;
             }
         }
 
