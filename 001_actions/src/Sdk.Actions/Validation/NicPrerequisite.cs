@@ -117,6 +117,10 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                         if (isSame)
                             result.State = ResultState.Ok;
                     }
+                    else if (expectedCfg.DhcpEnabled)
+                    {
+                        result.State = ResultState.Ok;
+                    }
                 }
             }
             catch (Exception ex)
