@@ -70,7 +70,6 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                 throw;
             }
 
-            result.State = ResultState.Success;
             return result;
         }
     }
