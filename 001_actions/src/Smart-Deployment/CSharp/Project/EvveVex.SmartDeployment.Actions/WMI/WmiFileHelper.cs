@@ -10,7 +10,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
             try
             {
                 ManagementPath mgmtPath = new ManagementPath();
-                mgmtPath.RelativePath = string.Format("CIM_DataFile.Name='{0}'", sourceFilename);
+                mgmtPath.RelativePath = string.Format("CIM_DataFile.Name='{0}'", sourceFilename.Replace("\\", "\\\\").Replace("'", "\\'"));
 
                 return new ManagementObject(scope, mgmtPath, null);
             }
