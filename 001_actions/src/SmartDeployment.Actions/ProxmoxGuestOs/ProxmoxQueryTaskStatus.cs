@@ -122,7 +122,7 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
                                     if (errorLine != null)
                                     {
                                         result.ExitStatus = errorLine;
-                                        result.State = ResultState.Success;
+                                        result.State = ResultState.Failure;
                                         return result;
                                     }
                                     else
