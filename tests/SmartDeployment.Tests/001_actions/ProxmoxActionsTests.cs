@@ -102,8 +102,8 @@ namespace SmartDeployment.Tests.ProxmoxActions
             var cpuRam = new proxmoxCPUandRAMprerequisite { ComputerName = Node }.Execute();
             var storage = new ProxmoxStoragesPrerequisite { ComputerName = Node, Disk = "local-lvm", StorageType = "images" }.Execute();
 
-            // 1 socket x 8 cpus x 4 cores, less 2 per core and socket kept for the host.
-            Assert.Equal(24, cpuRam.ActualCpuCount);
+            // The node's 8 logical cpus (1 socket x 4 cores, 2 threads each).
+            Assert.Equal(8, cpuRam.ActualCpuCount);
             Assert.Equal(34359738368m, cpuRam.ActualRamSize);
             Assert.True(cpuRam.ActualUsableRamSize > 0 && cpuRam.ActualUsableRamSize <= 30000000000m);
             Assert.Equal("local-lvm", storage.ActualDisk);

@@ -42,7 +42,7 @@ namespace SmartDeployment.Tests.Templates
                 Assert.Equal(new[] { "Log in to the Proxmox cluster", "Query the cluster nodes", "Query the storages, disks and networks of the nodes" }, session.Tasks);
                 var config = session.Configuration;
                 Assert.Equal(new[] { "pve1", "pve2" }, config.Hypervisors.Select(h => h.Name));
-                Assert.Equal(new[] { 24, 4 }, config.Hypervisors.Select(h => h.CpuCount));
+                Assert.Equal(new[] { 8, 4 }, config.Hypervisors.Select(h => h.CpuCount));
                 Assert.Equal(new[] { "pve1:local-lvm", "pve2:vmdata" }, config.VMStorages.Select(s => s.HypervisorId + ":" + s.Name));
                 Assert.Equal(new[] { "pve1:local", "pve2:local" }, config.ISOStorages.Select(s => s.HypervisorId + ":" + s.Name));
                 Assert.Equal(900000000000, config.VMStorages.Single(s => s.HypervisorId == "pve2").AvailableSize);

@@ -41,8 +41,8 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
                         if (!int.TryParse(cpuinfo.GetString("cpus"), out int cpus))
                             cpus = 0;
 
-                        int usedcpus = socket * 2 * cores;
-                        int toalcpus = socket * cpus * cores;
+                        int usedcpus = 0;
+                        int toalcpus = cpus;
 
                         result.ActualCpuCount = toalcpus - usedcpus;
                     }
