@@ -97,7 +97,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                     isSopied = WmiFileHelper.FileCopy(scope, src, dest, out returnCopy);
 
                     //remame original cmdlets dll :
-                    isRenamed = WmiFileHelper.FileRename(scope, src, destrename, out returnRename);
+                    isRenamed = isSopied && WmiFileHelper.FileRename(scope, src, destrename, out returnRename);
 
                     //delete renamed original cmdlets dll :
                     isDeleted = WmiFileHelper.FileDelete(scope, destrename, out returnDelete);
