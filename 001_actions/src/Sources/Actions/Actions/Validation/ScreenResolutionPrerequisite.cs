@@ -106,7 +106,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
 
 				// Set query
 				SelectQuery query = new SelectQuery("Win32_DesktopMonitor",
-					$"ScreenHeight >= {Height} OR ScreenWidth >= {Width}");
+					$"ScreenHeight >= {Height} AND ScreenWidth >= {Width}");
 				using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(mScope, query))
 				{
 					using (ManagementObjectCollection move = searcher.Get())
