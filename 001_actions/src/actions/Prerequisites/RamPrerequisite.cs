@@ -88,6 +88,10 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                             }
                         }
                     }
+                    if (result.ActualRamSize == 0)
+                    {
+                        throw new InvalidOperationException("Win32_PhysicalMemory reported no capacity.");
+                    }
                 }
                 catch (Exception exc)
                 {
