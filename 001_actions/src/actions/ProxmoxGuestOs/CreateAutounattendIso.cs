@@ -149,6 +149,11 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
                 {
                     throw new ActionParameterException("Parameter: DnsServers");
                 }
+
+                if (LanguagePackTag == null)
+                {
+                    throw new ActionParameterException("Parameter: LanguagePackTag");
+                }
             }
             catch (Exception ex)
             {
