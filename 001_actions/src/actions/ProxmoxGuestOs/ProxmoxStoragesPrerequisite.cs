@@ -105,6 +105,10 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
                     }
 
                     var actual = storages.FirstOrDefault(x => x.Name == Disk);
+                    if (actual == null)
+                    {
+                        throw new Exception(string.Format("Storage '{0}' was not found on '{1}'.", Disk, ComputerName));
+                    }
                                                           
                     result.ActualDisk = actual.Name;
                     result.ActualFreeSpace = actual.Available;
