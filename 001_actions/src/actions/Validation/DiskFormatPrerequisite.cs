@@ -71,7 +71,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
 			if (service.IsDiskPartitioned(disk.DiskIndex))
 			{
 				partition = service.GetPartitions(disk.DiskIndex)
-					.FirstOrDefault(p => (disk.PartitionStyle != DiskPartitionStyle.GPT) || (p.Type == MSFT_PartitionType.EfiSystem));
+					.FirstOrDefault(p => (disk.PartitionStyle != DiskPartitionStyle.GPT) || ((p.Type != MSFT_PartitionType.EfiSystem) && (FindVolume(service, p) != null)));
 			}
 			return partition;
 		}
