@@ -56,7 +56,8 @@ namespace EvveVex.SmartDeployment.Actions.Installation
             try
             {
                 var check = new ClusterVirtualMachinePrerequisite {VirtualMachineId = VirtualMachineId, ComputerName = ClusterName};
-                if (check.Execute().State != ResultState.Success)
+                var existing = check.Execute();
+                if (existing.State != ResultState.Success)
                 {
                     result = base.Execute();
                     if (result == null || result.RawResult == null)
@@ -69,6 +70,8 @@ namespace EvveVex.SmartDeployment.Actions.Installation
                     result.State = ResultState.Success;
                     result.ClusterVirtualMachineId = vm.ClusterVirtualMachineId;
                 }
+                else
+                    result.ClusterVirtualMachineId = existing.ClusterVirtualMachineId;
             }
             catch (Exception ex)
             {
