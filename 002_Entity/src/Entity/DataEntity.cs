@@ -49,6 +49,7 @@ namespace EvveVex.SmartDeployment.Common.Entity
                 {
                     throw new NotSupportedException();
                 }
+                _id = value;
             }
         }
 
