@@ -37,7 +37,7 @@ namespace EvveVex.SmartDeployment.Common.Entity
             do
             {
                 var identifierValue = dataIdList[index].GetValue(dataEntity, null);
-                if (!__Supported(identifierValue))
+                if (identifierValue == null || !__Supported(identifierValue))
                 {
                     var exception = new NotSupportedException();
                     DeploymentLog.Write(exception);
