@@ -80,7 +80,7 @@ namespace EvveVex.SmartDeployment.Common.Entity
                     {
                         if (Enum.IsDefined(typeof(Module), module))
                         {
-                            state.ImportPSModule(new string[] { Enum.GetName(typeof(Module), module) });
+                            state.ImportPSModule(new string[] { module == Module.FailoverClusters ? "FailoverClusters" : Enum.GetName(typeof(Module), module) });
                         }
                     }
                 }
