@@ -248,7 +248,17 @@ namespace EvveVex.SmartDeployment.Common.Vim
 
             public void Dispose()
             {
-                DisconnectAll();
+                try
+                {
+                    Client.Dispose();
+                    VimProxyClient.Client.Logout(VimProxyClient.ServiceContent.sessionManager);
+                    VimProxyClient.Client.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    DeploymentLog.Write(ex, LogEntryType.Warning);
+                }
+                ProxyCache.Remove(this);
             }
             #endregion IDisposable Members
         }
