@@ -39,6 +39,12 @@ namespace SmartDeployment.Tests.Vim
 
             Assert.NotEqual(session, second.Session);
             Assert.False(second.Client.SessionIsActive(second.ServiceContent.sessionManager, session, User));
+
+            // Disposing one proxy logs out its own session only.
+            var third = VimProxy.Connect(Server, new NetworkCredential(User, Password));
+            third.Dispose();
+            Assert.True(second.Client.SessionIsActive(second.ServiceContent.sessionManager, second.Session, User));
+            Assert.False(second.Client.SessionIsActive(second.ServiceContent.sessionManager, third.Session, User));
         }
     }
 }

@@ -190,7 +190,16 @@ namespace EvveVex.SmartDeployment.Common.Vim
 
             public void Dispose()
             {
-                DisconnectAll();
+                try
+                {
+                    Client.Logout(ServiceContent.sessionManager);
+                    Client.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    DeploymentLog.Write(ex, LogEntryType.Warning);
+                }
+                ProxyCache.Remove(this);
             }
 
             #endregion IDisposable Members
