@@ -58,7 +58,7 @@ namespace EvveVex.SmartDeployment.Engine.Common.Algorithms
 			}
 
 			var lca = LowestCommonAncestor( nodes );
-			if( nodes.Any( node => node.Parent == lca ) )
+			if( nodes.Any( node => node.Parent == lca || node == lca ) )
 			{
 				groups.Add( new List<NTree<T>>( nodes ) );
 				return groups;
