@@ -206,7 +206,8 @@ namespace EvveVex.SmartDeployment.Engine.Common.Collections
 			filter = filter ?? _alwaysTrue;
 
 			var all = new LinkedList<NTree<T>>( AllNodes.Where( n => filter( n ) ) );
-			var neighbour = func( all.Find( node ) );
+			var found = all.Find( node );
+			var neighbour = found == null ? null : func( found );
 			
 			return neighbour?.Value ?? node;
 		}
