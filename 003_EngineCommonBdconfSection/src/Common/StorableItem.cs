@@ -267,7 +267,7 @@ namespace EvveVex.SmartDeployment.Engine.Common {
     }
 
     public static void StoreType(StringBuilder storage, string name, Type type) {
-      StoreString(storage, "Type", type.FullName);
+      StoreString(storage, name, type.FullName);
     }
 
     public Type RestoreType(string value) {
