@@ -90,6 +90,7 @@ namespace SmartDeployment.Tests.EngineModel
         [Theory]
         [InlineData("a^(b,c^(d,e)),f", "a^b|a^c^d|a^c^e|f")]
         [InlineData("(a,b)", "a|b")]
+        [InlineData("(a),(b)", "a|b")]
         [InlineData("x^(y^(z))", "x^y^z")]
         public void StepActionMapGrammarExpandsExpressions(string expression, string keys)
         {

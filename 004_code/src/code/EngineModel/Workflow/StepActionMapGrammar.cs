@@ -46,7 +46,7 @@ namespace EvveVex.SmartDeployment.Engine.Model
 
 		private static bool isEnclosed(string exp)
 		{
-			return exp.Length >= 2 && exp[0] == '(' && exp.Last() == ')';
+			return exp.Length >= 2 && exp[0] == '(' && exp.Last() == ')' && isBalanced(exp.Substring(1, exp.Length - 2), true);
 		}
 
 		private static int split2(string s, char c, out string s1, out string s2, int from, int to)
