@@ -218,9 +218,16 @@ namespace ProxmoxDeploymentWizard.Model
                     break;
                 }
 
-                if (loadXmlConfigurationResult.IsFaulted)
+                if (!loadXmlConfigurationResult.IsFaulted)
                 {
-                    HandleLoadExpertPoolConfig(loadXmlConfigurationResult);
+                    break;
+                }
+
+                HandleLoadExpertPoolConfig(loadXmlConfigurationResult);
+
+                if (!Configuration.ExpertPoolConfigPopupShown)
+                {
+                    throw new Exception(ConstructMessage(loadXmlConfigurationResult));
                 }
             }
         }
