@@ -69,7 +69,7 @@ namespace ProxmoxDeploymentWizard.View.Layout
 
         private void NumericUpDownTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            e.Handled = !int.TryParse(e.Text, out var value) || value == 0;
+            e.Handled = !int.TryParse(e.Text, out var value) || (value == 0 && NumericUpDownTextBox.CaretIndex == 0);
         }
 
         private void NumericUpDownTextBox_PreviewKeyDown(object sender, KeyEventArgs e)
