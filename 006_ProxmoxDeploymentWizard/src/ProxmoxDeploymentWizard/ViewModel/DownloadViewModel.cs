@@ -513,6 +513,11 @@ namespace ProxmoxDeploymentWizard.ViewModel
                     {
                         retry = true;
                     }
+                    else
+                    {
+                        Log.LogError(message);
+                        Environment.Exit(1);
+                    }
 
                 }
                 finally
