@@ -349,6 +349,7 @@ namespace ProxmoxDeploymentWizard.ViewModel
                else
                {
                   CloseAction();
+                  return;
                }
             }
             await DialogService.ShowDialogAsync(WizardPage.DeploymentWindow);
