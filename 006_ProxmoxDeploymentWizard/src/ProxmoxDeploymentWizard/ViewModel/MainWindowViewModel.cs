@@ -12,6 +12,9 @@ namespace ProxmoxDeploymentWizard.ViewModel
          {
             _uiEnabled = value;
             RaisePropertyChanged("UiEnabled");
+            RaisePropertyChanged("LoadEnabled");
+            RaisePropertyChanged("SaveEnabled");
+            RaisePropertyChanged("DeployEnabled");
          }
       }
 
