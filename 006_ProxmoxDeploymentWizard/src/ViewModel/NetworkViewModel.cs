@@ -64,6 +64,9 @@ namespace ProxmoxDeploymentWizard.ViewModel
             {
                 _selectedHost = value;
                 this.RaisePropertyChanged(nameof(SpecifiedIp));
+                this.RaisePropertyChanged(nameof(UseExpertMode));
+                this.RaisePropertyChanged(nameof(VlanId));
+                this.RaisePropertyChanged(nameof(InitiatorIP));
                 this.RaiseErrorChanged();
             }
         }
