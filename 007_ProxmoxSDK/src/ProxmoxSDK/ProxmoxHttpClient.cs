@@ -25,7 +25,6 @@ namespace ProxmoxVE
         {
             this.Server = server;
             this.Port = port;
-            InitializeHttpClient();
         }
 
         public string Server { get; }
@@ -136,9 +135,6 @@ namespace ProxmoxVE
         {
             _httpClient.DefaultRequestHeaders.Clear();
 
-            if (!string.IsNullOrEmpty(ApiToken))
-                _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("PVEAuthToken", ApiToken);
-
             if (!string.IsNullOrEmpty(AuthCookie))
             {
                 _httpClientHandler.CookieContainer.Add(new Cookie("PVEAuthCookie", AuthCookie, "/", Server));
@@ -151,7 +147,7 @@ namespace ProxmoxVE
             Dictionary<string, object> parameters = null,
             bool allowRetry = true)
         {
-            if (allowRetry)
+            if (allowRetry && string.IsNullOrEmpty(ApiToken))
             {
                 if (string.IsNullOrEmpty(Username) || string.IsNullOrEmpty(Password))
                     return new ApiResponse(HttpStatusCode.Unauthorized, false, null, "Missing authentication credentials.");
@@ -159,6 +155,9 @@ namespace ProxmoxVE
                 if (IsTokenExpiringSoon())
                     await AuthenticateAsync(Username, Password, Realm);
             }
+
+            if (_httpClient == null)
+                InitializeHttpClient();
 
             ConfigureHttpClientHeaders();
 
@@ -196,6 +195,8 @@ namespace ProxmoxVE
             // On the request, not the shared client's default headers: the VMs of a deploy send at the same time.
             if (!string.IsNullOrEmpty(CsrfToken))
                 request.Headers.Add("CSRFPreventionToken", CsrfToken);
+            if (!string.IsNullOrEmpty(ApiToken))
+                request.Headers.TryAddWithoutValidation("Authorization", "PVEAPIToken=" + ApiToken);
             
             if (cleanedParameters.Count > 0)
             {
@@ -209,7 +210,7 @@ namespace ProxmoxVE
             var response = await _httpClient.SendAsync(request);
             var responseBodyString = await response.Content.ReadAsStringAsync();
 
-            if ((response.StatusCode == HttpStatusCode.Forbidden || response.StatusCode == HttpStatusCode.Unauthorized) && allowRetry)
+            if ((response.StatusCode == HttpStatusCode.Forbidden || response.StatusCode == HttpStatusCode.Unauthorized) && allowRetry && string.IsNullOrEmpty(ApiToken))
             {
                 await AuthenticateAsync(Username, Password, Realm);
                 return await SendRequestAsync(endpoint, method, parameters, allowRetry: false);
@@ -232,8 +233,8 @@ namespace ProxmoxVE
 
         public async Task<ApiResponse> UploadToStorage_UsingHttpWebRequest(string endpoint, Dictionary<string, object> config, CancellationToken cancellationToken = default)
         {
-            System.Net.ServicePointManager.ServerCertificateValidationCallback =
-                new RemoteCertificateValidationCallback((sender, cert, chain, sslPolicyErrors) => AllowInvalidCertificates || sslPolicyErrors == SslPolicyErrors.None);
+            if (!string.IsNullOrEmpty(Username) && !string.IsNullOrEmpty(Password) && IsTokenExpiringSoon())
+                await AuthenticateAsync(Username, Password, Realm);
 
             var boundary = "----ProxmoxBoundary" + Guid.NewGuid().ToString("N");
             var newline = "\r\n";
@@ -268,6 +269,8 @@ namespace ProxmoxVE
             request.Timeout = 30 * 60 * 1000; // 30 mins
             request.KeepAlive = true;
             request.AllowWriteStreamBuffering = false; // Enable streaming
+            request.ServerCertificateValidationCallback =
+                new RemoteCertificateValidationCallback((sender, cert, chain, sslPolicyErrors) => AllowInvalidCertificates || sslPolicyErrors == SslPolicyErrors.None);
 
             // Set auth headers
             if (!string.IsNullOrEmpty(CsrfToken))
