@@ -104,7 +104,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
         private OperationActionResult FollowTask(ProxmoxHostConfiguration host, string upid)
         {
             if (string.IsNullOrEmpty(upid) || !upid.StartsWith("UPID:"))
-                return OperationActionResult.Passed;
+                throw new InvalidOperationException($"The action returned no node task id ({upid}).");
             var wait = System.Threading.Tasks.Task.Run(() => new ProxmoxQueryTaskStatus { ComputerName = host.Id, TaskId = upid, IntervalInSeconds = 1 }.Execute());
             if (!wait.Wait(TimeSpan.FromMinutes(Configuration.TimeoutInMinutes), WinEngine.AbortToken))
                 throw new TimeoutException($"The task {upid} did not end within {Configuration.TimeoutInMinutes} minutes.");
