@@ -115,6 +115,8 @@ namespace EvveVex.SmartDeployment.Actions.GuestOs
                     if(DnsServers == null || DnsServers.Length == 0)
                         throw new ActionParameterException( "Parameter: DnsServers" );
                 }
+                if (LanguagePackTag == null)
+                    throw new ActionParameterException( "Parameter: LanguagePackTag" );
             }
             catch (Exception exception)
             {
