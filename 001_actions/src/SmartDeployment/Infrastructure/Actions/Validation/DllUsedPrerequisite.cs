@@ -62,7 +62,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                     return res;
                 }
 
-                var path = new ManagementPath { RelativePath = string.Format("CIM_DataFile.Name='{0}\\{1}'", installPath, dllName) };
+                var path = new ManagementPath { RelativePath = string.Format("CIM_DataFile.Name='{0}\\\\{1}'", installPath.Replace(@"\", @"\\"), dllName) };
                 var managementObject = new ManagementObject(scope, path, null);
 
                 string src = string.Format(@"{0}\{1}", installPath, dllName);
