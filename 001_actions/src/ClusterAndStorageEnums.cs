@@ -11,25 +11,25 @@ namespace EvveVex.SmartDeployment.Actions
 {
     public enum DcsxState: int
     {
-        Unknown = (int) 0,
-        Stopped = (int) 1,
-        StartPending = (int) 2,
-        StopPending = (int) 3,
-        Running = (int) 4,
-        ContinuePending = (int) 5,
-        PausePending = (int) 6,
-        Paused = (int) 7
+        Unknown = 0,
+        Stopped = 1,
+        StartPending = 2,
+        StopPending = 3,
+        Running = 4,
+        ContinuePending = 5,
+        PausePending = 6,
+        Paused = 7
     }
     public enum DcsxStatus : int
     {
-        Unknown = (int) 0,
-        Ok = (int) 1,
-        Error = (int) 2,
-        Degraded = (int) 3,
-        PredFail = (int) 4,
-        Starting = (int) 5,
-        Stopping = (int) 6,
-        Service = (int) 7
+        Unknown = 0,
+        Ok = 1,
+        Error = 2,
+        Degraded = 3,
+        PredFail = 4,
+        Starting = 5,
+        Stopping = 6,
+        Service = 7
     }
     public enum ClusterGroupType
     {

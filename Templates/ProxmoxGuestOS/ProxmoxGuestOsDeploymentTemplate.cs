@@ -148,7 +148,7 @@ namespace EvveVex.SmartDeployment.Templates.ProxmoxGuestOS
                     Name = node,
                     ComputerName = DefaultComputerName(node),
                     CpuCount = (int)resources.ActualCpuCount,
-                    RamSizeMb = (long)(resources.ActualRamSize / (1024 * 1024))
+                    RamSizeMb = (long)(resources.ActualRamSize / MegaByte)
                 });
                 vmStorages.AddRange(settings.VmDiskStorages.Select(s => new StorageConfiguration { HypervisorId = node, Name = s.Name, AvailableSize = s.Available, TotalSize = s.Total, UsedSize = s.Used }));
                 isoStorages.AddRange(settings.IsoDiskStorages.Select(s => new StorageConfiguration { HypervisorId = node, Name = s.Name, AvailableSize = s.Available, TotalSize = s.Total, UsedSize = s.Used }));

@@ -65,7 +65,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation {
 					}
 					ManagementBaseObject shutdownTrackerParams = osObject.GetMethodParameters(@"Win32ShutdownTracker");
 					shutdownTrackerParams[@"Timeout"] = (uint)TimeSpan.FromMilliseconds(RebootInstallAction.DefaultRebootTimeOut).TotalSeconds;
-					shutdownTrackerParams[@"Comment"] = this.GetType().FullName as string;
+					shutdownTrackerParams[@"Comment"] = this.GetType().FullName;
 					shutdownTrackerParams[@"Flags"] = 6;
 					shutdownTrackerParams[@"ReasonCode"] = (0x80000000 | 0x40000 | 2);
 					ManagementBaseObject shutdownRetVal = osObject.InvokeMethod(@"Win32ShutdownTracker", shutdownTrackerParams, null);
