@@ -120,7 +120,7 @@ namespace EvveVex.SmartDeployment.Actions.Installation
 					service.RefreshDisk(disk.DiskIndex);
 					disk = FindDisk(service);
 	
-	 				// Fix issue (#17847) DSE fails when the disk is too big when adding a disk to a storage pool
+	 				// DSE fails when the disk is too big when adding a disk to a storage pool
 					partition = service.CreatePartition(disk.DiskIndex, size: Math.Min(disk.LargestFreeExtent, MaxPartitionSize), autoAssignDriveLetter: true);
 				}
 				

@@ -15,7 +15,7 @@ using Xunit;
 namespace SmartDeployment.Tests.ClusterActions
 {
     /// <summary>
-    /// The failover cluster actions (job 17). Failover clustering can't be had here: what runs is what the actions decide
+    /// The failover cluster actions. Failover clustering can't be had here: what runs is what the actions decide
     /// without a cluster, their scripts, and a script action reporting the missing FailoverClusters module.
     /// </summary>
     public class ClusterActionsTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace SmartDeployment.Tests.HyperVActions
 {
     /// <summary>
-    /// The Hyper-V guest OS actions (job 16). Hyper-V can't be had here: what runs is what the actions decide before
+    /// The Hyper-V guest OS actions. Hyper-V can't be had here: what runs is what the actions decide before
     /// they reach the host, and that they reach it through the WMI of the Integrations.Common stand-in.
     /// </summary>
     public class HyperVActionsTests

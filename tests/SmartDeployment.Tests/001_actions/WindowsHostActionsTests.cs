@@ -48,7 +48,7 @@ namespace SmartDeployment.Tests.WindowsHostActions
     }
 
     /// <summary>
-    /// The Windows host family (job 15). Windows can't be had here: the tests cover what the actions decide without the
+    /// The Windows host family. Windows can't be had here: the tests cover what the actions decide without the
     /// host (parameters, result rules, what they ask of the host through ManagementProxy), and run for real what works
     /// on local files and processes.
     /// </summary>
