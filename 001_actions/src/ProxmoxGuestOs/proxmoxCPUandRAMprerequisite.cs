@@ -34,17 +34,10 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
                     var memorydetails = data?.GetDictionary("memory");
                     if (cpuinfo != null)
                     {
-                        if (!int.TryParse(cpuinfo.GetString("sockets"), out int socket))
-                            socket = 0;
-                        if (!int.TryParse(cpuinfo.GetString("cores"), out int cores))
-                            cores = 0;
                         if (!int.TryParse(cpuinfo.GetString("cpus"), out int cpus))
                             cpus = 0;
 
-                        int usedcpus = 0;
-                        int toalcpus = cpus;
-
-                        result.ActualCpuCount = toalcpus - usedcpus;
+                        result.ActualCpuCount = cpus;
                     }
                     if (memorydetails != null)
                     {
