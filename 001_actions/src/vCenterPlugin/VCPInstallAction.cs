@@ -169,7 +169,7 @@ namespace EvveVex.SmartDeployment.Actions.vCenterPlugin
         private void Clear(string path)
         {
             new DeleteFileInstallAction { ComputerName = ComputerName, Credential = Credential, DeleteDirectoryIfEmpty = true,
-                Path = path }.Execute(); ;
+                Path = path }.Execute();
         }
     }
 }

@@ -9,7 +9,7 @@ namespace ProxmoxDeploymentWizard.View.Layout
         public NumericUpDownUserControl()
         {
             InitializeComponent();
-            Loaded += NumericUpDownUserControl_Loaded; ;
+            Loaded += NumericUpDownUserControl_Loaded;
         }
 
         private void NumericUpDownUserControl_Loaded(object sender, RoutedEventArgs e)
