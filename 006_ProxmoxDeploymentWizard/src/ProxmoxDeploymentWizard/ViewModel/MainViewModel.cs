@@ -348,8 +348,8 @@ namespace ProxmoxDeploymentWizard.ViewModel
                }
                else
                {
-                  CloseAction();
-                  return;
+                  Log.LogError(string.Format(DownloaderResources.DownloaderFailed, Environment.NewLine, _downloadException.Message + " " + _downloadException.InnerException?.Message));
+                  Environment.Exit(1);
                }
             }
             await DialogService.ShowDialogAsync(WizardPage.DeploymentWindow);
