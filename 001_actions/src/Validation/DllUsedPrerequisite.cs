@@ -69,7 +69,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                 string dest = string.Format(@"{0}\{1}_backup", installPath, dllName);
                 string destrename = string.Format(@"{0}\{1}_rename", installPath, dllName);
 
-                bool isSopied = false;
+                bool isCopied = false;
                 bool isRenamed = false;
                 bool isDeleted = false;
                 bool isRestored = false;
@@ -94,10 +94,10 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                         WmiFileHelper.FileDelete(scope, dest, out returnDeletePrev);
                     }
 
-                    isSopied = WmiFileHelper.FileCopy(scope, src, dest, out returnCopy);
+                    isCopied = WmiFileHelper.FileCopy(scope, src, dest, out returnCopy);
 
                     //remame original cmdlets dll :
-                    isRenamed = isSopied && WmiFileHelper.FileRename(scope, src, destrename, out returnRename);
+                    isRenamed = isCopied && WmiFileHelper.FileRename(scope, src, destrename, out returnRename);
 
                     //delete renamed original cmdlets dll :
                     isDeleted = WmiFileHelper.FileDelete(scope, destrename, out returnDelete);
@@ -105,12 +105,12 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                 }
                 finally
                 {
-                    if (isSopied && isRenamed && !isDeleted)
+                    if (isCopied && isRenamed && !isDeleted)
                     {
                         isRestored = WmiFileHelper.FileRename(scope, destrename, src, out returnRestore);
                     }
 
-                    if (isSopied && isRenamed && isDeleted)
+                    if (isCopied && isRenamed && isDeleted)
                     {
                         isRestored = WmiFileHelper.FileRename(scope, dest, src, out returnRestore);
                     }
@@ -128,11 +128,11 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                     }
                 }
 
-                if (!((isSopied && isRenamed && isDeleted && isRestored) || (isSopied && isRenamed && !isDeleted && isRestored)))
+                if (!((isCopied && isRenamed && isDeleted && isRestored) || (isCopied && isRenamed && !isDeleted && isRestored)))
                 {
                     string error = "";
 
-                    if (!isSopied)
+                    if (!isCopied)
                     {
                         error += string.Format(Resources.DllUsedPrerequisite_CantCopyFile, returnCopy, src, dest);
                     }
@@ -148,7 +148,7 @@ namespace EvveVex.SmartDeployment.Actions.Validation
                     throw new Exception(error);
                 }
 
-                res.State = isSopied && isRenamed && isDeleted && isRestored ? ResultState.Ok : ResultState.Error;
+                res.State = isCopied && isRenamed && isDeleted && isRestored ? ResultState.Ok : ResultState.Error;
             }
             catch (Exception ex)
             {

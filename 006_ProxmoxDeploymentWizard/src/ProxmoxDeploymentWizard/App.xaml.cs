@@ -37,7 +37,7 @@ namespace ProxmoxDeploymentWizard
                 var assembly = Assembly.GetExecutingAssembly();
                 Directory.SetCurrentDirectory(Path.GetDirectoryName(assembly.Location));
                 Log.Write($"Application started, version {assembly.GetName().Version}");
-                IsHumanInteractiveMode = Wizard.GetInstance().ParseArgumets(e.Args);
+                IsHumanInteractiveMode = Wizard.GetInstance().ParseArguments(e.Args);
                 if (IsHumanInteractiveMode)
                 {
                     Log.UseConsole = false;

@@ -36,7 +36,7 @@ namespace ProxmoxDeploymentWizard.Model
 
         public UnattendedBase CommandParameters { get; set; } = null;
 
-        public bool ParseArgumets(string[] args)
+        public bool ParseArguments(string[] args)
         {
             bool isOpenDeploymentPage = false;
 

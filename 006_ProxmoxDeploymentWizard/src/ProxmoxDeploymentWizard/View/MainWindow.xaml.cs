@@ -36,7 +36,7 @@ namespace ProxmoxDeploymentWizard.View
 
         private MainViewModel MainWindowDataContext => DataContext as MainViewModel;
 
-        public async Task IniializeProxmoxConnection()
+        public async Task InitializeProxmoxConnection()
         {
             var wizardController = WizardController.GetInstance();
 
@@ -85,7 +85,7 @@ namespace ProxmoxDeploymentWizard.View
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            await IniializeProxmoxConnection();
+            await InitializeProxmoxConnection();
 
         }
 

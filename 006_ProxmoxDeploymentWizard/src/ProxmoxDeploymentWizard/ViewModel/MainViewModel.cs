@@ -390,7 +390,7 @@ namespace ProxmoxDeploymentWizard.ViewModel
          Cluster.ResetInstance();
          WizardController.ResetInstance();
 
-         await mainWindow.IniializeProxmoxConnection();
+         await mainWindow.InitializeProxmoxConnection();
       }
 
       private void SaveXmlTemplate(object obj)
