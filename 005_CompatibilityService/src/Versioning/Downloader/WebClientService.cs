@@ -186,6 +186,7 @@ namespace EvveVex.SmartDeployment.Versioning.Downloader
 
 			_cts = null;
 
+			var error = e.Error;
 			if (e.Error != null)
 			{
 				try
@@ -202,14 +203,21 @@ namespace EvveVex.SmartDeployment.Versioning.Downloader
 			}
 			else
 			{
-				if (File.Exists(_localPath))
+				try
 				{
-					File.Delete(_localPath);
+					if (File.Exists(_localPath))
+					{
+						File.Delete(_localPath);
+					}
+					File.Move(_tempFileFullPath, _localPath);
 				}
-				File.Move(_tempFileFullPath, _localPath);
+				catch (Exception ex)
+				{
+					error = ex;
+				}
 			}
 
-			RaiseDownloadFileCompleted(e.Cancelled ? new TimeoutException() : e.Error);
+			RaiseDownloadFileCompleted(e.Cancelled ? new TimeoutException() : error);
 		}
 
 		/// <summary>
