@@ -61,7 +61,8 @@ namespace EvveVex.SmartDeployment.Actions.Installation
                 }
 
                 ClusterSharedVolume csv = cluster.SharedVolumes.First(d => d.Id.Equals(this.ClusterDiskId, StringComparison.OrdinalIgnoreCase)).Partitions.OfType<ClusterSharedVolume>().First();
-                Directory.Move(csv.Name, Path.Combine(Directory.GetParent(csv.Name).FullName, Name));
+                string sharedVolumePath = $"\\\\{ComputerName}\\{csv.Name.Replace(':', '$')}";
+                Directory.Move(sharedVolumePath, Path.Combine(Directory.GetParent(sharedVolumePath).FullName, Name));
             }
             catch (Exception ex)
             {
