@@ -69,8 +69,12 @@ namespace EvveVex.SmartDeployment.Actions.Internal.Virtualization
             IDictionary<string, object> outParameterList = InvokeFunction(DefineSystemTag, inParameterList);
             if ((uint)outParameterList[ReturnValueTag] == 4096)
             {
-                // Wait for job to complete.
-                Thread.Sleep(TimeSpan.FromSeconds(300));
+                // Wait for job to complete (job states New, Starting and Running are 2 to 4).
+                using (var job = new ManagementObject((string)outParameterList["Job"]))
+                {
+                    for (job.Get(); (ushort)job["JobState"] <= 4; job.Get())
+                        Thread.Sleep(TimeSpan.FromSeconds(1));
+                }
             }
 
             var vmPath = new ManagementPath((string)outParameterList["ResultingSystem"]);
