@@ -117,6 +117,7 @@ namespace ProxmoxDeploymentWizard.Model
                 AdministratorPassword = opts.AdministratorPassword.ToSecureString(),
                 NsLookupSuppress = opts.NsLookupSuppress,
                 ClusterAddress = xmlConfigTemplate.ClusterAddress,
+                InitialConnectionHost = opts.Address,
                 Scenario = xmlConfigTemplate.Scenario,
                 Hypervisors = xmlConfigTemplate.Hypervisors,
 

@@ -73,7 +73,7 @@ namespace ProxmoxDeploymentWizard.ViewModel
                     _clusterPassword = parameters.Credential.SecurePassword;
                 }
 
-                _clusterAddress = parameters.ClusterAddress ?? _clusterAddress;
+                _clusterAddress = parameters.InitialConnectionHost ?? parameters.ClusterAddress ?? _clusterAddress;
 
                 Application.Current.Dispatcher.BeginInvoke
                                     (DispatcherPriority.Input, new Action(() =>
