@@ -47,6 +47,7 @@ namespace EvveVex.SmartDeployment.Actions.GuestOs
                 throw;
             }
 
+            result.State = ResultState.Success;
             return result;
         }
     }

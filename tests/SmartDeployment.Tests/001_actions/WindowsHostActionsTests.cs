@@ -149,6 +149,7 @@ namespace SmartDeployment.Tests.WindowsHostActions
         [InlineData("PinIscsiInitiatorIqnInstallAction", true)]
         [InlineData("ExecutiveRankInstallAction", false)]
         [InlineData("ExecutiveShutdownDirtyInstallAction", false)]
+        [InlineData("PrepareGptDisks", false)]
         public void A_host_setting_is_asked_of_the_host_and_its_refusal_is_not_hidden(string action, bool hostRefuses)
         {
             string computer;
@@ -182,6 +183,12 @@ namespace SmartDeployment.Tests.WindowsHostActions
                 case "ExecutiveShutdownDirtyInstallAction":
                     run = () => new ExecutiveShutdownDirtyInstallAction { ComputerName = computer }.Execute();
                     expected = new[] { "set_ShutdownDirty(1)" };
+                    break;
+                // no unpartitioned GPT disk: nothing to prepare
+                case "PrepareGptDisks":
+                    host.Answers["GetDisks"] = a => new EvveVex.Integrations.Common.Management.root.Microsoft.Windows.Storage.MSFT_Disk[0];
+                    run = () => new EvveVex.SmartDeployment.Actions.GuestOs.PrepareGptDisks { ComputerName = computer }.Execute();
+                    expected = new[] { "RefreshDisks()", "GetDisks()" };
                     break;
                 default:
                     run = () => new PinIscsiInitiatorIqnInstallAction { ComputerName = computer }.Execute();
