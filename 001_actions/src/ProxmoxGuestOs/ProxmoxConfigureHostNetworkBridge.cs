@@ -46,6 +46,7 @@ namespace EvveVex.SmartDeployment.Actions.ProxmoxGuestOs
 				DeploymentLog.Write(ex);
 				throw;
 			}
+			result.State = ResultState.Success;
 			return result;
 		}
 	}

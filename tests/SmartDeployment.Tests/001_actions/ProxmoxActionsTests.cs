@@ -120,12 +120,12 @@ namespace SmartDeployment.Tests.ProxmoxActions
             Login();
 
             var created = new CreateProxmoxNetwork { ComputerName = Node, Iface = "vmbr31", Type = "bridge", AutoStart = true, BridgePorts = "eno2" }.Execute();
-            new ProxmoxConfigureHostNetworkBridge { ComputerName = Node, NetworkBridge = "vmbr31", IpAddress = IPAddress.Parse("198.51.100.31"), Cidr = 24, Comments = "iSCSI 1" }.Execute();
+            var configured = new ProxmoxConfigureHostNetworkBridge { ComputerName = Node, NetworkBridge = "vmbr31", IpAddress = IPAddress.Parse("198.51.100.31"), Cidr = 24, Comments = "iSCSI 1" }.Execute();
             var reload = new ProxmoxReloadNetworkConfiguration { ComputerName = Node }.Execute();
             var task = Follow(reload.UPId);
             var bridge = new QueryProxmoxSettings { ComputerName = Node }.Execute().Bridges.Single(b => b.Name == "vmbr31");
 
-            Assert.Equal(ResultState.Passed, created.State);
+            Assert.Equal((ResultState.Passed, ResultState.Passed), (created.State, configured.State));
             Assert.Equal((ResultState.Passed, "OK"), (task.State, task.ExitStatus));
             Assert.Equal((true, "eno2", "198.51.100.31", "255.255.255.0"), (bridge.Active, bridge.BridgePorts, bridge.Address, bridge.Netmask));
             var again = Assert.ThrowsAny<Exception>(() => new CreateProxmoxNetwork { ComputerName = Node, Iface = "vmbr31", Type = "bridge", BridgePorts = "eno2" }.Execute());
