@@ -293,7 +293,8 @@ namespace EvveVex.SmartDeployment.Engine.Common.Collections
 
 		private static int compare( NTree<T> x, NTree<T> y )
 		{
-			return x.Key.CompareTo( y.Key );
+			int result = x.Path.Zip( y.Path, ( a, b ) => a.CompareTo( b ) ).FirstOrDefault( c => c != 0 );
+			return result != 0 ? result : x.Path.Count.CompareTo( y.Path.Count );
 		}
 
 		public static bool operator <( NTree<T> x, NTree<T> y )

@@ -82,6 +82,10 @@ namespace SmartDeployment.Tests.EngineCommon
             Assert.Equal("leaf1", root.Previous(leaf2).Name);
             Assert.Same(leaf2, root.Next(leaf2, n => n.Name.StartsWith("leaf")));
             Assert.Equal("b", root.Last().Name);
+            Assert.True(root["a"] < root["b"] && leaf2 > root["a"] && !(leaf2 < leaf2));
+            for (int i = 0; i < 10; i++)
+                root["b"].AddChild(new Node());
+            Assert.True(root["b"].Children.ElementAt(1) < root["b"].Children.ElementAt(9)); // "1 2 2" before "1 2 10"
             Assert.Equal(new[] { "leaf1", "leaf2" }, root.PreviousUntil(leaf2, n => n.Name == "a").Select(n => n.Name));
 
             NTree<Node> first = root["a"].AddChildFirst(new Node { Name = "leaf0" });
