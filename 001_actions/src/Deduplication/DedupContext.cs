@@ -39,13 +39,13 @@ namespace EvveVex.SmartDeployment.Actions.Deduplication
                     v.ExcludeFileTypeDefault, v.ExcludeFolder, v.FreeSpace, v.MinimumFileAgeDays,
                     v.MinimumFileSize, v.NoCompress, v.NoCompressionFileType, v.OptimizeInUseFiles,
                     v.OptimizePartialFiles, v.SavedSpace, v.SavingsRate, (DedupVolumeUsageType)v.UsageType,
-                    v.UsedSpace, v.Verify));
+                    v.UsedSpace, v.Verify) { Credential = credential });
 
             var jobSchedules = dedupJobSchedules
                 .Select(j => new DedupJobSchedule(hostName, j.Name, (JobType)j.Type,
                     j.StopWhenSystemBusy, j.StartDateTime, j.ScheduledTask, j.ReadOnly,
                     (DedupJobPriority)j.Priority, j.Memory, (DedupJobInputOutputThrottleLevel)j.InputOutputThrottleLevel,
-                    j.Full, j.Enabled, j.DurationHours, (j.Days == null) ? null : j.Days.Select(d => (DedupJobDays)d).ToArray()));
+                    j.Full, j.Enabled, j.DurationHours, (j.Days == null) ? null : j.Days.Select(d => (DedupJobDays)d).ToArray()) { Credential = credential });
 
             return new DedupHost(hostName, jobSchedules, volumes);
         }
@@ -100,12 +100,12 @@ namespace EvveVex.SmartDeployment.Actions.Deduplication
             return CustomizeVolume(null, volumeId, property, value);
         }
 
-        public static DedupVolume CustomizeVolume(string hostName, string volumeId, string property, object value)
+        public static DedupVolume CustomizeVolume(string hostName, string volumeId, string property, object value, NetworkCredential credential = null)
         {
             hostName = string.IsNullOrWhiteSpace(hostName) ? Dns.GetHostName()
                 : Dns.GetHostEntry(hostName).HostName;
 
-            var dedupVolume = InternalEntity.GetInstanceList<Internal.Deduplication.DedupVolume>(hostName, null)
+            var dedupVolume = InternalEntity.GetInstanceList<Internal.Deduplication.DedupVolume>(hostName, credential)
                 .First(vd => vd.VolumeId.Equals(volumeId, StringComparison.OrdinalIgnoreCase));
             dedupVolume.SetProperty(property, value);
             var v = dedupVolume;
@@ -165,12 +165,12 @@ namespace EvveVex.SmartDeployment.Actions.Deduplication
             return CustomizeJobSchedule(null, name, property, value);
         }
 
-        public static DedupJobSchedule CustomizeJobSchedule(string hostName, string name, string property, object value)
+        public static DedupJobSchedule CustomizeJobSchedule(string hostName, string name, string property, object value, NetworkCredential credential = null)
         {
             hostName = string.IsNullOrWhiteSpace(hostName) ? Dns.GetHostName()
                 : Dns.GetHostEntry(hostName).HostName;
 
-            var dedupJobSchedule = InternalEntity.GetInstanceList<Internal.Deduplication.DedupJobSchedule>(hostName, null)
+            var dedupJobSchedule = InternalEntity.GetInstanceList<Internal.Deduplication.DedupJobSchedule>(hostName, credential)
                 .First(js => js.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
             dedupJobSchedule.SetProperty(property, value);
             var j = dedupJobSchedule;

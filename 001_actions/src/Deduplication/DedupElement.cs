@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace EvveVex.SmartDeployment.Actions.Deduplication
 {
     public abstract class DedupElement
@@ -11,5 +13,7 @@ namespace EvveVex.SmartDeployment.Actions.Deduplication
         public string HostName { get; private set; }
 
         public string Name { get; private set; }
+
+        public NetworkCredential Credential { get; internal set; }
     }
 }

@@ -37,7 +37,7 @@ namespace EvveVex.SmartDeployment.Actions.Deduplication
             }
             set
             {
-                var dedupJobSchedule = DedupContext.CustomizeJobSchedule(HostName, Name, nameof(Days), value);
+                var dedupJobSchedule = DedupContext.CustomizeJobSchedule(HostName, Name, nameof(Days), value, Credential);
 
                 _days = dedupJobSchedule.Days;
             }
@@ -51,7 +51,7 @@ namespace EvveVex.SmartDeployment.Actions.Deduplication
             }
             set
             {
-                var dedupJobSchedule = DedupContext.CustomizeJobSchedule(HostName, Name, nameof(DurationHours), value);
+                var dedupJobSchedule = DedupContext.CustomizeJobSchedule(HostName, Name, nameof(DurationHours), value, Credential);
 
                 _durationHours = dedupJobSchedule.DurationHours;
             }
@@ -65,7 +65,7 @@ namespace EvveVex.SmartDeployment.Actions.Deduplication
             }
             set
             {
-                var dedupJobSchedule = DedupContext.CustomizeJobSchedule(HostName, Name, nameof(Enabled), value);
+                var dedupJobSchedule = DedupContext.CustomizeJobSchedule(HostName, Name, nameof(Enabled), value, Credential);
 
                 _enabled = dedupJobSchedule.Enabled;
             }
@@ -91,7 +91,7 @@ namespace EvveVex.SmartDeployment.Actions.Deduplication
             }
             set
             {
-                var dedupJobSchedule = DedupContext.CustomizeJobSchedule(HostName, Name, nameof(Start), value);
+                var dedupJobSchedule = DedupContext.CustomizeJobSchedule(HostName, Name, nameof(Start), value, Credential);
 
                 _start = dedupJobSchedule.Start;
             }

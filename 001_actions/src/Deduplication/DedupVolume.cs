@@ -62,7 +62,7 @@ namespace EvveVex.SmartDeployment.Actions.Deduplication
             }
             set
             {
-                var dedupVolume = DedupContext.CustomizeVolume(HostName, VolumeId, nameof(ExcludeFileType), value);
+                var dedupVolume = DedupContext.CustomizeVolume(HostName, VolumeId, nameof(ExcludeFileType), value, Credential);
 
                 _excludeFileType = dedupVolume.ExcludeFileType;
             }
@@ -78,7 +78,7 @@ namespace EvveVex.SmartDeployment.Actions.Deduplication
             }
             set
             {
-                var dedupVolume = DedupContext.CustomizeVolume(HostName, VolumeId, nameof(ExcludeFolder), value);
+                var dedupVolume = DedupContext.CustomizeVolume(HostName, VolumeId, nameof(ExcludeFolder), value, Credential);
 
                 _excludeFolder = dedupVolume.ExcludeFolder;
             }
@@ -94,7 +94,7 @@ namespace EvveVex.SmartDeployment.Actions.Deduplication
             }
             set
             {
-                var dedupVolume = DedupContext.CustomizeVolume(HostName, VolumeId, nameof(MinimumFileAgeDays), value);
+                var dedupVolume = DedupContext.CustomizeVolume(HostName, VolumeId, nameof(MinimumFileAgeDays), value, Credential);
 
                 _minimumFileAgeDays = dedupVolume.MinimumFileAgeDays;
             }
