@@ -16,13 +16,6 @@ using Resources = ProxmoxDeploymentWizard.Properties.Resources;
 
 namespace ProxmoxDeploymentWizard.Model
 {
-    public delegate void ClusterProgressChangedEventHandler(string status);
-    public delegate void DeploymentStateChangedEventHandler(DeploymentStateEnum deploymentState);
-
-    public delegate bool NslookupFailureHandler(OperationAction operation);
-
-    public delegate bool LoadExpertPoolConfigHandler(OperationAction operation);
-
     public class Cluster
     {
         public event ClusterProgressChangedEventHandler ProgressChanged;
